@@ -323,7 +323,7 @@ namespace UnityEngine
 					if (f.GetValue(o) != null || f.IsInitOnly || !(f.IsPublic || f.IsDefined(typeof(SerializeField), false)) || f.IsDefined(typeof(NonSerializedAttribute), false)) continue;
 					Type ft = f.FieldType;
 					if (ft == typeof(string)) f.SetValue(o, "");
-					else if (ft.IsArray) f.SetValue(o, Array.CreateInstance(ft.GetElementType(), 0));
+					else if (ft.IsArray) f.SetValue(o, Array.CreateInstance(ft.GetElementType(), new int[ft.GetArrayRank()]));
 					else if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>)) f.SetValue(o, Activator.CreateInstance(ft));
 					else if (depth < 2 && ft.IsClass && !typeof(Object).IsAssignableFrom(ft) && ft.IsDefined(typeof(SerializableAttribute), false) && ft.GetConstructor(Type.EmptyTypes) != null)
 					{
@@ -371,6 +371,7 @@ namespace UnityEngine
 		internal static Type TypeOf(string name)
 		{
 			if (types.TryGetValue(name, out Type t)) return t;
+			if (types.Count == 0) try { Assembly.Load("Game"); } catch (IOException) { } // the game's scripts, as Unity loads Assembly-CSharp
 			t = AppDomain.CurrentDomain.GetAssemblies().SelectMany(a => { try { return a.GetTypes(); } catch (ReflectionTypeLoadException e) { return e.Types.Where(x => x != null); } })
 				.FirstOrDefault(x => (x.Name == name || x.FullName == name) && typeof(Component).IsAssignableFrom(x));
 			return types[name] = t ?? throw new ArgumentException("no component type " + name);

@@ -178,6 +178,8 @@ namespace UnityEngine
 		public void SetColor(string name, Color value) => SetColor(Shader.PropertyToID(name), value);
 		public Color GetColor(int id) => values.TryGetValue(id, out object v) && v is Color c ? c : new Color(0f, 0f, 0f, 0f);
 		public void SetTexture(string name, Texture value) => values[Shader.PropertyToID(name)] = value;
+		public void SetFloat(int id, float value) => values[id] = value;
+		public void SetFloat(string name, float value) => SetFloat(Shader.PropertyToID(name), value);
 		public Texture GetTexture(string name) => values.TryGetValue(Shader.PropertyToID(name), out object v) ? v as Texture : null;
 	}
 
@@ -300,6 +302,8 @@ namespace UnityEngine
 	public class Rigidbody : Component
 	{
 		public bool useGravity = true, isKinematic;
+		public Vector3 position { get => transform.position; set => transform.position = value; }
+		public Quaternion rotation { get => transform.rotation; set => transform.rotation = value; }
 	}
 
 	public class AudioSource : Behaviour
@@ -308,7 +312,8 @@ namespace UnityEngine
 		public static readonly List<(AudioSource source, AudioClip clip)> played = new List<(AudioSource, AudioClip)>();
 		public AudioClip clip;
 		public float volume = 1f, pitch = 1f;
-		public bool loop, mute;
+		public bool loop, mute, ignoreListenerPause;
+		public float spatialBlend, maxDistance = 500f;
 		public bool isPlaying { get; private set; }
 		public void Play() { if (clip == null) return; isPlaying = true; played.Add((this, clip)); }
 		public void Stop() => isPlaying = false;

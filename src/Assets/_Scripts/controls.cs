@@ -463,7 +463,7 @@ public partial class controls : MonoBehaviour,IDataPersistence
                 minimapFreetrainDisplayTarget[i].transform.position = Vector3.zero;
             }
             if (minimap_enabled) minimapFreetrainDisplayTarget[0].SetActive(true);
-            else minimap(true);
+            else minimap(true, false);
             StartCoroutine(ShowTargetOnMap());
         }
     }
