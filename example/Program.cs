@@ -1,6 +1,7 @@
 // The host: stands where Unity's player would. Loads a scene, runs frames and passes typed input to the game.
 // Commands (one a line): click <object>, key <KeyCode>, set <object> <value>, frames <n>, show <object>, prefs,
-// call <object> <Component> <method> [args], trigger <object> <other>, quit.
+// call <object> <Component> <method> [args] (or <field> <value>: an inspector edit), trigger <object> <other>, quit.
+// Option --editor: the scene runs as in Unity's editor (Application.isPlaying false).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -14,6 +15,7 @@ static class Host
 
 	static void Main(string[] args)
 	{
+		Application.isPlaying = !args.Contains("--editor");
 		Engine.LoadScene(args.Length > 0 ? args[0] : "main_menu");
 		Engine.Frames(1);
 		Console.WriteLine("scene: " + SceneManager.GetActiveScene().name);
@@ -81,6 +83,8 @@ static class Host
 			case "call":
 				GameObject o = Obj(w[1]);
 				MonoBehaviour m = o.GetComponents<MonoBehaviour>().FirstOrDefault(c => c.GetType().Name == w[2]) ?? throw new ArgumentException("no " + w[2] + " on " + w[1]);
+				if (m.GetType().GetField(w[3]) is System.Reflection.FieldInfo f && w.Length > 4)
+				{ f.SetValue(m, Convert.ChangeType(w[4], f.FieldType, System.Globalization.CultureInfo.InvariantCulture)); Engine.Call(m, "OnValidate"); Engine.Frames(1); return "set " + w[2] + "." + w[3] + " = " + f.GetValue(m); }
 				object r = Engine.Call(m, w[3], w.Skip(4).ToArray());
 				Engine.Frames(1);
 				return "called " + w[2] + "." + w[3] + (r == null || r is Coroutine ? "" : " -> " + r);

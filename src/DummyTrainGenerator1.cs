@@ -170,5 +170,7 @@ public class DummyTrainGenerator : MonoBehaviour
     void Update()
     {
         
+        if (!Application.isPlaying && generate_objects_in_editor) { generate_objects_in_editor = false; CreateObjsEditor(); }
+        if (!Application.isPlaying && delete_objects_in_editor) { delete_objects_in_editor = false; while (transform.childCount > 0) DestroyImmediate(transform.GetChild(0).gameObject); }
     }
 }

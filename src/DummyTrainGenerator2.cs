@@ -376,7 +376,7 @@ public class DummyTrainGenerator_v2 : MonoBehaviour
 
     void CreateObjsEditor()
     {
-        quantity = 0;
+        quantity = 0; quantity_of_electric = 0; quantity_of_not_electric = 0;
         for (int i = 0; i < trains.Length; i++)
         {
             quantity += trains[i].quantity;
@@ -432,5 +432,7 @@ public class DummyTrainGenerator_v2 : MonoBehaviour
     void Update()
     {
 
+        if (!Application.isPlaying && generate_objects_in_editor) { generate_objects_in_editor = false; CreateObjsEditor(); }
+        if (!Application.isPlaying && delete_objects_in_editor) { delete_objects_in_editor = false; while (transform.childCount > 0) DestroyImmediate(transform.GetChild(0).gameObject); }
     }
 }

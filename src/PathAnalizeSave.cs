@@ -715,7 +715,7 @@ public class PathAnalizeSave : MonoBehaviour
     private void readFile()
     {
 
-        StreamReader stream = new StreamReader("d:\\Projects\\JD\\path.txt");
+        StreamReader stream = new StreamReader(Application.dataPath + "/../Track/path.txt");
         string line = stream.ReadLine();
         points = new Vector3[int.Parse(line)];
         prev_point = new int[int.Parse(line)];
@@ -781,7 +781,7 @@ public class PathAnalizeSave : MonoBehaviour
         bool sidePassengerStations = GameObject.Find("path").GetComponent<PathAnalizer>().sidePassengerStations;
 
         string line = points.Length.ToString();
-        StreamWriter stream2 = new StreamWriter("D:\\Projects\\JD\\unity\\JD 2020\\Assets\\Resources\\terrain\\" + Level_name + "_path.txt");
+        StreamWriter stream2 = new StreamWriter(Application.dataPath + "/Resources/terrain/" + Level_name + "_path.txt");
         stream2.WriteLine(line);
         for (int i = 0; i < points.Length; i++)
         {
@@ -917,7 +917,7 @@ public class PathAnalizeSave : MonoBehaviour
     }
     public void BrakersProcessing()
     {
-        string filename = "d:\\Projects\\JD\\" + Level_name + "_brakers.txt";
+        string filename = Application.dataPath + "/../Track/" + Level_name + "_brakers.txt";
         if (!File.Exists(filename))
         {
             return;
@@ -1061,7 +1061,7 @@ public class PathAnalizeSave : MonoBehaviour
                 }
             }
         }
-        filename = "D:\\Projects\\JD\\unity\\JD 2020\\Assets\\Resources\\terrain\\" + Level_name + "_brakers.txt";
+        filename = Application.dataPath + "/Resources/terrain/" + Level_name + "_brakers.txt";
         StreamWriter stream2 = new StreamWriter(filename);
         line = weak_count.ToString();
         stream2.WriteLine(line);
@@ -1089,7 +1089,7 @@ public class PathAnalizeSave : MonoBehaviour
     }
     public void StationProcessing()
     {
-        StreamReader stream = new StreamReader("d:\\Projects\\JD\\stations.txt");
+        StreamReader stream = new StreamReader(Application.dataPath + "/../Track/stations.txt");
         string line = stream.ReadLine();
         int[][] stations = new int[60][];
         int[] station_length = new int[60];
@@ -1121,7 +1121,7 @@ public class PathAnalizeSave : MonoBehaviour
             line = stream.ReadLine();
         }
         stream.Close();
-        StreamWriter stream2 = new StreamWriter("D:\\Projects\\JD\\unity\\JD 2020\\Assets\\Resources\\terrain\\" + Level_name + "_stations.txt");
+        StreamWriter stream2 = new StreamWriter(Application.dataPath + "/Resources/terrain/" + Level_name + "_stations.txt");
         line = station_count.ToString();
         stream2.WriteLine(line);
         for (int i = 0; i < station_count; i++)

@@ -46,6 +46,7 @@ namespace UnityEngine
 			Application.openedUrls.Clear(); Application.quitRequested = false; Application.isPlaying = true;
 			Debug.unityLogger.logEnabled = true; Debug.messages.Clear();
 			PlayerPrefs.Forget(); Resources.Clear();
+			AdsSdk.Ads.initialized = AdsSdk.Ads.nonPersonalized = AdsSdk.Ads.bannerShown = false; AdsSdk.Ads.rewardedShown = 0;
 		}
 
 		public static void LoadScene(string name) { pendingScene = name; LoadPending(); }
@@ -70,6 +71,7 @@ namespace UnityEngine
 
 		public static void Frame()
 		{
+			foreach (var d in doomed.Where(d => d.at <= Time.time).ToList()) { doomed.Remove(d); DestroyNow(d.obj); } // asked between frames (input), gone before the next frame as in Unity
 			Time.frameCount++;
 			Time.time += Time.deltaTime;
 			Time.unscaledTime += 1f / 60f;
@@ -196,6 +198,7 @@ namespace UnityEngine
 
 		internal static void Wake(MonoBehaviour m)
 		{
+			if (!Application.isPlaying && !m.GetType().IsDefined(typeof(ExecuteInEditMode), false)) return;
 			if (!m.awoken) { m.awoken = true; Call(m, "Awake"); }
 			if (m.enabled && !m.destroyed && m.gameObject.activeInHierarchy) Call(m, "OnEnable");
 		}

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using UnityEngine;
 using UnityEngine.UI;
@@ -15,6 +16,7 @@ public abstract class GameTest : IDisposable
 	{
 		Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", dir);
 		Engine.Reset();
+		CultureInfo.CurrentCulture = CultureInfo.GetCultureInfo("en-US"); // the machine's region decides the GDPR question; a test chooses it
 	}
 
 	protected void Load(string scene)
@@ -29,9 +31,16 @@ public abstract class GameTest : IDisposable
 	{
 		GameObject b = Find(path);
 		Assert.True(b.activeInHierarchy, path + " is not shown");
+		Assert.True(b.GetComponent<Button>().IsInteractable(), path + " is not interactable");
 		b.GetComponent<Button>().onClick.Invoke();
 		Engine.Frames(1);
 	}
+
+	protected static T Get<T>(string path) where T : Component => Find(path).GetComponent<T>();
+
+	protected static MenuPlayerPrefs Prefs => Get<MenuPlayerPrefs>("Canvas");
+
+	protected static void Escape() { Engine.Key(KeyCode.Escape); Engine.Frames(1); }
 
 	public void Dispose()
 	{

@@ -1,6 +1,9 @@
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Serialization;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 
@@ -9,7 +12,13 @@ public class DataPersistenceManager : MonoBehaviour
     public static DataPersistenceManager DPM;
 
     private GameData gameData = new GameData();
-    private readonly JsonSerializerSettings settings = new JsonSerializerSettings { ReferenceLoopHandling = ReferenceLoopHandling.Ignore }; // Vector3.normalized refers to a Vector3
+    private const string fileName = "freeplay_save.json";
+    private readonly JsonSerializerSettings settings = new JsonSerializerSettings { ContractResolver = new FieldsOnly() };
+
+    private class FieldsOnly : DefaultContractResolver // public fields only, as Unity's JsonUtility (no Vector3.normalized, Quaternion.eulerAngles)
+    {
+        protected override List<MemberInfo> GetSerializableMembers(System.Type type) { return type.GetFields(BindingFlags.Public | BindingFlags.Instance).Cast<MemberInfo>().ToList(); }
+    }
 
     private void Awake()
     {
@@ -24,7 +33,7 @@ public class DataPersistenceManager : MonoBehaviour
         DontDestroyOnLoad(gameObject);
     }
 
-    public void LoadGame(string fileName)
+    public void LoadGame()
     {
         string path = Path.Combine(Application.persistentDataPath, fileName);
         if (!File.Exists(path)) return;
@@ -38,7 +47,7 @@ public class DataPersistenceManager : MonoBehaviour
         SceneManager.LoadScene(gameData.levelName);
     }
 
-    public void SaveGame(string fileName)
+    public void SaveGame()
     {
         foreach (IDataPersistence dataPersistence in FindObjectsOfType<MonoBehaviour>().OfType<IDataPersistence>())
         {

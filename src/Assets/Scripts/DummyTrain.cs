@@ -1,8 +1,7 @@
 using UnityEngine;
 
-// An AI train made by a DummyTrainGenerator: it runs along the path from start_cur, stops on the station paths of
-// station_type_to_use, slows down behind a train ahead and turns back at the end of the track. Its wagons run in a
-// FreeTrain it adds to itself. A crazy one (a runaway) stops for nothing until the player catches it.
+// An AI train: runs from start_cur, stops on station paths of station_type_to_use, waits behind trains, turns back at track ends.
+// Its wagons run in a FreeTrain it adds to itself; a crazy one (a runaway) stops for nothing until the player catches it.
 public class DummyTrain : MonoBehaviour, IDataPersistence
 {
     public bool is_electric, crazy, train_collided;

@@ -1,9 +1,8 @@
 using System.Collections.Generic;
 using UnityEngine;
 
-// A train on the path that is not driven: it stands, or rolls on until it stops. It also holds the wagons of a MainTrain or a
-// DummyTrain on the same object. The head (the first axle of wagon 0) is at pos between the last passed point
-// points_passed[points_passed_cur] and the next point cur; the wagons follow it back along the passed points (a ring, -1 unused).
+// A train that stands or rolls on by itself; also the wagon holder of a MainTrain/DummyTrain on the same object.
+// Head (first axle of wagon 0) at pos between points_passed[points_passed_cur] and cur; wagons follow back along the passed points.
 public class FreeTrain : MonoBehaviour
 {
     public static List<FreeTrain> all = new List<FreeTrain>();
@@ -163,6 +162,8 @@ public class FreeTrain : MonoBehaviour
         }
         speed = calc_speed = 0f;
         touch = null;
+        at_end = false;
+        if (l < length) advance(length - l);  // near the end of the track the train stands wholly on it
         for (int i = 0; i < Real_wagon_count; i++)
         {
             wagon_tc[i].collided = wagon_tc[i].broken_wheels = false;

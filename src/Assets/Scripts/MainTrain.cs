@@ -1,8 +1,7 @@
 using System.Collections;
 using UnityEngine;
 
-// The train the player drives: speed from engine force and brakes, doors, lights, coupling. Its wagons and their places on the
-// path are held by the FreeTrain of the same object (freetrainMirror), which runs the train by itself while this one is off.
+// The train the player drives; its wagons and path are held by the FreeTrain of the same object (freetrainMirror), free while this is off.
 public class MainTrain : MonoBehaviour
 {
     public bool base_train;

@@ -991,6 +991,8 @@ public class ObjectsGenerator : MonoBehaviour
     void Update()
     {
 
+        if (!Application.isPlaying && generate_objects_in_editor) { generate_objects_in_editor = false; CreateObjsEditor(); }
+        if (!Application.isPlaying && delete_objects_in_editor) { delete_objects_in_editor = false; while (mainparent.transform.childCount > 0) DestroyImmediate(mainparent.transform.GetChild(0).gameObject); }
     }
 
     [System.Serializable]

@@ -234,6 +234,77 @@ public partial class controls
     public Color busy_indicator_color = new Color(1f, 1f, 1f);
     public Color open_door_progress_color = new Color(1f, 1f, 1f);
 
+    /** start: the level's trains; the driving controls come up when the level has loaded **/
+    void Start()
+    {
+        pathanalizer = GameObject.Find("path").GetComponent<PathAnalizer>();
+        train = GameObject.Find("train").GetComponent<MainTrain>();
+        disablefarobjects = objgen.GetComponent<DisableFarObjects>();
+        trains = Array.ConvertAll(FindObjectsOfType<FreeTrain>(), t => t.gameObject);
+        trainsFromJSON = JsonUtility.FromJson<FreePlay_Menu.Trains>(Resources.Load<TextAsset>("FreePlay").text);
+        set_controls_for_train_type();
+        StartCoroutine(show_controls_after_load());
+    }
+
+    IEnumerator show_controls_after_load()
+    {
+        while (!keyboard_input_enabled) yield return null;
+        foreach (string n in new[] { "Image_GO", "Image_REVERSE", "Image_STOP", "Image_SWITCH", "Image_HORN", "Image_CAMERA_v2", "Image_CAMERA_POINT", "Image_SETTINGS" })
+            canvas.transform.Find(n).gameObject.SetActive(true);
+        if (level_with_rotation_switch) set_rotation_switch_controller_opacity(1f);
+        pathanalizer.switch_detect_shift();
+    }
+
+    /** driving: doors, coupling and the switch ahead, with their lamps **/
+    private void door_action()
+    {
+        bool open = !train.doors_status;
+        if (train.doors()) StartCoroutine(animate_doors(open));
+    }
+
+    IEnumerator animate_doors(bool open)
+    {
+        for (door_anim = 0f; train.doors_moving; door_anim += Time.deltaTime / train.door_time)
+        {
+            float t = Mathf.Clamp01(open ? door_anim : 1f - door_anim);
+            door1rect.localPosition = Vector3.Lerp(door1startpos, door1endpos, t);
+            door2rect.localPosition = Vector3.Lerp(door2startpos, door2endpos, t);
+            yield return null;
+        }
+        door_anim = -1f;
+        door1rect.localPosition = train.doors_status ? door1endpos : door1startpos;
+        door2rect.localPosition = train.doors_status ? door2endpos : door2startpos;
+        door_status_color.a = train.doors_status ? 1f : 0f;
+        door_status_lamp.color = door_status_color;
+    }
+
+    private void connect_action()
+    {
+        if (!train.connect()) return;
+        set_connect_lamps();
+        if (currentTarget >= 0 && targets[currentTarget].type == 1) set_target_after_connect();
+    }
+
+    private void disconnect_action()
+    {
+        if (train.disconnect()) set_connect_lamps();
+    }
+
+    void set_connect_lamps()
+    {
+        connect_status_last = train.connect_status;
+        connect_status_color.a = train.connect_status ? 1f : 0f;
+        connect_status_lamp.color = connect_status_color;
+        disconnect_status_lamp.gameObject.SetActive(train.connect_status);
+    }
+
+    private void switch_action()
+    {
+        pathanalizer.set_pos_to_next_switch();
+        int s = pathanalizer.switch_num;
+        if (pathanalizer.switch_switch_to_state(s, 1 - pathanalizer.switch_state[s], train.train_id)) audiomanager.Play_UI_Sound_Unpaused(audiomanager.menu_click);
+    }
+
     /** save and load (free play) **/
     public void LoadData(ref GameData data)
     {
@@ -758,5 +829,38 @@ public partial class controls
         }
         freetrain_temp = null;
         generate_random_task_running = false;
+    }
+
+    /** mission 1 help: the control to use next flashes under the focus (go, stop at the target station, doors) **/
+    private IEnumerator mission_1_help()
+    {
+        Image hl = null;
+        while (!mission_failed && !missionProgress.mission_complete)
+        {
+            bool at_target = currentTarget >= 0 && targets[currentTarget].type == 0
+                             && pathanalizer.check_train_is_near_right_station(targets[currentTarget].station, targets[currentTarget].path);
+            bool stopped = train.speed < 0.01f && !train.doors_moving;
+            Image need = null;
+            if (at_target) need = train.speed > 0.01f ? stop_image_hl : (stopped && !train.doors_status ? opened_door_image_hl : null);
+            else if (stopped) need = train.doors_status ? opened_door_image_hl : go_image_hl;
+            if (need != hl)
+            {
+                if (hl != null) hl.color = new Color(hl_color.r, hl_color.g, hl_color.b, 0f);
+                hl = need;
+                focus_color.a = 0f;
+                focus_image.enabled = hl != null;
+                if (hl != null) focus_image.rectTransform.position = hl.rectTransform.position;
+            }
+            if (hl != null)
+            {
+                hl_color.a = 0.5f + 0.5f * Mathf.Sin(Time.time * 6f);
+                hl.color = hl_color;
+                focus_color.a = Mathf.Min(focus_color.a + Time.deltaTime, 0.5f);
+                focus_image.color = focus_color;
+            }
+            yield return null;
+        }
+        if (hl != null) hl.color = new Color(hl_color.r, hl_color.g, hl_color.b, 0f);
+        focus_image.enabled = false;
     }
 }

@@ -357,6 +357,10 @@ public class Main_menu : MonoBehaviour
 				    audiomanager.Play_UI_Sound(audiomanager.click);
 				    canvas.transform.Find ("Panel_Load").gameObject.SetActive (true);
                 break;
+		    case "Button_Load_Game":
+				    audiomanager.Play_UI_Sound(audiomanager.click);
+				    GameObject.Find("DataPersistenceManager").GetComponent<DataPersistenceManager>().LoadGame();
+                break;
           
 		    case "Button_Login_Logout":
 				    audiomanager.Play_UI_Sound(audiomanager.click);

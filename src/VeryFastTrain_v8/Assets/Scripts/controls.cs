@@ -158,6 +158,7 @@ public partial class controls : MonoBehaviour, IDataPersistence
         this.settings_parent = GameObject.Find("SETTINGS_PARENT");
         this.messagesPanel = GameObject.Find("Canvas").transform.Find("Panel_Messages").gameObject;
         this.savePanel = GameObject.Find("Canvas").transform.Find("Panel_Save").gameObject;
+        this.savePanel.transform.Find("Button_Save").GetComponent<Button>().onClick.AddListener(() => DataPersistenceManager.DPM.SaveGame());
         this.addTrainPanel = GameObject.Find("Canvas").transform.Find("Panel_Add_Train").gameObject;
         this.txt_score_add_train = GameObject.Find("Text_SCORES_Add_Train").GetComponent<Text>();
         this.txt_score_add_train_full = GameObject.Find("Text_SCORES_FULL_Add_Train").GetComponent<Text>();
