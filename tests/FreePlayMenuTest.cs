@@ -13,8 +13,7 @@ public class FreePlayMenuTest : GameTest
 		PlayerPrefs.SetFloat("Version", 0.877f); // points earned in earlier games
 		PlayerPrefs.SetInt("Available_Points", points);
 		Load("main_menu");
-		Click("Button_FreePlay");
-		Click("Button_Prev_Task");
+		Click("Button_FreePlay"); // a later start: task 0 stays, the passenger train
 	}
 
 	[Fact]

@@ -28,6 +28,8 @@ public class SyncTest : GameTest
 	public void LoginThenAnUnlockSendsTheProgress()
 	{
 		Load("main_menu");
+		Get<InputField>("InputField_Age").text = "30";
+		Click("Button_1_Age");
 		LogIn("", "");
 		Assert.Equal("Wrong e-mail or password", Get<Text>("Text_Login_Status").text);
 		Assert.True(Shown("Panel_Login"));
