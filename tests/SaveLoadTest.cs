@@ -13,17 +13,21 @@ public class SaveLoadTest : GameTest
 	{
 		Load("main_menu");
 		Click("Panel_Menu/Button_FreePlay");
+		Click("Button_Prev_Task");
 		Click("Button_Start_FreePlay");
+		Assert.Equal("task_passenger_1", Find("Freeplay_link").GetComponent<Freeplay_link>().task);
 		Engine.Frames(600);
 		controls.CTRL.currentTarget = 1;
-		Engine.Call(controls.CTRL, "Save");
+		Object.FindObjectOfType<CameraControl>().save_positions_after_collision_run();
+		Click("Image_SAVE");
 		Click("Panel_Save/Button_Save");
 		Assert.True(File.Exists(Path.Combine(Application.persistentDataPath, "freeplay_save.json")));
-		File.Copy(Path.Combine(Application.persistentDataPath, "freeplay_save.json"), "/tmp/save_debug.json", true);
 		Vector3[] cams = Helpers();
+		Assert.NotEqual(Vector3.zero, cams[1]);
 		Vector3 firstWagon = Object.FindObjectOfType<CameraControl>().train_first_wagon_pos_save;
 		float timeOfDay = controls.CTRL.timeOfDay;
 		string[] ai = DataPersistenceManager.DPM.GetData().DummyTrains.Select(d => d.Key + "@" + d.Value.start_cur).OrderBy(s => s).ToArray();
+		Assert.NotEmpty(ai);
 
 		Load("main_menu");
 		Click("Panel_Menu/Button_FreePlay");
@@ -34,6 +38,7 @@ public class SaveLoadTest : GameTest
 		Assert.True(controls.CTRL.loadedFromSave);
 		Assert.Equal(ai, AiTrains());
 		Engine.Frames(600);
+		Assert.False(Find("Panel_Progress").activeSelf);
 		Assert.Equal(cams, Helpers());
 		Assert.Equal(firstWagon, Object.FindObjectOfType<CameraControl>().train_first_wagon_pos_save);
 		Assert.Equal(1, controls.CTRL.currentTarget);
