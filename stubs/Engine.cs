@@ -75,10 +75,10 @@ namespace UnityEngine
 			Time.frameCount++;
 			Time.time += Time.deltaTime;
 			Time.unscaledTime += 1f / 60f;
-			foreach (MonoBehaviour m in Live()) if (!m.started) { m.started = true; Call(m, "Start"); }
-			foreach (MonoBehaviour m in Live()) if (m.started) Call(m, "FixedUpdate");
+			foreach (MonoBehaviour m in Live()) if (!m.started && Runs(m)) { m.started = true; Call(m, "Start"); }
+			foreach (MonoBehaviour m in Live()) if (m.started && Runs(m)) Call(m, "FixedUpdate");
 			Routines(c => c.wait is WaitForFixedUpdate);
-			foreach (MonoBehaviour m in Live()) if (m.started) Call(m, "Update");
+			foreach (MonoBehaviour m in Live()) if (m.started && Runs(m)) Call(m, "Update");
 			Routines(c => c.since < Time.frameCount && !(c.wait is WaitForFixedUpdate) && !(c.wait is WaitForEndOfFrame) && Ready(c));
 			foreach (MonoBehaviour m in Components(false).OfType<MonoBehaviour>().ToList())
 				foreach (var inv in m.invokes.Where(i => i.at <= Time.time).ToList())
@@ -87,8 +87,8 @@ namespace UnityEngine
 					if (inv.repeat >= 0) m.invokes.Add((inv.name, inv.at + Math.Max(inv.repeat, 1f / 60f), inv.repeat));
 					Call(m, inv.name);
 				}
-			foreach (MonoBehaviour m in Live()) if (m.started) Call(m, "LateUpdate");
-			foreach (MonoBehaviour m in Live()) if (m.started) Call(m, "OnGUI");
+			foreach (MonoBehaviour m in Live()) if (m.started && Runs(m)) Call(m, "LateUpdate");
+			foreach (MonoBehaviour m in Live()) if (m.started && Runs(m)) Call(m, "OnGUI");
 			Routines(c => c.wait is WaitForEndOfFrame);
 			foreach (var d in doomed.Where(d => d.at <= Time.time).ToList()) { doomed.Remove(d); DestroyNow(d.obj); }
 			if (pendingScene != null) LoadPending();
@@ -107,6 +107,9 @@ namespace UnityEngine
 				default: return true;
 			}
 		}
+
+		// a message goes only to a behaviour still enabled on an active object when its turn comes in the frame
+		static bool Runs(MonoBehaviour m) => m.enabled && !m.destroyed && m.gameObject.activeInHierarchy;
 
 		static List<MonoBehaviour> Live() => Components(false).OfType<MonoBehaviour>().Where(m => m.enabled && m.awoken).ToList();
 
@@ -441,8 +444,8 @@ namespace UnityEngine
 		static object Parse(string v, Type t, Dictionary<string, GameObject> byPath)
 		{
 			if (t == typeof(string)) return v;
-			if (t == typeof(GameObject)) return byPath[v];
-			if (typeof(Component).IsAssignableFrom(t)) return byPath[v].GetComponent(t);
+			if (t == typeof(GameObject)) return byPath.TryGetValue(v, out GameObject g) ? g : Resources.Load<GameObject>(v);
+			if (typeof(Component).IsAssignableFrom(t)) return byPath.TryGetValue(v, out GameObject o) ? o.GetComponent(t) : Resources.Load(v, t);
 			if (t.IsEnum) return Enum.Parse(t, v);
 			if (t == typeof(Color)) { ColorUtility.TryParseHtmlString(v, out Color c); return c; }
 			if (t == typeof(Vector3) || t == typeof(Vector2))
@@ -459,6 +462,15 @@ namespace UnityEngine
 				return list;
 			}
 			if (typeof(Object).IsAssignableFrom(t)) return Resources.Load(v, t);
+			if (t.IsClass && t.IsDefined(typeof(SerializableAttribute), false))
+			{
+				// a [Serializable] item: its public fields in order, separated by ';'
+				object item = Activator.CreateInstance(t);
+				string[] parts = v.Split(';');
+				FieldInfo[] fields = t.GetFields();
+				for (int i = 0; i < parts.Length && i < fields.Length; i++) fields[i].SetValue(item, Parse(parts[i], fields[i].FieldType, byPath));
+				return item;
+			}
 			return System.Convert.ChangeType(v, t, CultureInfo.InvariantCulture);
 		}
 	}
