@@ -104,6 +104,7 @@ public class ElectricShock : MonoBehaviour
 
         StartCoroutine("change_type");
     }
+    void OnEnable() { if (propBlock != null) StartCoroutine("change_type"); }  // shown again by the generator's restart
 
     void OnTriggerEnter(Collider other)
     {

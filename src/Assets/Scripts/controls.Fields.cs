@@ -242,8 +242,12 @@ public partial class controls
         disablefarobjects = objgen.GetComponent<DisableFarObjects>();
         trains = Array.ConvertAll(FindObjectsOfType<FreeTrain>(), t => t.gameObject);
         trainsFromJSON = JsonUtility.FromJson<FreePlay_Menu.Trains>(Resources.Load<TextAsset>("FreePlay").text);
+        cameraangle_value_last = settings_parent.transform.Find("Slider_CAMERA_ANGLE").GetComponent<Slider>().value;
+        cameraheight_value_last = settings_parent.transform.Find("Slider_CAMERA_HEIGHT").GetComponent<Slider>().value;
+        cameradistance_value_last = settings_parent.transform.Find("Slider_CAMERA_DISTANCE").GetComponent<Slider>().value;
         set_controls_for_train_type();
         StartCoroutine(show_controls_after_load());
+        StartCoroutine(start_tasks_after_load());
     }
 
     IEnumerator show_controls_after_load()
@@ -255,11 +259,26 @@ public partial class controls
         pathanalizer.switch_detect_shift();
     }
 
+    void Update()
+    {
+        if (!keyboard_input_enabled) return;
+        timer += Time.deltaTime;
+        timerDouble += Time.deltaTime;
+        txt_time.text = ((int)timer / 60).ToString("00") + ":" + ((int)timer % 60).ToString("00");
+        txt_speed.text = Mathf.RoundToInt(train.speed).ToString();
+        txt_score.text = (Mathf.RoundToInt(score) + score_add).ToString("00000");
+        if (connect_status_color.a != (train.connect_status ? 1f : 0f)) set_connect_lamps();  // also after a restart or a change of the main train
+        if (door_anim < 0f && door_status_color.a != (train.doors_status ? 1f : 0f)) set_door_lamp();
+    }
+
     /** driving: doors, coupling and the switch ahead, with their lamps **/
     private void door_action()
     {
         bool open = !train.doors_status;
-        if (train.doors()) StartCoroutine(animate_doors(open));
+        if (!train.doors()) return;
+        StartCoroutine(animate_doors(open));
+        if (open) StartCoroutine(Passenger_Load_Progress());  // passengers board at the target station
+        if (open) StartCoroutine(Check_Open_Door_Pereodicaly());
     }
 
     IEnumerator animate_doors(bool open)
@@ -272,6 +291,11 @@ public partial class controls
             yield return null;
         }
         door_anim = -1f;
+        set_door_lamp();
+    }
+
+    void set_door_lamp()
+    {
         door1rect.localPosition = train.doors_status ? door1endpos : door1startpos;
         door2rect.localPosition = train.doors_status ? door2endpos : door2startpos;
         door_status_color.a = train.doors_status ? 1f : 0f;
@@ -282,7 +306,8 @@ public partial class controls
     {
         if (!train.connect()) return;
         set_connect_lamps();
-        if (currentTarget >= 0 && targets[currentTarget].type == 1) set_target_after_connect();
+        if (currentTarget >= 0 && targets[currentTarget].type == 2 && check_all_target_wagons_are_connected(-1)) next_target_or_complete(currentTarget, score_free_train_connect);  // train formed
+        else if (currentTarget >= 0 && targets[currentTarget].type == 1) set_target_after_connect();
     }
 
     private void disconnect_action()
@@ -406,6 +431,8 @@ public partial class controls
 
     private void return_to_menu()
     {
+        SaveUserPrefs();
+        if (freeplay) SavePointsPref();
         Time.timeScale = 1f;
         AudioListener.pause = false;
         SceneManager.LoadScene("main_menu");
@@ -829,6 +856,45 @@ public partial class controls
         }
         freetrain_temp = null;
         generate_random_task_running = false;
+    }
+
+    /** tasks: started once the level has loaded, as quick_restart starts them again **/
+    IEnumerator start_tasks_after_load()
+    {
+        for (int i = 0; i < targets.Length; i++)  // a task names its free train; the tasks after it take the same wagons
+        {
+            FreeTrain ft = targets[i].gameobject ? targets[i].gameobject.GetComponent<FreeTrain>() : null;
+            if (ft != null) targets[i].wagons_tc = (TrainCollisionMain[])ft.own.Clone();
+            else if (i > 0 && targets[i].type == 1) targets[i].wagons_tc = targets[i - 1].wagons_tc;
+            targets[i].wagons_tc_full = targets[i].wagons_tc;
+        }
+        while (!keyboard_input_enabled) yield return null;
+        SetSpeedLimits(true);
+        txt_best.text = best_score.ToString("00000");
+        if (!loadedFromSave) Set_Target_Train_at_Start();
+        StartCoroutine(train_power_check_coroutine());
+        if (train_breakdown) StartCoroutine(Breakdown_Coroutine());
+        if (Full_level_name.Contains("mission")) StartCoroutine(Full_level_name + "_help");
+        Transform new_task = messagesPanel.transform.Find("Button_New_Task");
+        new_task.gameObject.SetActive(free_hunt_mode);
+        new_task.GetComponent<Button>().onClick.AddListener(new_task_dialog);
+    }
+
+    /** free hunt: the new task button of the messages panel offers a passenger, cargo or (with a sorting hill) sorting task **/
+    private void new_task_dialog()
+    {
+        dialog_panel_v2.SetActive(true);
+        dialog_v2_text.text = LocalDictionary.dictionary["new_task"];
+        dialog_v2_btn1_text.text = LocalDictionary.dictionary["passenger_task"];
+        dialog_v2_btn2_text.text = LocalDictionary.dictionary["cargo_task"];
+        dialog_v2_btn3_text.text = LocalDictionary.dictionary["sorting_task"];
+        dialog_v2_btn1.onClick.RemoveAllListeners();
+        dialog_v2_btn2.onClick.RemoveAllListeners();
+        dialog_v2_btn3.onClick.RemoveAllListeners();
+        dialog_v2_btn1.onClick.AddListener(generate_random_passenger_task_run);
+        dialog_v2_btn2.onClick.AddListener(ChooseCargoTaskType);
+        dialog_v2_btn3.onClick.AddListener(generate_random_sorting_task_for_current_freetrain);
+        dialog_v2_btn3.gameObject.SetActive(level_with_sorting_hill);
     }
 
     /** mission 1 help: the control to use next flashes under the focus (go, stop at the target station, doors) **/

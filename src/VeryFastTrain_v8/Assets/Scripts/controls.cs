@@ -181,6 +181,33 @@ public partial class controls : MonoBehaviour, IDataPersistence
             this.colorAddTrainButtonsStartPos[i] = this.colorAddTrainButtons[i].transform.position;
         }
         this.colorSelectOfTrainToAdd = this.addTrainPanel.transform.Find("Image_Button_Color_Select").gameObject;
+        GameObject.Find("Image_GO").GetComponent<Button>().onClick.AddListener(() => train.go());
+        GameObject.Find("Image_STOP").GetComponent<Button>().onClick.AddListener(() => train.stop());
+        GameObject.Find("Image_REVERSE").GetComponent<Button>().onClick.AddListener(() => train.reverse());
+        GameObject.Find("Image_OPEN_DOOR").GetComponent<Button>().onClick.AddListener(door_action);
+        GameObject.Find("Image_CONNECT").GetComponent<Button>().onClick.AddListener(connect_action);
+        GameObject.Find("Image_DISCONNECT").GetComponent<Button>().onClick.AddListener(disconnect_action);
+        GameObject.Find("Image_SWITCH").GetComponent<Button>().onClick.AddListener(switch_action);
+        GameObject.Find("Image_HORN").GetComponent<Button>().onClick.AddListener(horn_action);
+        GameObject.Find("Image_CAMERA_v2").GetComponent<Button>().onClick.AddListener(switchcamera);
+        GameObject.Find("Image_CAMERA_POINT").GetComponent<Button>().onClick.AddListener(switchcamerapoint);
+        GameObject.Find("Image_SETTINGS").GetComponent<Button>().onClick.AddListener(settings);
+        GameObject.Find("Image_HEADLIGHT").GetComponent<Button>().onClick.AddListener(Headlight);
+        GameObject.Find("Image_INSIDELIGHT").GetComponent<Button>().onClick.AddListener(InsideLight);
+        GameObject.Find("Image_ALL_POWER").GetComponent<Button>().onClick.AddListener(AllPower);
+        GameObject.Find("Image_SIGNAL").GetComponent<Button>().onClick.AddListener(move_interface_signal);
+        GameObject.Find("Image_PAUSE").GetComponent<Button>().onClick.AddListener(setPause);
+        GameObject.Find("Image_MAP").GetComponent<Button>().onClick.AddListener(() => minimap(false, false));
+        GameObject.Find("Image_FOLLOW_TRAIN").GetComponent<Button>().onClick.AddListener(minimap_follow_train);
+        GameObject.Find("Image_SHOW_ICONS").GetComponent<Button>().onClick.AddListener(switch_icons);
+        GameObject.Find("Image_MESSAGES").GetComponent<Button>().onClick.AddListener(messages);
+        GameObject.Find("Image_SAVE").GetComponent<Button>().onClick.AddListener(Save);
+        GameObject.Find("Image_ADD_TRAIN").GetComponent<Button>().onClick.AddListener(AddTrainPanel);
+        GameObject.Find("Image_RESTART").GetComponent<Button>().onClick.AddListener(quick_restart);
+        this.minimap_button_btn.onClick.AddListener(activate_task);
+        GameObject.Find("Slider_CAMERA_ANGLE").GetComponent<Slider>().onValueChanged.AddListener(onAngleChanged);
+        GameObject.Find("Slider_CAMERA_HEIGHT").GetComponent<Slider>().onValueChanged.AddListener(onHeightChanged);
+        GameObject.Find("Slider_CAMERA_DISTANCE").GetComponent<Slider>().onValueChanged.AddListener(onDistanceChanged);
 
         GameObject.Find("Image_GO").SetActive(false);
         GameObject.Find("Image_REVERSE").SetActive(false);

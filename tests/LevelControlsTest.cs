@@ -1,0 +1,229 @@
+using System;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+/// The level's controls clicked the way a player does, once the level has loaded (jobs 14-18, 24).
+public class LevelControlsTest : GameTest
+{
+	static controls C => controls.CTRL;
+	static MainTrain T => controls.CTRL.train;
+	int loadErrors;  // loading is job 11's; these tests check what the clicks do
+
+	// straight into the level, or started from the free-play menu
+	void LoadLevel(bool fromMenu = false, int missionsComplete = 0)
+	{
+		if (fromMenu) { Load("main_menu"); PlayerPrefs.SetInt("MissionComplete", missionsComplete); Click("Button_FreePlay"); Click("Button_Start_FreePlay"); }
+		else Load("freeplay_1");
+		for (int i = 0; i < 600 && !(C && C.keyboard_input_enabled && Find("Image_GO").activeInHierarchy); i++) Engine.Frames(1);
+		loadErrors = Engine.errors.Count;
+	}
+
+	// taps go and stop to keep to a crawl until done, then stops
+	static void Crawl(Func<bool> done, float v = 4.5f)
+	{
+		for (int i = 0; i < 20000 && !done(); i++)
+		{
+			if (T.speed < v && T.engine_force_mult == 0f) Click("Image_GO");
+			else if (T.speed >= v && T.engine_force_mult > 0f) Click("Image_STOP");
+			else Engine.Frames(1);
+		}
+		Click("Image_STOP");
+		for (int i = 0; i < 600 && T.speed > 0f; i++) Engine.Frames(1);
+	}
+
+	void NoErrors() => Assert.Empty(Engine.errors.GetRange(loadErrors, Engine.errors.Count - loadErrors));
+
+	[Fact]
+	public void Job15_DrivesOverTheTurnedSwitchAndTakesTheFreeTrain()
+	{
+		LoadLevel();
+		FreeTrain free = Find("FreeTrain_cargo_1").GetComponent<FreeTrain>();
+		Click("Image_SWITCH");  // the switch ahead turns to the cargo line
+		Click("Image_GO");
+		Engine.Frames(120);
+		Assert.True(T.speed > 3f);
+		Crawl(() => T.cur == 138);
+		Assert.Equal(137, T.points_passed[T.points_passed_cur]);
+		Crawl(() => T.freetrainMirror.touch != null);
+		Assert.Equal(0f, T.speed);
+		Assert.Equal("0", Get<Text>("Text_SPEED").text);
+		Click("Image_CONNECT");
+		Assert.True(T.connect_status);
+		Assert.Equal(5, T.Real_wagon_count);
+		Assert.Equal(0, free.Real_wagon_count);
+		Assert.Equal(1f, Get<Image>("Image_CONNECT_lamp").color.a);
+		Crawl(() => T.station_number_cur == 3);
+		Assert.Equal(3, T.station_type_cur);
+		Click("Image_DISCONNECT");
+		Assert.False(T.connect_status);
+		Assert.Equal(3, T.Real_wagon_count);
+		int inc = T.increment;
+		Click("Image_REVERSE");
+		Assert.True(T.reversed && T.increment == -inc);
+		NoErrors();
+	}
+
+	[Fact]
+	public void Job14_CamerasSwitchAndTheSlidersMoveTheView()
+	{
+		LoadLevel();
+		Camera cam = Get<Camera>("Main Camera");
+		Click("Image_CAMERA_v2");
+		Assert.Equal(1000f, cam.farClipPlane);
+		Click("Image_CAMERA_v2");
+		Click("Image_CAMERA_v2");
+		Assert.Equal(600f, cam.farClipPlane);
+		Click("Image_CAMERA_POINT");
+		Assert.Equal(1, C.camerapointcur);
+		Click("Image_SETTINGS");
+		Get<Slider>("Slider_CAMERA_DISTANCE").value = 30f;
+		Assert.Equal(30f, cam.fieldOfView);
+		Vector3 before = cam.transform.position;
+		Get<Slider>("Slider_CAMERA_ANGLE").value = 60f;
+		Engine.Frames(60);
+		Assert.NotEqual(before, cam.transform.position);
+		NoErrors();
+	}
+
+	[Fact]
+	public void Job16_TrainPanelLightsSignalAndPause()
+	{
+		LoadLevel();
+		Click("Image_SETTINGS");
+		Assert.True(Find("SETTINGS_PARENT").activeInHierarchy);
+		Assert.False(Find("Image_INSIDELIGHT").activeInHierarchy);  // by day
+		Assert.False(Find("Image_ALL_POWER").activeInHierarchy);  // not before mission 16
+		Click("Image_HEADLIGHT");
+		Assert.True(T.headlight_status && Find("Image_HEADLIGHT_lamp").activeInHierarchy);
+		Click("Image_HEADLIGHT");
+		Assert.False(T.headlight_status || Find("Image_HEADLIGHT_lamp").activeInHierarchy);
+		for (int i = 0; i < 3; i++) Click("Image_SIGNAL");
+		Assert.Equal(0f, Get<CanvasGroup>("Panel_top_interface").alpha);
+		Click("Image_SIGNAL");
+		Assert.Equal(1f, Get<CanvasGroup>("Panel_top_interface").alpha);
+		Click("Image_PAUSE");
+		Assert.True(C.pause);
+		Assert.Equal(0f, Time.timeScale);
+		NoErrors();
+	}
+
+	[Fact]
+	public void Job17_MinimapFollowsTheTrainAndMessagesOpen()
+	{
+		LoadLevel();
+		Click("Image_MAP");
+		Assert.True(Find("Panel_Minimap").activeInHierarchy && Find("Camera_minimap").activeInHierarchy);
+		Assert.Equal(0f, Time.timeScale);
+		Click("Image_FOLLOW_TRAIN");
+		Engine.Frames(40);
+		Assert.Equal(1f, Get<Image>("Image_FOLLOW_TRAIN_lamp").color.a);
+		Assert.Equal(T.wagon_pos[0].x, Find("Camera_minimap").transform.position.x, 2);
+		Click("Image_SHOW_ICONS");
+		Assert.False(Find("Image_SHOW_ICONS_lamp").activeInHierarchy);
+		Click("Image_MAP");
+		Assert.False(Find("Panel_Minimap").activeInHierarchy);
+		Assert.Equal(1f, Time.timeScale);
+		Click("Image_MESSAGES");
+		Assert.True(Find("Panel_Messages").activeInHierarchy);
+		Click("Image_MESSAGES");
+		Assert.False(Find("Panel_Messages").activeInHierarchy);
+		Click("Image_HORN");
+		NoErrors();
+	}
+
+	[Fact]
+	public void Job24_QuickRestartPutsTheTrainBack()
+	{
+		LoadLevel();
+		int start = T.cur;
+		Click("Image_GO");
+		Engine.Frames(600);
+		Assert.NotEqual(start, T.cur);
+		Click("Image_RESTART");
+		Engine.Frames(30);
+		Assert.Equal((start, 0f, 0f), (T.cur, T.speed, T.engine_force_mult));
+		Assert.True(C.timer < 1f);
+		NoErrors();
+	}
+
+	[Fact]
+	public void AllPowerTakesTheAddedLocomotive()
+	{
+		LoadLevel(true, missionsComplete: 16);
+		DriveIntoTheCargoStation();
+		Click("Image_ADD_TRAIN");
+		for (int i = 0; i < 3; i++) Click("Button_Next_Train");
+		Click("Button_Add_Train");
+		Click("Button_1");
+		Engine.Frames(2);
+		Crawl(() => T.freetrainMirror.touch != null);
+		Click("Image_CONNECT");
+		Click("Image_SETTINGS");
+		Click("Image_ALL_POWER");
+		Engine.Frames(5);
+		Assert.True(T.all_power_status && Find("Image_ALL_POWER_lamp").activeInHierarchy);
+		Assert.Equal(1, C.realMainTrainCount);
+		Click("Image_GO");
+		Engine.Frames(10);
+		Assert.True(T.engine_force_ext > 0f);
+		NoErrors();
+	}
+
+	[Fact]
+	public void DoorsOpenOnlyWhenStopped()
+	{
+		LoadLevel();
+		Click("Image_GO");
+		Engine.Frames(120);
+		Click("Image_OPEN_DOOR");
+		Engine.Frames(150);
+		Assert.False(T.doors_status || T.doors_moving);
+		Crawl(() => true);  // brake to a stand
+		Click("Image_OPEN_DOOR");
+		Engine.Frames(150);
+		Assert.True(T.doors_status);
+		Assert.Equal(1f, Get<Image>("Image_OPEN_DOOR_lamp").color.a);
+		NoErrors();
+	}
+
+	[Fact]
+	public void AddTrainRefusedAwayFromACargoStation()
+	{
+		LoadLevel();
+		Click("Image_ADD_TRAIN");
+		Assert.False(Find("Panel_Add_Train").activeInHierarchy);
+		Assert.Equal(LocalDictionary.dictionary["message_cargostationfunc"], Get<Text>("Text_SCREEN_MESSAGE").text);
+		NoErrors();
+	}
+
+	// the train taken at the cargo line brings the head into the cargo station, with room ahead for a short train
+	void DriveIntoTheCargoStation()
+	{
+		Click("Image_SWITCH");
+		Crawl(() => T.freetrainMirror.touch != null);
+		Click("Image_CONNECT");
+		Crawl(() => T.station_number_cur == 3 && T.cur > 141);
+	}
+
+	[Fact]
+	public void Job18_AddsATrainAtTheCargoStationByRewardedAd()
+	{
+		LoadLevel(true);
+		DriveIntoTheCargoStation();
+		Click("Image_ADD_TRAIN");
+		Assert.True(Find("Panel_Add_Train").activeInHierarchy);
+		Click("Button_Add_Train");  // the first train is longer than the room ahead
+		Assert.Equal(LocalDictionary.dictionary["message_notenoughspace"], Get<Text>("Text_SCREEN_MESSAGE").text);
+		for (int i = 0; i < 3; i++) Click("Button_Next_Train");
+		Assert.Equal("train_shunter_1", C.trainsFromJSON.train[C.currentTrainFromJSON].name);
+		Click("Button_Add_Train");
+		Assert.Equal(LocalDictionary.dictionary["add_train_points_not_enough"], Get<Text>("Text_Message").text);
+		Assert.Equal(LocalDictionary.dictionary["ad"], Get<Text>("Text_btn1").text);
+		Click("Button_1");
+		Engine.Frames(2);
+		Assert.Single(C.addedTrainsDictionary);
+		Assert.False(Find("Panel_Add_Train").activeInHierarchy);
+		NoErrors();
+	}
+}

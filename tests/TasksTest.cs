@@ -1,0 +1,204 @@
+using System.Linq;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+/// Tasks played from the menu by driving with the level's buttons (jobs 19-23).
+public class TasksTest : GameTest
+{
+	static controls C => controls.CTRL;
+	static MainTrain T => controls.CTRL.train;
+
+	void Start(bool mission, string taskButton = "Button_Prev_Task", System.Action menu = null)
+	{
+		Load("main_menu");
+		if (mission) { Click("Button_Missions"); Click("Panel_Mission_Menu/Button_Start"); }
+		else
+		{
+			Click("Button_FreePlay");
+			while (Find(taskButton).activeInHierarchy) Click(taskButton);
+			menu?.Invoke();
+			Click("Button_Start_FreePlay");
+		}
+		for (int i = 0; i < 600 && !(C && C.keyboard_input_enabled); i++) Engine.Frames(1);
+		Engine.Frames(5);
+	}
+
+	// go, and stop in the middle of the station (or keep under max speed)
+	static void Drive(int station, float max = 1000f)
+	{
+		PathAnalizer pa = PathAnalizer.PA;
+		Vector3 mid = (pa.points[pa.stations[station - 1][0]] + pa.points[pa.stations[station - 1][1]]) * 0.5f;
+		for (int i = 0; i < 60 * 600 && !(T.speed == 0f && T.station_number_cur == station && T.engine_force_mult == 0f); i++)
+		{
+			float d = Vector3.Distance(T.pos, mid);
+			bool go = d > T.speed * T.speed / 2.6f + 20f && !(T.station_number_cur == station && d < 60f) && T.speed < max;
+			if (go && T.engine_force_mult == 0f) Click("Image_GO");
+			else if (!go && T.engine_force_mult > 0f) Click("Image_STOP");
+			else Engine.Frames(1);
+		}
+	}
+
+	static void Doors(int seconds) { Click("Image_OPEN_DOOR"); Engine.Frames(60 * seconds); }
+
+	[Fact]
+	public void Job19_FreeHuntGeneratesPassengerAndCargoTasks()
+	{
+		Start(false, "Button_Next_Task");
+		Assert.True(C.free_hunt_mode);
+		Click("Image_MESSAGES");
+		Click("Panel_Messages/Button_New_Task");
+		Click("Button_1_v2");
+		Engine.Frames(60);
+		Assert.Equal(1, C.currentTarget);
+		Assert.True(C.targets[1].type == 0 && C.targets[2].type == 0 && C.targets[1].station != C.targets[2].station);
+		Assert.False(C.messagesPanel.activeSelf);
+		Assert.Contains(LocalDictionary.dictionary["task_is_generated"], Messages.MES.messages.Select(m => m.text));
+		Click("Image_MESSAGES");
+		Click("Panel_Messages/Button_New_Task");
+		Assert.False(Find("Button_3_v2").activeSelf);  // no sorting task without a sorting hill
+		Click("Button_2_v2");
+		Engine.Frames(300);
+		Assert.Equal(2, C.targets[1].type);
+		Assert.Equal("FreeTrain_cargo_1", C.targets[1].gameobject.name);
+		Assert.True(C.targets[2].type == 1 && PathAnalizer.PA.station_type[PathAnalizer.PA.stations[C.targets[2].station - 1][0]][0] == 3);
+		Assert.Empty(Engine.errors);
+	}
+
+	[Fact]
+	public void Job20_PassengerTaskCompletesWithDoorsOpenAtTheTargetStation()
+	{
+		Start(false);
+		Assert.Equal(1, C.targets[0].station);
+		Drive(2);  // past the target: doors at another station load nobody
+		Doors(6);
+		Assert.Equal(0, C.score_add);
+		Assert.Equal(0, C.currentTarget);
+		Start(false);
+		Drive(1);
+		Doors(6);
+		Assert.Equal(500, C.score_add);
+		Assert.Equal(1, C.currentTarget);
+		Assert.Equal("00500", Get<Text>("Text_SCORE").text);
+		Assert.Empty(Engine.errors);
+	}
+
+	// at walking pace until done
+	static void Crawl(System.Func<bool> done)
+	{
+		for (int i = 0; i < 60 * 300 && !done(); i++)
+		{
+			if (T.speed < 4f && T.engine_force_mult == 0f) Click("Image_GO");
+			else if (T.speed >= 4f && T.engine_force_mult > 0f) Click("Image_STOP");
+			else Engine.Frames(1);
+		}
+		Click("Image_STOP");
+		Engine.Frames(60 * 8);
+	}
+
+	[Fact]
+	public void Job20_CargoTaskFormsTheTrainAndLeavesItsWagonsAtTheStation()
+	{
+		Start(false, "Button_Prev_Task", () => Click("Button_Next_Task"));
+		Assert.Equal(2, C.targets[0].type);
+		Click("Image_SWITCH");  // onto the siding of the free train
+		Crawl(() => T.freetrainMirror.touch != null);
+		Click("Image_CONNECT");
+		Assert.Equal(1, C.currentTarget);
+		Assert.Equal(200, C.score_add);
+		Crawl(() => T.cur >= 146);
+		Click("Image_DISCONNECT");
+		Engine.Frames(60 * 3);
+		Assert.Equal(700, C.score_add);
+		Assert.Equal(0, C.currentTarget);
+		Assert.Empty(Engine.errors);
+	}
+
+	[Fact]
+	public void Job20_MissionCompletesOnTimeAndFailsWhenLate()
+	{
+		Start(true);
+		Assert.True(Get<Image>("Image_GO_HL").color.a > 0f);  // the help shows what to press
+		Drive(1);
+		Doors(6);
+		while (C.timer < 95f) Engine.Frames(60);  // departure not before its time
+		Doors(3);
+		Drive(2);
+		Doors(6);
+		Assert.True(C.dialog_panel.activeSelf && C.missionProgress.mission_complete);
+		Assert.Equal(LocalDictionary.dictionary["mission_complete"] + "\n01000", C.dialog_text.text);
+		Assert.Equal(1000, PlayerPrefs.GetInt("mission_1"));
+		Assert.Equal(1, PlayerPrefs.GetInt("MissionComplete"));
+		Click("Button_2");  // restart
+		Assert.False(C.missionProgress.mission_complete);
+		Assert.Equal("01000", Get<Text>("Text_BEST").text);  // the best score is kept
+		Engine.Frames(60 * 100);  // not at the first station in time
+		Assert.True(C.mission_failed);
+		Assert.Equal(LocalDictionary.dictionary["mission_failed"], C.dialog_text.text);
+		Assert.Empty(Engine.errors);
+	}
+
+	[Fact]
+	public void Job20_MissionFailsWhenLeavingBeforeDepartureTime()
+	{
+		Start(true);
+		Drive(1);
+		Doors(6);
+		Doors(3);
+		Click("Image_GO");
+		Engine.Frames(60 * 3);
+		Assert.True(C.mission_failed);
+		Assert.Empty(Engine.errors);
+	}
+
+	[Fact]
+	public void Job21_SpeedLimitSignAndFineOnlyAboveTheLimit()
+	{
+		System.Action fines = () =>
+		{
+			Click("Button_Options_FreePlay");
+			Get<Dropdown>("Dropdown_Passenger_Speedlimit").value = 1;
+			Get<Toggle>("Toggle_Speeding_Penalty").isOn = true;
+			Click("Button_Close_Options");
+		};
+		Start(false, "Button_Prev_Task", fines);
+		Drive(2, 30f);  // under the limit through the station
+		Assert.Equal(0, C.score_add);
+		Start(false, "Button_Prev_Task", fines);
+		Click("Image_GO");
+		while (T.speed_limit_in_block_cur == -1) Engine.Frames(1);
+		Engine.Frames(60);
+		Assert.True(Find("Image_SPEED_LIMIT").activeInHierarchy);
+		Assert.Equal("60", Get<Text>("Text_SPEED_LIMIT_TEXT").text);
+		Engine.Frames(60 * 30);
+		Assert.Contains(LocalDictionary.dictionary["message_speeding"], Messages.MES.messages.Select(m => m.text));
+		Assert.True(C.score_add < 0);
+		Assert.Empty(Engine.errors);
+	}
+
+	[Fact]
+	public void Job22_TimeOfDayAdvancesAndWeatherChangesLight()
+	{
+		Random.InitState(0);  // the weather's chance of lightning as in a fresh start
+		Start(false, "Button_Prev_Task", () => { Click("Button_TimeOfDay_Random"); Click("Button_Weather"); });
+		Light sun = Get<Light>("Directional Light");
+		float day = C.timeOfDay, intensity = sun.intensity;
+		Engine.Frames(60 * 60);
+		Assert.NotEqual(day, C.timeOfDay);
+		Assert.NotEqual(intensity, sun.intensity);
+		Assert.True(C.sediment);  // rain, with lightning and thunder
+		Assert.Contains(C.audiomanager.GetComponentsInChildren<AudioSource>(true), s => s.clip != null && s.clip.name.StartsWith("thunder"));
+		Assert.Empty(Engine.errors);
+	}
+
+	[Fact]
+	public void Job23_PointsOfATaskAreSaved()
+	{
+		Start(false);
+		Engine.Frames(60 * 60);  // a task done in the first minute gives no points yet
+		Drive(1);
+		Doors(6);
+		Assert.Equal(500, PlayerPrefs.GetInt("Available_Points"));
+		Assert.Empty(Engine.errors);
+	}
+}
