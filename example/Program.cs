@@ -29,7 +29,11 @@ static class Host
 			string scene = SceneManager.GetActiveScene().name;
 			try { Console.WriteLine(Run(w)); }
 			catch (Exception e) { Console.WriteLine("! " + e.Message); }
-			if (SceneManager.GetActiveScene().name != scene) Console.WriteLine("scene: " + SceneManager.GetActiveScene().name);
+			if (SceneManager.GetActiveScene().name != scene)
+			{
+				Engine.Frames(1); // the new scene's Start runs before the player can give it input, as in Unity
+				Console.WriteLine("scene: " + SceneManager.GetActiveScene().name);
+			}
 			Report();
 			if (Application.quitRequested) { Console.WriteLine("quit asked"); break; }
 		}

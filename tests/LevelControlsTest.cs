@@ -8,7 +8,6 @@ public class LevelControlsTest : GameTest
 {
 	static controls C => controls.CTRL;
 	static MainTrain T => controls.CTRL.train;
-	int loadErrors;  // loading is job 11's; these tests check what the clicks do
 
 	// straight into the level, or started from the free-play menu
 	void LoadLevel(bool fromMenu = false, int missionsComplete = 0)
@@ -16,7 +15,6 @@ public class LevelControlsTest : GameTest
 		if (fromMenu) { Load("main_menu"); PlayerPrefs.SetInt("MissionComplete", missionsComplete); Click("Button_FreePlay"); Click("Button_Start_FreePlay"); }
 		else Load("freeplay_1");
 		for (int i = 0; i < 600 && !(C && C.keyboard_input_enabled && Find("Image_GO").activeInHierarchy); i++) Engine.Frames(1);
-		loadErrors = Engine.errors.Count;
 	}
 
 	// taps go and stop to keep to a crawl until done, then stops
@@ -31,8 +29,6 @@ public class LevelControlsTest : GameTest
 		Click("Image_STOP");
 		for (int i = 0; i < 600 && T.speed > 0f; i++) Engine.Frames(1);
 	}
-
-	void NoErrors() => Assert.Empty(Engine.errors.GetRange(loadErrors, Engine.errors.Count - loadErrors));
 
 	[Fact]
 	public void Job15_DrivesOverTheTurnedSwitchAndTakesTheFreeTrain()
@@ -61,7 +57,7 @@ public class LevelControlsTest : GameTest
 		int inc = T.increment;
 		Click("Image_REVERSE");
 		Assert.True(T.reversed && T.increment == -inc);
-		NoErrors();
+		Assert.Empty(Engine.errors);
 	}
 
 	[Fact]
@@ -83,7 +79,7 @@ public class LevelControlsTest : GameTest
 		Get<Slider>("Slider_CAMERA_ANGLE").value = 60f;
 		Engine.Frames(60);
 		Assert.NotEqual(before, cam.transform.position);
-		NoErrors();
+		Assert.Empty(Engine.errors);
 	}
 
 	[Fact]
@@ -105,7 +101,7 @@ public class LevelControlsTest : GameTest
 		Click("Image_PAUSE");
 		Assert.True(C.pause);
 		Assert.Equal(0f, Time.timeScale);
-		NoErrors();
+		Assert.Empty(Engine.errors);
 	}
 
 	[Fact]
@@ -129,7 +125,7 @@ public class LevelControlsTest : GameTest
 		Click("Image_MESSAGES");
 		Assert.False(Find("Panel_Messages").activeInHierarchy);
 		Click("Image_HORN");
-		NoErrors();
+		Assert.Empty(Engine.errors);
 	}
 
 	[Fact]
@@ -144,7 +140,7 @@ public class LevelControlsTest : GameTest
 		Engine.Frames(30);
 		Assert.Equal((start, 0f, 0f), (T.cur, T.speed, T.engine_force_mult));
 		Assert.True(C.timer < 1f);
-		NoErrors();
+		Assert.Empty(Engine.errors);
 	}
 
 	[Fact]
@@ -167,7 +163,7 @@ public class LevelControlsTest : GameTest
 		Click("Image_GO");
 		Engine.Frames(10);
 		Assert.True(T.engine_force_ext > 0f);
-		NoErrors();
+		Assert.Empty(Engine.errors);
 	}
 
 	[Fact]
@@ -184,7 +180,7 @@ public class LevelControlsTest : GameTest
 		Engine.Frames(150);
 		Assert.True(T.doors_status);
 		Assert.Equal(1f, Get<Image>("Image_OPEN_DOOR_lamp").color.a);
-		NoErrors();
+		Assert.Empty(Engine.errors);
 	}
 
 	[Fact]
@@ -194,7 +190,7 @@ public class LevelControlsTest : GameTest
 		Click("Image_ADD_TRAIN");
 		Assert.False(Find("Panel_Add_Train").activeInHierarchy);
 		Assert.Equal(LocalDictionary.dictionary["message_cargostationfunc"], Get<Text>("Text_SCREEN_MESSAGE").text);
-		NoErrors();
+		Assert.Empty(Engine.errors);
 	}
 
 	// the train taken at the cargo line brings the head into the cargo station, with room ahead for a short train
@@ -224,6 +220,6 @@ public class LevelControlsTest : GameTest
 		Engine.Frames(2);
 		Assert.Single(C.addedTrainsDictionary);
 		Assert.False(Find("Panel_Add_Train").activeInHierarchy);
-		NoErrors();
+		Assert.Empty(Engine.errors);
 	}
 }

@@ -179,7 +179,6 @@ public class TasksTest : GameTest
 	[Fact]
 	public void Job22_TimeOfDayAdvancesAndWeatherChangesLight()
 	{
-		Random.InitState(0);  // the weather's chance of lightning as in a fresh start
 		Start(false, "Button_Prev_Task", () => { Click("Button_TimeOfDay_Random"); Click("Button_Weather"); });
 		Light sun = Get<Light>("Directional Light");
 		float day = C.timeOfDay, intensity = sun.intensity;
@@ -187,7 +186,9 @@ public class TasksTest : GameTest
 		Assert.NotEqual(day, C.timeOfDay);
 		Assert.NotEqual(intensity, sun.intensity);
 		Assert.True(C.sediment);  // rain, with lightning and thunder
-		Assert.Contains(C.audiomanager.GetComponentsInChildren<AudioSource>(true), s => s.clip != null && s.clip.name.StartsWith("thunder"));
+		System.Func<bool> thunder = () => C.audiomanager.GetComponentsInChildren<AudioSource>(true).Any(s => s.clip != null && s.clip.name.StartsWith("thunder"));
+		for (int i = 0; i < 600 && !thunder(); i++) Engine.Frames(60);
+		Assert.True(thunder());
 		Assert.Empty(Engine.errors);
 	}
 

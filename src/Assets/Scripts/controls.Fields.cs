@@ -305,14 +305,8 @@ public partial class controls
     private void connect_action()
     {
         if (!train.connect()) return;
-        set_connect_lamps();
         if (currentTarget >= 0 && targets[currentTarget].type == 2 && check_all_target_wagons_are_connected(-1)) next_target_or_complete(currentTarget, score_free_train_connect);  // train formed
         else if (currentTarget >= 0 && targets[currentTarget].type == 1) set_target_after_connect();
-    }
-
-    private void disconnect_action()
-    {
-        if (train.disconnect()) set_connect_lamps();
     }
 
     void set_connect_lamps()
