@@ -46,7 +46,6 @@ namespace UnityEngine
 	}
 
 	public enum PrimitiveType { Sphere, Capsule, Cylinder, Cube, Plane, Quad }
-	public enum SendMessageOptions { RequireReceiver, DontRequireReceiver }
 
 	public sealed class GameObject : Object
 	{
@@ -117,13 +116,7 @@ namespace UnityEngine
 			}
 			return default;
 		}
-		public void SendMessage(string method, object value = null, SendMessageOptions o = SendMessageOptions.RequireReceiver)
-		{
-			foreach (MonoBehaviour m in GetComponents<MonoBehaviour>()) Engine.Call(m, method, value);
-		}
 		public static GameObject Find(string path) => Engine.FindAll(path, false).FirstOrDefault();
-		public static GameObject FindWithTag(string tag) => FindGameObjectsWithTag(tag).FirstOrDefault();
-		public static GameObject FindGameObjectWithTag(string tag) => FindWithTag(tag);
 		public static GameObject[] FindGameObjectsWithTag(string tag) => Engine.objects.Where(g => !g.destroyed && g.activeInHierarchy && g.tag == tag).ToArray();
 		public static GameObject CreatePrimitive(PrimitiveType type)
 		{
@@ -147,10 +140,7 @@ namespace UnityEngine
 		public T GetComponentInChildren<T>(bool includeInactive = false) => go.GetComponentInChildren<T>(includeInactive);
 		public T[] GetComponentsInChildren<T>(bool includeInactive = false) => go.GetComponentsInChildren<T>(includeInactive);
 		public T GetComponentInParent<T>() => go.GetComponentInParent<T>();
-		public void SendMessage(string method, object value = null, SendMessageOptions o = SendMessageOptions.RequireReceiver) => go.SendMessage(method, value, o);
 	}
-
-	public enum Space { World, Self }
 
 	public class Transform : Component, IEnumerable
 	{
@@ -171,8 +161,6 @@ namespace UnityEngine
 			_parent.children.Remove(this);
 			_parent.children.Insert(Math.Max(0, Math.Min(i, _parent.children.Count)), this);
 		}
-		public void SetAsFirstSibling() => SetSiblingIndex(0);
-		public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
 		public void SetParent(Transform p) => SetParent(p, true);
 		public void SetParent(Transform p, bool worldPositionStays)
 		{
@@ -194,10 +182,7 @@ namespace UnityEngine
 			}
 			return t;
 		}
-		public Transform FindChild(string path) => Find(path);
-		public bool IsChildOf(Transform p) => this == p || (_parent != null && _parent.IsChildOf(p));
 		Vector3 lossy => _parent == null ? localScale : Vector3.Scale(_parent.lossy, localScale);
-		public Vector3 lossyScale => lossy;
 		public Vector3 position
 		{
 			get => _parent == null ? localPosition : _parent.TransformPoint(localPosition);
@@ -209,30 +194,16 @@ namespace UnityEngine
 			set => localRotation = _parent == null ? value : Quaternion.Inverse(_parent.rotation) * value;
 		}
 		public Vector3 eulerAngles { get => rotation.eulerAngles; set => rotation = Quaternion.Euler(value); }
-		public Vector3 localEulerAngles { get => localRotation.eulerAngles; set => localRotation = Quaternion.Euler(value); }
 		public Vector3 right => rotation * Vector3.right;
 		public Vector3 up => rotation * Vector3.up;
 		public Vector3 forward { get => rotation * Vector3.forward; set => rotation = Quaternion.LookRotation(value); }
 		public Vector3 TransformPoint(Vector3 p) => position + rotation * Vector3.Scale(lossy, p);
-		public Vector3 TransformPoint(float x, float y, float z) => TransformPoint(new Vector3(x, y, z));
 		public Vector3 InverseTransformPoint(Vector3 p)
 		{
 			Vector3 s = lossy, d = Quaternion.Inverse(rotation) * (p - position);
 			return new Vector3(s.x == 0 ? 0 : d.x / s.x, s.y == 0 ? 0 : d.y / s.y, s.z == 0 ? 0 : d.z / s.z);
 		}
-		public Vector3 TransformDirection(Vector3 d) => rotation * d;
-		public Vector3 InverseTransformDirection(Vector3 d) => Quaternion.Inverse(rotation) * d;
-		public void LookAt(Transform target) => LookAt(target.position);
 		public void LookAt(Vector3 p) { if (p != position) rotation = Quaternion.LookRotation(p - position); }
-		public void Translate(Vector3 d, Space s = Space.Self) => position += s == Space.Self ? rotation * d : d;
-		public void Translate(float x, float y, float z) => Translate(new Vector3(x, y, z));
-		public void Rotate(Vector3 e, Space s = Space.Self)
-		{
-			if (s == Space.Self) localRotation = localRotation * Quaternion.Euler(e);
-			else rotation = Quaternion.Euler(e) * rotation;
-		}
-		public void Rotate(float x, float y, float z) => Rotate(new Vector3(x, y, z));
-		public void DetachChildren() { foreach (Transform c in children.ToList()) c.SetParent(null); }
 	}
 
 	public class Behaviour : Component
@@ -253,11 +224,7 @@ namespace UnityEngine
 
 	public class YieldInstruction { }
 	public sealed class WaitForSeconds : YieldInstruction { internal float seconds; public WaitForSeconds(float s) { seconds = s; } }
-	public sealed class WaitForSecondsRealtime : YieldInstruction { internal float seconds; public WaitForSecondsRealtime(float s) { seconds = s; } }
 	public sealed class WaitForFixedUpdate : YieldInstruction { }
-	public sealed class WaitForEndOfFrame : YieldInstruction { }
-	public sealed class WaitUntil : YieldInstruction { internal Func<bool> done; public WaitUntil(Func<bool> f) { done = f; } }
-	public sealed class WaitWhile : YieldInstruction { internal Func<bool> done; public WaitWhile(Func<bool> f) { done = () => !f(); } }
 	public sealed class Coroutine : YieldInstruction
 	{
 		internal MonoBehaviour owner;
@@ -274,7 +241,6 @@ namespace UnityEngine
 		internal bool awoken, started;
 		internal List<Coroutine> routines = new List<Coroutine>();
 		internal List<(string name, float at, float repeat)> invokes = new List<(string, float, float)>();
-		public bool useGUILayout = true;
 		public Coroutine StartCoroutine(IEnumerator e) => Engine.Run(this, e, null);
 		public Coroutine StartCoroutine(string method, object value = null)
 		{
@@ -286,23 +252,11 @@ namespace UnityEngine
 		public void StopCoroutine(IEnumerator e) { foreach (Coroutine c in routines.Where(c => c.stack.Contains(e))) c.done = true; }
 		public void StopAllCoroutines() { foreach (Coroutine c in routines) c.done = true; }
 		public void Invoke(string method, float time) => invokes.Add((method, Time.time + time, -1f));
-		public void InvokeRepeating(string method, float time, float repeat) => invokes.Add((method, Time.time + time, repeat));
-		public void CancelInvoke() => invokes.Clear();
-		public void CancelInvoke(string method) => invokes.RemoveAll(i => i.name == method);
-		public bool IsInvoking(string method) => invokes.Any(i => i.name == method);
-		public static void print(object message) => Debug.Log(message);
 	}
 
 	[AttributeUsage(AttributeTargets.All, AllowMultiple = true)] public class SerializeField : Attribute { }
 	[AttributeUsage(AttributeTargets.All, AllowMultiple = true)] public class HideInInspector : Attribute { }
 	[AttributeUsage(AttributeTargets.All, AllowMultiple = true)] public class ExecuteInEditMode : Attribute { }
-	[AttributeUsage(AttributeTargets.All, AllowMultiple = true)] public class ExecuteAlways : Attribute { }
-	[AttributeUsage(AttributeTargets.All, AllowMultiple = true)] public class HeaderAttribute : Attribute { public HeaderAttribute(string h) { } }
-	[AttributeUsage(AttributeTargets.All, AllowMultiple = true)] public class TooltipAttribute : Attribute { public TooltipAttribute(string h) { } }
-	[AttributeUsage(AttributeTargets.All, AllowMultiple = true)] public class SpaceAttribute : Attribute { public SpaceAttribute(float h = 8f) { } }
-	[AttributeUsage(AttributeTargets.All, AllowMultiple = true)] public class RangeAttribute : Attribute { public RangeAttribute(float a, float b) { } }
-	[AttributeUsage(AttributeTargets.All, AllowMultiple = true)] public class TextAreaAttribute : Attribute { public TextAreaAttribute() { } public TextAreaAttribute(int a, int b) { } }
-	[AttributeUsage(AttributeTargets.All, AllowMultiple = true)] public class RequireComponent : Attribute { public RequireComponent(Type t) { } }
 
 	public static class Time
 	{
@@ -310,11 +264,8 @@ namespace UnityEngine
 		public static float fixedDeltaTime = 1f / 60f;
 		public static float unscaledDeltaTime => 1f / 60f;
 		public static float deltaTime => timeScale / 60f;
-		public static float fixedTime => time;
 		public static float time { get; internal set; }
 		public static float unscaledTime { get; internal set; }
-		public static float realtimeSinceStartup => unscaledTime;
-		public static float timeSinceLevelLoad => time - Engine.levelStart;
 		public static int frameCount { get; internal set; }
 	}
 
@@ -329,17 +280,15 @@ namespace UnityEngine
 	{
 		internal static readonly HashSet<KeyCode> down = new HashSet<KeyCode>(), held = new HashSet<KeyCode>(), up = new HashSet<KeyCode>();
 		public static Vector3 mousePosition;
-		public static int touchCount => 0;
+		public static bool GetMouseButtonDown(int b) => down.Contains(KeyCode.Mouse0 + b);
+		public static bool GetMouseButton(int b) => held.Contains(KeyCode.Mouse0 + b);
+		public static float GetAxis(string axis) => 0f;
 		public static bool GetKeyDown(KeyCode k) => down.Contains(k);
 		public static bool GetKey(KeyCode k) => held.Contains(k);
 		public static bool GetKeyUp(KeyCode k) => up.Contains(k);
-		public static bool GetMouseButtonDown(int b) => down.Contains(KeyCode.Mouse0 + b);
-		public static bool GetMouseButton(int b) => held.Contains(KeyCode.Mouse0 + b);
-		public static bool GetMouseButtonUp(int b) => up.Contains(KeyCode.Mouse0 + b);
-		public static float GetAxis(string axis) => 0f;
 	}
 
-	public enum RuntimePlatform { WindowsPlayer, LinuxPlayer, Android, IPhonePlayer, WebGLPlayer, WindowsEditor, LinuxEditor }
+
 	public enum SystemLanguage { English, Russian, Chinese, ChineseSimplified, Unknown }
 
 	public static class Application
@@ -347,12 +296,8 @@ namespace UnityEngine
 		public static readonly List<string> openedUrls = new List<string>();
 		public static bool quitRequested;
 		public static bool isPlaying = true;
-		public static bool isEditor => !isPlaying;
 		public static int targetFrameRate = -1;
-		public static string version = "1.0";
-		public static RuntimePlatform platform = RuntimePlatform.LinuxPlayer;
 		public static SystemLanguage systemLanguage = SystemLanguage.English;
-		public static bool isMobilePlatform => false;
 		public static string dataPath => Engine.DataPath;
 		public static string streamingAssetsPath => Path.Combine(dataPath, "StreamingAssets");
 		public static string persistentDataPath
@@ -401,15 +346,12 @@ namespace UnityEngine
 		public static float GetFloat(string key, float def = 0f) => All.TryGetValue(key, out object v) && (v is double || v is float) ? Convert.ToSingle(v) : def;
 		public static string GetString(string key, string def = "") => All.TryGetValue(key, out object v) && v is string s ? s : def;
 		public static bool HasKey(string key) => All.ContainsKey(key);
-		public static void DeleteKey(string key) { All.Remove(key); Save(); }
-		public static void DeleteAll() { All.Clear(); Save(); }
 		public static void Save() => File.WriteAllText(file, JsonConvert.SerializeObject(All, Formatting.Indented));
 	}
 
 	public class TextAsset : Object
 	{
 		public string text { get; internal set; } = "";
-		public byte[] bytes => System.Text.Encoding.UTF8.GetBytes(text);
 	}
 
 	public static class Resources
@@ -463,7 +405,6 @@ namespace UnityEngine
 			return Directory.GetFiles(dir, "*", SearchOption.AllDirectories).OrderBy(f => f).Select(f => LoadFile(f, typeof(T)) as T).Where(o => o != null).ToArray();
 		}
 		public static T[] FindObjectsOfTypeAll<T>() where T : Object => Engine.Components(true).OfType<T>().ToArray();
-		public static void UnloadUnusedAssets() { }
 		internal static void Clear() => cache.Clear();
 	}
 
@@ -476,16 +417,11 @@ namespace UnityEngine
 		public static void Log(object m) { if (unityLogger.logEnabled) messages.Add(m?.ToString()); }
 		public static void LogWarning(object m) => Log(m);
 		public static void LogError(object m) => Log(m);
-		public static void LogException(Exception e) => Log(e);
-		public static void DrawLine(Vector3 a, Vector3 b, Color c = default, float d = 0f) { }
-		public static void DrawRay(Vector3 a, Vector3 b, Color c = default, float d = 0f) { }
 	}
 
 	public static class JsonUtility
 	{
 		public static T FromJson<T>(string json) => JsonConvert.DeserializeObject<T>(json);
-		public static object FromJson(string json, Type t) => JsonConvert.DeserializeObject(json, t);
-		public static string ToJson(object o, bool pretty = false) => JsonConvert.SerializeObject(o, pretty ? Formatting.Indented : Formatting.None);
-		public static void FromJsonOverwrite(string json, object o) => JsonConvert.PopulateObject(json, o);
+		public static string ToJson(object o) => JsonConvert.SerializeObject(o);
 	}
 }

@@ -79,7 +79,7 @@ namespace UnityEngine
 			foreach (MonoBehaviour m in Live()) if (m.started && Runs(m)) Call(m, "FixedUpdate");
 			Routines(c => c.wait is WaitForFixedUpdate);
 			foreach (MonoBehaviour m in Live()) if (m.started && Runs(m)) Call(m, "Update");
-			Routines(c => c.since < Time.frameCount && !(c.wait is WaitForFixedUpdate) && !(c.wait is WaitForEndOfFrame) && Ready(c));
+			Routines(c => c.since < Time.frameCount && !(c.wait is WaitForFixedUpdate) && Ready(c));
 			foreach (MonoBehaviour m in Components(false).OfType<MonoBehaviour>().ToList())
 				foreach (var inv in m.invokes.Where(i => i.at <= Time.time).ToList())
 				{
@@ -89,7 +89,6 @@ namespace UnityEngine
 				}
 			foreach (MonoBehaviour m in Live()) if (m.started && Runs(m)) Call(m, "LateUpdate");
 			foreach (MonoBehaviour m in Live()) if (m.started && Runs(m)) Call(m, "OnGUI");
-			Routines(c => c.wait is WaitForEndOfFrame);
 			foreach (var d in doomed.Where(d => d.at <= Time.time).ToList()) { doomed.Remove(d); DestroyNow(d.obj); }
 			if (pendingScene != null) LoadPending();
 			Input.down.Clear(); Input.up.Clear(); Input.held.Clear();
@@ -100,10 +99,7 @@ namespace UnityEngine
 			switch (c.wait)
 			{
 				case WaitForSeconds w: return Time.time >= c.until;
-				case WaitForSecondsRealtime w: return Time.unscaledTime >= c.until;
 				case Coroutine other: return other.done;
-				case WaitUntil u: return u.done();
-				case WaitWhile u: return u.done();
 				default: return true;
 			}
 		}
@@ -154,7 +150,6 @@ namespace UnityEngine
 				c.wait = y;
 				c.since = Time.frameCount;
 				if (y is WaitForSeconds w) c.until = Time.time + w.seconds;
-				if (y is WaitForSecondsRealtime r) c.until = Time.unscaledTime + r.seconds;
 				return;
 			}
 		}

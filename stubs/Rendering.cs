@@ -57,15 +57,11 @@ namespace UnityEngine
 		public bool interactable = true, blocksRaycasts = true;
 	}
 
-	public enum CameraClearFlags { Skybox = 1, SolidColor = 2, Depth = 3, Nothing = 4 }
 	[Flags] public enum DepthTextureMode { None = 0, Depth = 1, DepthNormals = 2, MotionVectors = 4 }
 
 	public class Camera : Behaviour
 	{
 		public float fieldOfView = 60f, orthographicSize = 5f, depth, farClipPlane = 1000f;
-		public CameraClearFlags clearFlags = CameraClearFlags.Skybox;
-		public Color backgroundColor = new Color(0.19f, 0.3f, 0.47f, 0f);
-		public int cullingMask = -1;
 		public RenderTexture targetTexture;
 		public DepthTextureMode depthTextureMode;
 		public static Camera main => Object.FindObjectsOfType<Camera>().FirstOrDefault(c => c.enabled && c.gameObject.activeInHierarchy && c.CompareTag("MainCamera"));
@@ -166,7 +162,6 @@ namespace UnityEngine
 		public Vector2 GetTextureScale(string name) => ST(name).scale;
 		public void EnableKeyword(string keyword) => keywords.Add(keyword);
 		public void DisableKeyword(string keyword) => keywords.Remove(keyword);
-		public string[] shaderKeywords => keywords.ToArray();
 		public void SetShaderPassEnabled(string passName, bool enabled) { if (enabled) passesOff.Remove(passName); else passesOff.Add(passName); }
 		public bool GetShaderPassEnabled(string passName) => !passesOff.Contains(passName);
 	}
@@ -296,7 +291,7 @@ namespace UnityEngine
 
 	public class BoxCollider : Collider
 	{
-		public Vector3 center = Vector3.zero, size = new Vector3(1f, 1f, 1f);
+		public Vector3 size = new Vector3(1f, 1f, 1f);
 	}
 
 	public class Rigidbody : Component
