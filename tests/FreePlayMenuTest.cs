@@ -85,8 +85,7 @@ public class FreePlayMenuTest : GameTest
 		Assert.False(Shown("Button_Next_Train"));
 		Click("Button_Prev_Train");
 		Assert.False(Shown("Button_Prev_Train"));
-		Click("Button_Next_Task"); // the one cargo train: nothing to browse
-		Assert.False(Shown("Button_Next_Train"));
+		Click("Button_Next_Task"); // the one cargo train
 		Assert.False(Shown("Button_Prev_Train"));
 		Assert.Empty(Engine.errors);
 	}

@@ -101,6 +101,9 @@ public class LevelControlsTest : GameTest
 		Click("Image_PAUSE");
 		Assert.True(C.pause);
 		Assert.Equal(0f, Time.timeScale);
+		Click("Image_PAUSE");  // the control toggles
+		Assert.False(C.pause || Find("Panel_Dialog").activeSelf);
+		Assert.Equal(1f, Time.timeScale);
 		Assert.Empty(Engine.errors);
 	}
 
@@ -110,6 +113,8 @@ public class LevelControlsTest : GameTest
 		LoadLevel();
 		Click("Image_MAP");
 		Assert.True(Find("Panel_Minimap").activeInHierarchy && Find("Camera_minimap").activeInHierarchy);
+		Assert.True(Find("minimap_target").activeInHierarchy);
+		Assert.Equal(new Vector3(700f, 0f, 0f), Find("minimap_target").transform.position);  // at the target station
 		Assert.Equal(0f, Time.timeScale);
 		Click("Image_FOLLOW_TRAIN");
 		Engine.Frames(40);
@@ -125,6 +130,25 @@ public class LevelControlsTest : GameTest
 		Click("Image_MESSAGES");
 		Assert.False(Find("Panel_Messages").activeInHierarchy);
 		Click("Image_HORN");
+		Assert.Empty(Engine.errors);
+	}
+
+	[Fact]
+	public void Job27_ACrashPutsRepairSignsOnTheWagonsAndAMessageThatShowsTheTrain()
+	{
+		LoadLevel();
+		Click("Image_SWITCH");  // onto the cargo line, into FreeTrain_cargo_1 at speed
+		Click("Image_GO");
+		for (int i = 0; i < 3000 && !T.train_collided; i++) Engine.Frames(1);
+		Transform wagon = T.wagon[0].transform;
+		Assert.Equal(wagon, Find("ukazatel_1").transform.parent);
+		Assert.Equal(Find("FreeTrain_cargo_1").transform, Find("ukazatel_2").transform.parent.parent);
+		Click("Image_MESSAGES");
+		int k = Messages.MES.messages.FindIndex(m => m.train_id == T.train_id);
+		Assert.EndsWith(LocalDictionary.dictionary["message_crash"], Get<Text>("Message_" + k + "/Text").text);
+		Click("Message_" + k + "/Button");
+		Assert.True(Find("Panel_Minimap").activeInHierarchy);
+		Assert.Equal(wagon, Get<Signal_Arrow_on_screen>("Image_TARGET_ARROW").target);
 		Assert.Empty(Engine.errors);
 	}
 

@@ -205,7 +205,7 @@ public class LevelStartTest : GameTest
 	}
 
 	[Fact]
-	public void Job27_FpsLabelMinimapMarkerSoundDisconnectIndicatorFocusImageAndMessages()
+	public void Job27_FpsLabelMinimapMarkerSoundDisconnectIndicatorAndFocusImage()
 	{
 		StartFreePlay("Button_Prev_Task");
 		Click("Image_GO");
@@ -223,8 +223,6 @@ public class LevelStartTest : GameTest
 		Canvas canvas = Get<Canvas>("Canvas");
 		float size = Mathf.Max(canvas.pixelRect.width, canvas.pixelRect.height) / canvas.scaleFactor * 2f;
 		Assert.Equal(new Vector2(size, size), Get<Image>("Image_BUTTON_FOCUS").rectTransform.sizeDelta);
-		Message_with_actions m = new Message_with_actions("crash", 2, 7, T.wagon_tc[0]);
-		Assert.Equal((Get<Text>("Text_TIME").text, 7, true), (m.time, m.train_id, m.deletable));
 		Assert.Empty(Engine.errors);
 	}
 }

@@ -193,6 +193,22 @@ public class TasksTest : GameTest
 	}
 
 	[Fact]
+	public void Job23_LeavingFromThePauseSavesTheBestScoreAndPoints()
+	{
+		Start(false);
+		Drive(1);
+		Doors(6);  // in the first minute: no points yet
+		Assert.Equal(0, PlayerPrefs.GetInt("Available_Points"));
+		while (C.timer < 60f) Engine.Frames(60);
+		Click("Image_PAUSE");
+		Click("Button_1");  // menu
+		Assert.Equal(500, PlayerPrefs.GetInt("Available_Points"));
+		Start(false);
+		Assert.Equal("00500", Get<Text>("Text_BEST").text);
+		Assert.Empty(Engine.errors);
+	}
+
+	[Fact]
 	public void Job23_PointsOfATaskAreSaved()
 	{
 		Start(false);

@@ -527,6 +527,7 @@ public partial class PathAnalizer
         }
         signalline.opacity = target_objects_opacity * interface_objects_opacity;
         sorting_hill_arrow.Set_Opacity(sorting_hill_arrow_opacity * interface_objects_opacity);
+        ctrl.minimapTarget.transform.position = target_pos_for_signal_arrow;  // the minimap's target marker
     }
 
     // the indicator's markers put on the target wagons

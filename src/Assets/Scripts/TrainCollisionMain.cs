@@ -15,10 +15,15 @@ public class TrainCollisionMain : MonoBehaviour
 
     public void ForceCollide()
     {
+        bool crashed_now = !collided;
         collided = true;
         if (collision_type == 0) mtcur.train_collided = true;
         if (collision_type == 2) dt.train_collided = true;
         ftcur.speed = ftcur.calc_speed = 0f;
+        if (!crashed_now) return;
+        int sign = System.Array.FindIndex(controls.CTRL.ukazatel_pool, u => !u.gameObject.activeSelf);  // a free repair sign goes on the wagon
+        if (sign >= 0) controls.CTRL.SetRepairSignToWagon(sign, this);
+        Messages.MES.add_message(new Message_with_actions(LocalDictionary.dictionary["message_crash"], 1, ftcur.train_id, this));
     }
 
     public void set_free_to_selectedcolor()

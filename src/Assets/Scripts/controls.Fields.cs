@@ -423,6 +423,14 @@ public partial class controls
         AudioListener.pause = pause;
     }
 
+    // the pause control toggles; while paused its dialog leads back to the menu
+    private void pause_action()
+    {
+        Pause();
+        if (pause) dialog_window(LocalDictionary.dictionary["pause"] + "\n" + txt_score.text, LocalDictionary.dictionary["menu"], "", return_to_menu, null, false, true);
+        else close_dialog_window();
+    }
+
     private void return_to_menu()
     {
         SaveUserPrefs();

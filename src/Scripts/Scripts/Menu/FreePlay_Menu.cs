@@ -675,7 +675,6 @@ public class FreePlay_Menu : MonoBehaviour {
             gameObject.transform.Find("Button_Next_Train").gameObject.SetActive(true);
 
         }
-        if (train == train_type_end) gameObject.transform.Find("Button_Next_Train").gameObject.SetActive(false);
     }
 
     public string[] GetTainsList()

@@ -196,7 +196,7 @@ public partial class controls : MonoBehaviour, IDataPersistence
         GameObject.Find("Image_INSIDELIGHT").GetComponent<Button>().onClick.AddListener(InsideLight);
         GameObject.Find("Image_ALL_POWER").GetComponent<Button>().onClick.AddListener(AllPower);
         GameObject.Find("Image_SIGNAL").GetComponent<Button>().onClick.AddListener(move_interface_signal);
-        GameObject.Find("Image_PAUSE").GetComponent<Button>().onClick.AddListener(setPause);
+        GameObject.Find("Image_PAUSE").GetComponent<Button>().onClick.AddListener(pause_action);
         GameObject.Find("Image_MAP").GetComponent<Button>().onClick.AddListener(() => minimap(false, false));
         GameObject.Find("Image_FOLLOW_TRAIN").GetComponent<Button>().onClick.AddListener(minimap_follow_train);
         GameObject.Find("Image_SHOW_ICONS").GetComponent<Button>().onClick.AddListener(switch_icons);
