@@ -3,7 +3,7 @@ using UnityEngine;
 
 // A train that stands or rolls on by itself; also the wagon holder of a MainTrain/DummyTrain on the same object.
 // Head (first axle of wagon 0) at pos between points_passed[points_passed_cur] and cur; wagons follow back along the passed points.
-public class FreeTrain : MonoBehaviour
+public class FreeTrain : MonoBehaviour, IDataPersistence
 {
     public static List<FreeTrain> all = new List<FreeTrain>();
     static int next_id = 20000;
@@ -413,6 +413,53 @@ public class FreeTrain : MonoBehaviour
     public void RemoveWagonsFromDictionary(ref Dictionary<int, TrainCollisionMain> dictionary)
     {
         foreach (TrainCollisionMain t in own) dictionary.Remove(t.wagon_id);
+    }
+
+    // wagons in a save: "owner object|place among its own wagons"
+    public static string[] wagon_keys(TrainCollisionMain[] list, int count = -1)
+    {
+        if (list == null) return null;
+        string[] keys = new string[count < 0 ? list.Length : count];
+        for (int i = 0; i < keys.Length; i++)
+        {
+            keys[i] = list[i].ft.name + "|" + System.Array.IndexOf(list[i].ft.own, list[i]);
+        }
+        return keys;
+    }
+
+    public static TrainCollisionMain[] wagons_by_keys(string[] keys)
+    {
+        if (keys == null) return null;
+        return System.Array.ConvertAll(keys, k => all.Find(t => t.name == k.Split('|')[0]).own[int.Parse(k.Split('|')[1])]);
+    }
+
+    public void SaveData(ref GameData data)
+    {
+        if (dt != null) return;  // an AI train keeps its own (DummyTrain)
+        int p = points_passed[points_passed_cur];
+        bool[] collided = new bool[Real_wagon_count];
+        for (int i = 0; i < Real_wagon_count; i++) collided[i] = wagon_tc[i].collided;
+        data.FreeTrains[name] = new FreeTrainData { start_cur = p, start_increment = points_passed_increment[points_passed_cur],
+                                                    advance = Vector3.Distance(PathAnalizer.PA.points[p], pos), reversed = mt != null && mt.reversed,
+                                                    wagons = wagon_keys(wagon_tc, Real_wagon_count), collided = collided };
+    }
+
+    public void LoadData(ref GameData data)
+    {
+        FreeTrainData d;
+        if (dt != null || !data.FreeTrains.TryGetValue(name, out d)) return;
+        TrainCollisionMain[] list = wagons_by_keys(d.wagons);
+        set_wagons(list, list.Length);
+        if (mt == null || !mt.enabled) enabled = list.Length > 0;  // as a free train whose wagons were taken
+        place(d.start_cur, d.start_increment);
+        advance(d.advance);
+        setpos();
+        update_station();
+        for (int i = 0; i < list.Length; i++)
+        {
+            if (d.collided[i]) list[i].ForceCollide();
+        }
+        if (mt != null) mt.set_after_load(d.reversed);
     }
 
     public void set_selected_color()

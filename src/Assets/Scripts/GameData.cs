@@ -18,6 +18,7 @@ public class GameData
     //controls
     public bool realistic_mode_value;
     public int currentTarget;
+    public TargetsData[] targets = new TargetsData[0];
     public float timeOfDay;
     public float offsetX;
     public float offsetY;
@@ -28,6 +29,7 @@ public class GameData
 
     //trains
     public Dictionary<string, DummyTrainData> DummyTrains = new Dictionary<string, DummyTrainData>();
+    public Dictionary<string, FreeTrainData> FreeTrains = new Dictionary<string, FreeTrainData>();
 
     //CameraControl
     public Vector3 train_averagePos_save;

@@ -249,6 +249,17 @@ public class MainTrain : MonoBehaviour
         disconnect_index = a > 0 ? a - 1 : b;
     }
 
+    // the consist its FreeTrain got back from a save
+    public void set_after_load(bool was_reversed)
+    {
+        reversed = was_reversed;
+        connect_status = false;
+        for (int i = 0; i < ft.Real_wagon_count; i++) connect_status |= ft.wagon_tc[i].ft != ft;
+        freetrain = connect_status ? ft.wagon_tc[0].ft : ft;
+        set_disconnect_index();
+        set_average();
+    }
+
     public int GetFirstMainTrainWagon()
     {
         for (int i = 0; i < ft.Real_wagon_count; i++)

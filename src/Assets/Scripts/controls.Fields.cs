@@ -344,17 +344,26 @@ public partial class controls
             StartCoroutine(SedimentControl());
         }
         currentTarget = data.currentTarget;
-        if (currentTarget >= targets.Length || (currentTarget >= 0 && targets[currentTarget].type < 0))
+        for (int i = 1; i < data.targets.Length; i++)  // the free-hunt tasks made in game
         {
-            currentTarget = 0;  // generated free-hunt tasks are not kept in the save
+            TargetsData t = data.targets[i];
+            targets[i] = new Targets(t.type, t.station, t.path, t.start, t.end, t.gameobject != "" ? GameObject.Find(t.gameobject) : null, t.gameobject, -100, -100, -100);
+            targets[i].wagons_tc = FreeTrain.wagons_by_keys(t.wagons_tc);
+            targets[i].wagons_tc_full = FreeTrain.wagons_by_keys(t.wagons_tc_full);
         }
-        Set_Target_Train_at_Start();
     }
 
     public void SaveData(ref GameData data)
     {
         data.realistic_mode_value = realistic_mode_value;
         data.currentTarget = currentTarget;
+        data.targets = new TargetsData[free_hunt_mode ? freehunt_target_slots_last_index : 0];
+        for (int i = 1; i < data.targets.Length; i++)
+        {
+            Targets t = targets[i];
+            data.targets[i] = new TargetsData { type = t.type, station = t.station, path = t.path, start = t.start, end = t.end, gameobject = t.gameobject ? t.gameobject.name : "",
+                                                wagons_tc = FreeTrain.wagon_keys(t.wagons_tc), wagons_tc_full = FreeTrain.wagon_keys(t.wagons_tc_full) };
+        }
         data.timeOfDay = timeOfDay;
         data.offsetX = offsetX;
         data.offsetY = offsetY;
@@ -865,7 +874,7 @@ public partial class controls
         while (!keyboard_input_enabled) yield return null;
         SetSpeedLimits(true);
         txt_best.text = best_score.ToString("00000");
-        if (!loadedFromSave) Set_Target_Train_at_Start();
+        Set_Target_Train_at_Start();  // after a load too: the trains are back by now
         StartCoroutine(train_power_check_coroutine());
         if (train_breakdown) StartCoroutine(Breakdown_Coroutine());
         if (Full_level_name.Contains("mission")) StartCoroutine(Full_level_name + "_help");
