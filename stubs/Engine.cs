@@ -430,6 +430,8 @@ namespace UnityEngine
 				object v = Parse(s.value, ft, byPath);
 				if (c.GetType().GetField(s.field) is FieldInfo f) f.SetValue(c, v); else c.GetType().GetProperty(s.field).SetValue(c, v);
 			}
+			if (!asset && !Application.isPlaying) // the editor validates each script of the scene as it loads it, before Awake
+				foreach (MonoBehaviour m in byPath.Values.SelectMany(g => g.components).OfType<MonoBehaviour>().ToList()) Engine.Call(m, "OnValidate");
 			if (!asset)
 				foreach (GameObject g in byPath.Values.Where(g => g.transform.parent == null && g.active).ToList())
 					Engine.ActiveChanged(g, true);

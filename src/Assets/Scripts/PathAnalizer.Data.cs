@@ -96,6 +96,11 @@ public partial class PathAnalizer
         load_stations(Resources.Load<TextAsset>("terrain/" + level + "_stations").text);
     }
 
+    void OnValidate()
+    {
+        if (!Application.isPlaying) Awake(); // in the editor the scene holds the path: read it as the level does
+    }
+
     static string[] split_lines(string text)
     {
         return text.Split(new char[] { '\r', '\n' }, System.StringSplitOptions.RemoveEmptyEntries);
