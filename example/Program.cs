@@ -92,6 +92,10 @@ static class Host
 				object r = Engine.Call(m, w[3], w.Skip(4).ToArray());
 				Engine.Frames(1);
 				return "called " + w[2] + "." + w[3] + (r == null || r is Coroutine ? "" : " -> " + r);
+			case "tap":
+				Engine.Tap(Obj(w[1]));
+				Engine.Frames(1);
+				return "tapped " + w[1];
 			case "trigger":
 				GameObject a = Obj(w[1]);
 				Collider other = Obj(w[2]).GetComponentInChildren<Collider>(true) ?? throw new ArgumentException(w[2] + " has no collider");
@@ -99,7 +103,7 @@ static class Host
 				Engine.Frames(1);
 				return "trigger " + w[1] + " <- " + w[2];
 			default:
-				return "commands: click, key, set, frames, show, prefs, call, trigger, quit";
+				return "commands: click, key, tap, set, frames, show, prefs, call, trigger, quit";
 		}
 	}
 

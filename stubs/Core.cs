@@ -282,6 +282,7 @@ namespace UnityEngine
 		public static Vector3 mousePosition;
 		public static bool GetMouseButtonDown(int b) => down.Contains(KeyCode.Mouse0 + b);
 		public static bool GetMouseButton(int b) => held.Contains(KeyCode.Mouse0 + b);
+		public static bool GetMouseButtonUp(int b) => up.Contains(KeyCode.Mouse0 + b);
 		public static float GetAxis(string axis) => 0f;
 		public static bool GetKeyDown(KeyCode k) => down.Contains(k);
 		public static bool GetKey(KeyCode k) => held.Contains(k);

@@ -280,6 +280,17 @@ namespace UnityEngine
 
 		public static void Key(KeyCode k) { Input.down.Add(k); Input.held.Add(k); Input.up.Add(k); }
 
+		/// A tap (Mouse0 pressed and let go in one frame) on an object where it is on screen, through the camera that shows it: of the
+		/// cameras whose view holds it, the one drawn last (highest depth).
+		public static void Tap(GameObject g)
+		{
+			var view = Object.FindObjectsOfType<Camera>().Where(c => c.enabled).Select(c => (c, s: c.WorldToScreenPoint(g.transform.position)))
+				.Where(v => v.s.z > 0f && v.s.z < v.c.farClipPlane && v.s.x >= 0f && v.s.x <= Screen.width && v.s.y >= 0f && v.s.y <= Screen.height)
+				.OrderByDescending(v => v.c.depth).FirstOrDefault();
+			Input.mousePosition = view.c != null ? view.s : throw new ArgumentException(g.name + " is in no camera's view");
+			Key(KeyCode.Mouse0);
+		}
+
 		internal static Object Clone(Object original, Vector3? pos, Quaternion? rot, Transform parent)
 		{
 			GameObject src = original as GameObject ?? ((Component)original).gameObject;

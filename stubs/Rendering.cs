@@ -1,4 +1,4 @@
-// Stand-in for Unity's rendering, UI layout, physics and audio types: plain records with no effect
+// Stand-in for Unity's rendering, UI layout, physics and audio types: plain records with no effect, but cameras project points and rays and Physics.Raycast tests box colliders
 // (RectTransform, Canvas, CanvasGroup, Camera, Light, Renderer, Material, Shader, textures, GUI, LayerMask, Physics, AudioSource ...).
 using System;
 using System.Collections.Generic;
@@ -62,11 +62,25 @@ namespace UnityEngine
 	public class Camera : Behaviour
 	{
 		public float fieldOfView = 60f, orthographicSize = 5f, depth, farClipPlane = 1000f;
+		public bool orthographic;
 		public RenderTexture targetTexture;
 		public DepthTextureMode depthTextureMode;
 		public static Camera main => Object.FindObjectsOfType<Camera>().FirstOrDefault(c => c.enabled && c.gameObject.activeInHierarchy && c.CompareTag("MainCamera"));
 		public float aspect => targetTexture != null && targetTexture.height > 0 ? targetTexture.width / (float)targetTexture.height : Screen.width / (float)Screen.height;
 		public void Render() { }
+		// a world point in screen pixels (z: its depth in front of the camera), and the ray from the camera through a screen point
+		public Vector3 WorldToScreenPoint(Vector3 position)
+		{
+			Vector3 l = Quaternion.Inverse(transform.rotation) * (position - transform.position);
+			float h = orthographic ? orthographicSize : l.z * (float)Math.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad);
+			return new Vector3(Screen.width * 0.5f * (1f + l.x / (h * aspect)), Screen.height * 0.5f * (1f + l.y / h), l.z);
+		}
+		public Ray ScreenPointToRay(Vector3 pos)
+		{
+			float x = (2f * pos.x / Screen.width - 1f) * aspect, y = 2f * pos.y / Screen.height - 1f, t = (float)Math.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad);
+			if (orthographic) return new Ray(transform.position + transform.rotation * new Vector3(x * orthographicSize, y * orthographicSize, 0f), transform.forward);
+			return new Ray(transform.position, transform.rotation * new Vector3(x * t, y * t, 1f));
+		}
 	}
 
 	public class Light : Behaviour
@@ -280,7 +294,31 @@ namespace UnityEngine
 
 	public static class Physics
 	{
-		public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance, int layerMask) { hitInfo = default; return false; }
+		// the nearest enabled box collider (size and centre, in its object's transform) of an active object in layerMask that the ray enters
+		// within maxDistance; as in Unity a box that holds the ray's origin is not hit
+		public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance, int layerMask)
+		{
+			hitInfo = default;
+			float best = maxDistance;
+			foreach (BoxCollider b in Object.FindObjectsOfType<BoxCollider>())
+			{
+				if (!b.enabled || (layerMask & (1 << b.gameObject.layer)) == 0) continue;
+				Vector3 o = b.transform.InverseTransformPoint(ray.origin) - b.center, d = b.transform.InverseTransformPoint(ray.origin + ray.direction) - b.center - o;
+				float[] os = { o.x, o.y, o.z }, ds = { d.x, d.y, d.z }, half = { b.size.x * 0.5f, b.size.y * 0.5f, b.size.z * 0.5f };
+				float enter = float.NegativeInfinity, exit = float.PositiveInfinity;
+				for (int i = 0; i < 3; i++)
+				{
+					if (ds[i] == 0f) { if (Math.Abs(os[i]) > half[i]) exit = -1f; continue; }
+					float t1 = (-half[i] - os[i]) / ds[i], t2 = (half[i] - os[i]) / ds[i];
+					enter = Math.Max(enter, Math.Min(t1, t2));
+					exit = Math.Min(exit, Math.Max(t1, t2));
+				}
+				if (enter < 0f || enter > exit || enter > best) continue;
+				best = enter;
+				hitInfo = new RaycastHit { collider = b, point = ray.origin + ray.direction * enter };
+			}
+			return hitInfo.collider != null;
+		}
 	}
 
 	public class Collider : Component
@@ -291,7 +329,7 @@ namespace UnityEngine
 
 	public class BoxCollider : Collider
 	{
-		public Vector3 size = new Vector3(1f, 1f, 1f);
+		public Vector3 size = new Vector3(1f, 1f, 1f), center;
 	}
 
 	public class Rigidbody : Component

@@ -129,6 +129,37 @@ public class LevelControlsTest : GameTest
 	}
 
 	[Fact]
+	public void Job17_HornSendsBackTheAITrainStandingAhead()
+	{
+		LoadLevel(true);  // hard, as the menu starts: the AI trains run
+		FreeTrain ai = Find("dummy_passenger_1(Clone)_1").GetComponent<FreeTrain>();
+		for (int i = 0; i < 3000 && (ai.pos.x < 100f || ai.speed > 0f); i++) Engine.Frames(1);  // it comes up behind the main train and waits
+		Click("Image_REVERSE");
+		Engine.Frames(120);
+		Assert.Equal(1, ai.increment);
+		Click("Image_HORN");
+		Engine.Frames(300);
+		Assert.Equal(-1, ai.increment);
+		Assert.True(ai.pos.x < 100f);
+		Assert.Empty(Engine.errors);
+	}
+
+	[Fact]
+	public void Job17_ATappedWagonOnTheMinimapMakesItsTaskCurrent()
+	{
+		LoadLevel(true);  // the cargo task: couple FreeTrain_cargo_1, then bring its wagons to the cargo station
+		Assert.Equal(0, C.currentTarget);
+		Click("Image_MAP");
+		Engine.Tap(Find("FreeTrain_cargo_1/wagon_2"));
+		Engine.Frames(1);
+		Assert.Equal(LocalDictionary.dictionary["activate_task"], Get<Text>("Button_Minimap/Text").text);
+		Click("Button_Minimap");
+		Assert.Equal(1, C.currentTarget);
+		Assert.False(Find("Panel_Minimap").activeInHierarchy);
+		Assert.Empty(Engine.errors);
+	}
+
+	[Fact]
 	public void Job24_QuickRestartPutsTheTrainBack()
 	{
 		LoadLevel();
@@ -220,6 +251,28 @@ public class LevelControlsTest : GameTest
 		Engine.Frames(2);
 		Assert.Single(C.addedTrainsDictionary);
 		Assert.False(Find("Panel_Add_Train").activeInHierarchy);
+		Click("Image_ADD_TRAIN");  // the added shunter stands ahead now
+		Click("Button_Add_Train");
+		Assert.False(Find("Panel_Dialog").activeInHierarchy);
+		Assert.Equal(LocalDictionary.dictionary["message_notenoughspace"], Get<Text>("Text_SCREEN_MESSAGE").text);
+		Assert.Empty(Engine.errors);
+	}
+
+	[Fact]
+	public void Job18_WagonsAddedAndRemovedInThePanel()
+	{
+		LoadLevel(true);
+		DriveIntoTheCargoStation();
+		Click("Image_ADD_TRAIN");
+		for (int i = 0; i < 4; i++) Click("Button_Next_Train");  // the wagon set
+		Click("Button_Add_Wagon");
+		Click("Button_Add_Wagon");
+		Assert.Equal("3", Get<Text>("Text_WAGON_COUNT").text);
+		Click("Button_Remove_Wagon");
+		Assert.Equal("2", Get<Text>("Text_WAGON_COUNT").text);
+		Assert.Equal(2, C.addedTrainFromJSONGameobject.GetComponent<FreeTrain>().Real_wagon_count);
+		Click("Button_Prev_Train");
+		Assert.False(Find("Button_Add_Wagon").activeInHierarchy || Find("Button_Remove_Wagon").activeInHierarchy);
 		Assert.Empty(Engine.errors);
 	}
 }

@@ -78,6 +78,7 @@ public partial class controls
     public bool pause;
     public float timeMult = 1f;
     public float touchtime;
+    public Vector3 touch_pos;
     public bool verticalWasPressed;
     public float door_anim = -1f;
     public float reversed_last_time = -1f;
@@ -269,6 +270,29 @@ public partial class controls
         txt_score.text = (Mathf.RoundToInt(score) + score_add).ToString("00000");
         if (connect_status_color.a != (train.connect_status ? 1f : 0f)) set_connect_lamps();  // also after a restart or a change of the main train
         if (door_anim < 0f && door_status_color.a != (train.doors_status ? 1f : 0f)) set_door_lamp();
+        if (minimap_enabled) minimap_tap();
+    }
+
+    /** minimap: a tap (not a drag) on a wagon of a delivery or sorting task other than the current one offers that task on Button_Minimap **/
+    private void minimap_tap()
+    {
+        if (Input.GetMouseButtonDown(0)) touch_pos = Input.mousePosition;
+        if (!Input.GetMouseButtonUp(0) || Vector3.Distance(touch_pos, Input.mousePosition) > 10f) return;
+        int found = -1;
+        RaycastHit hit;
+        if (Physics.Raycast(Minimapcamera.ScreenPointToRay(Input.mousePosition), out hit, Minimapcamera.farClipPlane, ~(int)mask) && hit.collider.CompareTag("wagon"))
+        {
+            clicked_wagon = hit.collider.GetComponent<TrainCollisionMain>();
+            for (int i = 0; i < targets.Length && found < 0; i++)
+            {
+                if ((targets[i].type == 1 || targets[i].type == 10) && i != currentTarget && targets[i].completeTime < 0f
+                    && targets[i].wagons_tc != null && Array.IndexOf(targets[i].wagons_tc, clicked_wagon) >= 0) found = i;
+            }
+        }
+        minimap_button.SetActive(found >= 0);
+        if (found < 0) return;
+        save_target = found;
+        minimap_button_text.text = LocalDictionary.dictionary["activate_task"];
     }
 
     /** driving: doors, coupling and the switch ahead, with their lamps **/
