@@ -1,7 +1,7 @@
 // The host: stands where Unity's player would. Loads a scene, runs frames and passes typed input to the game.
 // Commands (one a line): click <object>, key <KeyCode>, set <object> <value>, frames <n>, show <object>, prefs,
 // call <object> <Component> <method> [args] (or <field> <value>: an inspector edit), trigger <object> <other>, quit.
-// Option --editor: the scene runs as in Unity's editor (Application.isPlaying false).
+// Option --editor: the scene runs as in Unity's editor (Application.isPlaying false); -screen-width <n> -screen-height <n>: the screen size.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -16,7 +16,8 @@ static class Host
 	static void Main(string[] args)
 	{
 		Application.isPlaying = !args.Contains("--editor");
-		Engine.LoadScene(args.Length > 0 ? args[0] : "main_menu");
+		Engine.CommandLine(args);
+		Engine.LoadScene(args.Length > 0 && !args[0].StartsWith("-") ? args[0] : "main_menu");
 		Engine.Frames(1);
 		Console.WriteLine("scene: " + SceneManager.GetActiveScene().name);
 		Report();
@@ -117,6 +118,7 @@ static class Host
 				case InputField f: parts.Add("input \"" + f.text + "\""); break;
 				case Dropdown d: parts.Add("value " + d.value); break;
 				case Button b: parts.Add(b.interactable ? "interactable" : "not interactable"); break;
+				case CanvasScaler s: parts.Add("match " + s.matchWidthOrHeight); break;
 			}
 		return string.Join(", ", parts);
 	}

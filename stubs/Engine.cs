@@ -49,6 +49,16 @@ namespace UnityEngine
 			AdsSdk.Ads.initialized = AdsSdk.Ads.nonPersonalized = AdsSdk.Ads.bannerShown = false; AdsSdk.Ads.rewardedShown = 0;
 		}
 
+		/// The player's command line, as Unity's player reads it: -screen-width <n> and -screen-height <n> set the screen size.
+		public static void CommandLine(string[] args)
+		{
+			for (int i = 0; i + 1 < args.Length; i++)
+			{
+				if (args[i] == "-screen-width") Screen.width = int.Parse(args[i + 1]);
+				if (args[i] == "-screen-height") Screen.height = int.Parse(args[i + 1]);
+			}
+		}
+
 		public static void LoadScene(string name) { pendingScene = name; LoadPending(); }
 		internal static void RequestScene(string name) => pendingScene = name;
 		public static string PendingScene => pendingScene;

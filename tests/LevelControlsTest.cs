@@ -160,6 +160,8 @@ public class LevelControlsTest : GameTest
 		Engine.Frames(5);
 		Assert.True(T.all_power_status && Find("Image_ALL_POWER_lamp").activeInHierarchy);
 		Assert.Equal(1, C.realMainTrainCount);
+		AudioSource second = Get<AudioSource>("main_train_sound_secondary");  // the added shunter sounds beside the cargo train
+		Assert.True(second.isPlaying && second.clip.name == "engine_shunter_1");
 		Click("Image_GO");
 		Engine.Frames(10);
 		Assert.True(T.engine_force_ext > 0f);

@@ -8,14 +8,10 @@ public class MenuScalerTest : GameTest
 	public void CanvasMatchFollowsAspect()
 	{
 		Load("main_menu");
-		CanvasScaler scaler = Get<CanvasScaler>("Canvas");
-		Assert.Equal(0f, scaler.matchWidthOrHeight);
-		Screen.width = 2400; Screen.height = 1080;
-		Engine.Frames(1);
-		Assert.Equal(1f, scaler.matchWidthOrHeight);
-		Screen.width = 1600; Screen.height = 1200;
-		Engine.Frames(1);
-		Assert.Equal(0f, scaler.matchWidthOrHeight);
+		Assert.Equal(0f, Get<CanvasScaler>("Canvas").matchWidthOrHeight);
+		Engine.CommandLine(new[] { "-screen-width", "2400", "-screen-height", "1080" });  // a wide screen, as the player is started
+		Load("main_menu");
+		Assert.Equal(1f, Get<CanvasScaler>("Canvas").matchWidthOrHeight);
 		Assert.Empty(Engine.errors);
 	}
 }

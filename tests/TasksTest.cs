@@ -115,6 +115,50 @@ public class TasksTest : GameTest
 	}
 
 	[Fact]
+	public void Job20_DoorsOpenedTwiceAtTheStationLoadOnce()
+	{
+		Start(true);
+		Click("Image_GO");
+		while (T.cur < 8) Engine.Frames(1);
+		Crawl(() => T.station_number_cur == 1);  // the tail still outside the station: nobody boards
+		Doors(6);
+		Assert.Equal(0, C.score_add);
+		Doors(3);
+		Crawl(() => T.points_passed[T.sec_point] > 10);
+		Doors(6);
+		Assert.Equal(500, C.score_add);
+		Assert.Equal(1, C.currentTarget);
+		Assert.False(C.missionProgress.mission_complete);
+		Assert.Empty(Engine.errors);
+	}
+
+	[Fact]
+	public void Job19_FreeHuntPaysForAStopAtAPassengerStation()
+	{
+		Start(false, "Button_Next_Task");
+		Drive(1);
+		Doors(6);
+		Assert.Equal(500, C.score_add);
+		Assert.Equal(0, C.currentTarget);
+		Assert.Empty(Engine.errors);
+	}
+
+	[Fact]
+	public void Job25_AITrainTakesNoStationPathHeldByTheMainTrain()
+	{
+		Start(false);
+		Drive(1);
+		Assert.Equal(T.train_id, PathAnalizer.PA.blocks[PathAnalizer.PA.get_station_path_block(1, 1)]);
+		DummyTrain ai = Object.FindObjectsOfType<DummyTrain>().First(d => d.station_type_to_use == 1);
+		Engine.Frames(60 * 20);  // the AI passenger train comes up behind into the station
+		Click("Image_GO");
+		Engine.Frames(60 * 60);
+		Assert.True(ai.GetComponent<FreeTrain>().cur > 18);  // it ran through without a stop
+		Assert.Equal(0, ai.station_stops_count);
+		Assert.Empty(Engine.errors);
+	}
+
+	[Fact]
 	public void Job20_MissionCompletesOnTimeAndFailsWhenLate()
 	{
 		Start(true);
@@ -185,6 +229,7 @@ public class TasksTest : GameTest
 		Engine.Frames(60 * 60);
 		Assert.NotEqual(day, C.timeOfDay);
 		Assert.NotEqual(intensity, sun.intensity);
+		Assert.InRange(Mathf.Abs(Resources.Load<Material>("material/objects_tex_per_object").GetColor("_Emission").r - C.TimeOfDayLightnessMultiplier), 0f, 0.06f);
 		Assert.True(C.sediment);  // rain, with lightning and thunder
 		System.Func<bool> thunder = () => C.audiomanager.GetComponentsInChildren<AudioSource>(true).Any(s => s.clip != null && s.clip.name.StartsWith("thunder"));
 		for (int i = 0; i < 600 && !thunder(); i++) Engine.Frames(60);

@@ -77,6 +77,7 @@ public class DummyTrain : MonoBehaviour, IDataPersistence
             if (s < 1f && v < 0.5f)
             {
                 station_stops_count++;
+                PathAnalizer.PA.dereserve_station_path(mover.station_number_cur, mover.station_path_number_cur, train_id);
                 stop_point = -1;
                 wait = stop_time * (0.5f + (float)rnd.NextDouble());
                 mover.move(0f, 5f);
@@ -94,13 +95,14 @@ public class DummyTrain : MonoBehaviour, IDataPersistence
         }
     }
 
-    // the head passed point p: on coming onto a station path of its type it will stop at the far end
+    // the head passed point p: on coming onto a station path of its type it will stop at the far end,
+    // unless the path is reserved for or held by another train
     public void passed(int p)
     {
         int s = mover.station_number_cur - 1, j = (mover.station_path_number_cur - 1) * 2;
         if (crazy || stop_point >= 0 || s < 0 || mover.station_type_cur != station_type_to_use) return;
         int p1 = PathAnalizer.PA.stations[s][j], p2 = PathAnalizer.PA.stations[s][j + 1];
-        if (p == p1 || p == p2) stop_point = p == p1 ? p2 : p1;
+        if ((p == p1 || p == p2) && PathAnalizer.PA.reserve_station_path(s + 1, j / 2 + 1, train_id)) stop_point = p == p1 ? p2 : p1;
     }
 
     // the player horns at it: it leaves sooner the nearer it is, and goes back when it stands against the horning train

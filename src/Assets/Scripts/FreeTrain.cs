@@ -27,6 +27,8 @@ public class FreeTrain : MonoBehaviour
     public TrainCollisionMain touch;    // the wagon of another train the head stands against
     public bool at_end;                 // the head came to the end of the track
     int[] wagon_seg = new int[0];       // the passed point behind the first axle of each wagon
+    List<int> marked = new List<int>(); // the blocks this train holds in PathAnalizer.blocks, under mark_id
+    int mark_id;
     MainTrain mt;
     DummyTrain dt;
 
@@ -51,6 +53,11 @@ public class FreeTrain : MonoBehaviour
     void OnDestroy()
     {
         all.Remove(this);
+    }
+
+    void OnDisable()
+    {
+        unmark_blocks();  // taken into another train or removed
     }
 
     public void Start()
@@ -297,7 +304,38 @@ public class FreeTrain : MonoBehaviour
             if (at_end) v = 0f;
             setpos();
         }
+        mark_blocks();
         return speed = calc_speed = v;
+    }
+
+    // a train that moves holds the blocks it stands in, from its last wagon to the head, unless another train holds one
+    void mark_blocks()
+    {
+        unmark_blocks();
+        mark_id = train_id;
+        for (int k = sec_point; Real_wagon_count > 0; k = (k + 1) % N)
+        {
+            mark_block(points_passed[k]);
+            if (k == points_passed_cur) break;
+        }
+        mark_block(cur);
+    }
+
+    void mark_block(int p)
+    {
+        int b = p < 0 ? -1 : PathAnalizer.PA.points_block[p];
+        if (b < 0 || PathAnalizer.PA.blocks[b] != -1) return;
+        PathAnalizer.PA.blocks[b] = train_id;
+        marked.Add(b);
+    }
+
+    void unmark_blocks()
+    {
+        foreach (int b in marked)
+        {
+            if (PathAnalizer.PA && PathAnalizer.PA.blocks[b] == mark_id) PathAnalizer.PA.blocks[b] = -1;
+        }
+        marked.Clear();
     }
 
     // how fast the head at speed v comes to the wagon o of another train

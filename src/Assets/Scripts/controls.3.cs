@@ -207,6 +207,7 @@ public partial class controls : MonoBehaviour,IDataPersistence{
         checkSpeedPereodicaly_running = false;
         add_train_running = false;
         penaltyForSpeeding_running = false;
+        passenger_load_running = false;
         track_repair_in_progress = false;
         reversed_last_time = -1f;
 

@@ -149,7 +149,7 @@ public partial class controls
     public bool generate_random_sorting_task_running, generate_random_passenger_task_running, generate_random_task_running;
     public bool calculateAllPower_running, breakdown_coroutine_running, check_snow_pereodicaly_for_clean_running;
     public bool breakWheelsOnBrake_running, checkSpeedPereodicaly_running, add_train_running, penaltyForSpeeding_running;
-    public bool fuel_coroutine_running, Animate_follow_train_running, animate_camera_angle_by_key_coroutine;
+    public bool fuel_coroutine_running, Animate_follow_train_running, animate_camera_angle_by_key_coroutine, passenger_load_running;
 
     /** time of day and weather **/
     public MaterialChangedByTimeofDay[] MaterialChangedByTimeofDay = new MaterialChangedByTimeofDay[0];
@@ -277,8 +277,18 @@ public partial class controls
         bool open = !train.doors_status;
         if (!train.doors()) return;
         StartCoroutine(animate_doors(open));
-        if (open) StartCoroutine(Passenger_Load_Progress());  // passengers board at the target station
+        if (open && !passenger_load_running) StartCoroutine(Passenger_Load_One());  // passengers board at the target station
         if (open) StartCoroutine(Check_Open_Door_Pereodicaly());
+    }
+
+    // one load at a time; it ends when the doors close before the passengers are in
+    IEnumerator Passenger_Load_One()
+    {
+        passenger_load_running = true;
+        IEnumerator load = Passenger_Load_Progress();
+        while ((train.doors_status || train.doors_moving) && load.MoveNext()) yield return load.Current;
+        open_door_progress.enabled = false;
+        passenger_load_running = false;
     }
 
     IEnumerator animate_doors(bool open)
