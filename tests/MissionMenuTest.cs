@@ -18,6 +18,8 @@ public class MissionMenuTest : GameTest
 		Assert.Equal("season_button", Get<Image>("Button_Weather_Missions").sprite.name);
 		Click("Button_Skip_test");
 		Assert.Equal(1, PlayerPrefs.GetInt("MissionComplete"));
+		Assert.Equal("Mission 2", Get<Text>("Text_Mission").text);  // the next one is shown
+		Click("Button_Prev");
 		Assert.False(Find("Button_Skip_test").activeSelf);
 
 		Find("Button_Start").GetComponent<Button>().onClick.Invoke();
@@ -37,17 +39,24 @@ public class MissionMenuTest : GameTest
 	{
 		Load("main_menu");
 		Click("Button_Missions");
+		Assert.Equal(2, Prefs.mission_number_value);
 		Assert.False(Find("Button_Prev").activeSelf);
-		Assert.Equal(Prefs.mission_number_value > 1, Find("Button_Next").activeSelf);
 		Assert.False(Get<Image>("Image_Mission_Lock").enabled);
+		Click("Button_Next");  // mission 2 is locked until mission 1 is done or skipped
+		Assert.Equal("Mission 2", Get<Text>("Text_Mission").text);
+		Assert.True(Get<Image>("Image_Mission_Lock").enabled);
+		Assert.False(Get<Button>("Button_Start").interactable);
+		Assert.False(Find("Button_Skip").activeSelf || Find("Button_Next").activeSelf);
+		Click("Button_Prev");
 		Click("Button_Skip");
 		Assert.Equal(1, AdsSdk.Ads.rewardedShown);
 		Assert.Equal(1, Prefs.mission_complete_value);
-		Assert.False(Find("Button_Skip").activeSelf);
+		Assert.Equal("Mission 2", Get<Text>("Text_Mission").text);
+		Assert.False(Get<Image>("Image_Mission_Lock").enabled);
 		Assert.True(Get<Button>("Button_Start").interactable);
 		Click("Button_Back");
 		Click("Button_Missions");
-		Assert.False(Find("Button_Skip").activeSelf);
+		Assert.True(Find("Button_Skip").activeSelf);  // mission 2 may be skipped in its turn
 		Assert.Empty(Engine.errors);
 	}
 }

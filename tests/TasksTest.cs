@@ -12,7 +12,7 @@ public class TasksTest : GameTest
 	void Start(bool mission, string taskButton = "Button_Prev_Task", System.Action menu = null)
 	{
 		Load("main_menu");
-		if (mission) { Click("Button_Missions"); Click("Panel_Mission_Menu/Button_Start"); }
+		if (mission) { Click("Button_Missions"); menu?.Invoke(); Click("Panel_Mission_Menu/Button_Start"); }
 		else
 		{
 			Click("Button_FreePlay");
@@ -200,6 +200,55 @@ public class TasksTest : GameTest
 		Drive(1);
 		Doors(6);
 		Assert.Equal(500, PlayerPrefs.GetInt("Available_Points"));
+		Assert.Empty(Engine.errors);
+	}
+
+	// mission 2: the free train with a broken-wheel wagon is taken to station 2, then the train is prepared there
+	void StartMission2()
+	{
+		Start(true, menu: () => Click("Button_Skip_test"));
+		Assert.Equal("mission_2", C.Full_level_name);
+		Click("Image_SWITCH");  // onto the siding of the free train
+		Crawl(() => T.freetrainMirror.touch != null);
+		Click("Image_CONNECT");
+		Engine.Frames(120);
+		Assert.True(T.contains_broken_wheels_wagon);
+		Assert.True(Find("Image_SPEED_LIMIT").activeInHierarchy);
+		Assert.Equal("70", Get<Text>("Text_SPEED_LIMIT_TEXT").text);
+	}
+
+	[Fact]
+	public void Job20_Mission2PreparesTheTrainAtTheStation()
+	{
+		StartMission2();
+		Drive(2, 40f);
+		Click("Image_DISCONNECT");
+		Engine.Frames(60 * 4);
+		Assert.Equal(2, C.currentTarget);  // wagons left (type 1), train stopped at the station (type 5): now prepare the train
+		Assert.True(C.minimap_enabled);  // the wagons shown on the map
+		Assert.True(C.minimapFreetrainDisplayTarget[0].activeSelf);
+		Click("Image_MAP");  // closed: the game runs on
+		Assert.False(Find("Image_SPEED_LIMIT").activeInHierarchy);
+		Crawl(() => T.freetrainMirror.touch != null);
+		Click("Image_CONNECT");
+		Click("Image_REVERSE");
+		Crawl(() => PathAnalizer.PA.check_wagons_of_maintrain_is_on_station(2));
+		Engine.Frames(60 * 3);
+		Assert.True(C.missionProgress.mission_complete);
+		Assert.Equal(2, PlayerPrefs.GetInt("MissionComplete"));
+		Assert.Empty(Engine.errors);
+	}
+
+	[Fact]
+	public void Job21_BrokenWheelsBreakDownAboveTheirLimitAndStayAfterRestart()
+	{
+		StartMission2();
+		Click("Image_GO");  // full speed: above the limit of the broken wheels
+		for (int i = 0; i < 90 && !C.mission_failed; i++) Engine.Frames(60);
+		Assert.True(C.mission_failed);
+		Assert.True(T.train_collided || T.engine_force_cur == 0f);
+		Click("Button_2");  // restart
+		Assert.True(Find("FreeTrain_cargo_1/wagon_2").GetComponent<TrainCollisionMain>().broken_wheels);
 		Assert.Empty(Engine.errors);
 	}
 }

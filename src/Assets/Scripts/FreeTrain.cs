@@ -166,7 +166,7 @@ public class FreeTrain : MonoBehaviour
         if (l < length) advance(length - l);  // near the end of the track the train stands wholly on it
         for (int i = 0; i < Real_wagon_count; i++)
         {
-            wagon_tc[i].collided = wagon_tc[i].broken_wheels = false;
+            wagon_tc[i].restart();
         }
         setpos();
         update_station();

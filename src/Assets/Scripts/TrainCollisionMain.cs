@@ -12,6 +12,18 @@ public class TrainCollisionMain : MonoBehaviour
     public FreeTrain ftcur, ft;             // the train that holds it now; the FreeTrain of its own object
     public DummyTrain dt;
     public Color selected_color = new Color(1f, 0.6f, 0.1f);
+    bool broken_wheels_by_level;    // a wagon the level gives broken wheels keeps them after a restart
+
+    void Awake()
+    {
+        broken_wheels_by_level = broken_wheels;
+    }
+
+    public void restart()
+    {
+        collided = false;
+        broken_wheels = broken_wheels_by_level;
+    }
 
     public void ForceCollide()
     {

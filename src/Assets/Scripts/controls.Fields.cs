@@ -307,6 +307,19 @@ public partial class controls
         if (!train.connect()) return;
         if (currentTarget >= 0 && targets[currentTarget].type == 2 && check_all_target_wagons_are_connected(-1)) next_target_or_complete(currentTarget, score_free_train_connect);  // train formed
         else if (currentTarget >= 0 && targets[currentTarget].type == 1) set_target_after_connect();
+        if (train.contains_broken_wheels_wagon)  // the slow limit of a wagon with broken wheels, and the breakdown above it
+        {
+            StartStopShowSpeedLimit();
+            if (!checkSpeedPereodicaly_running) StartCoroutine(Check_Speed_Pereodicaly());
+        }
+    }
+
+    private void disconnect_action()
+    {
+        bool broken = train.contains_broken_wheels_wagon;
+        if (!train.disconnect()) return;
+        if (broken) StartStopShowSpeedLimit();
+        if (level_with_sorting_hill && currentTarget >= 0 && targets[currentTarget].type == 10) Start_Check_Not_Fully_Complete_Sorting_Targets();  // a cut uncoupled on the hump
     }
 
     void set_connect_lamps()
@@ -891,18 +904,38 @@ public partial class controls
         dialog_v2_btn3.gameObject.SetActive(level_with_sorting_hill);
     }
 
-    /** mission 1 help: the control to use next flashes under the focus (go, stop at the target station, doors) **/
-    private IEnumerator mission_1_help()
+    /** mission help: the control to use next flashes under the focus **/
+    private IEnumerator mission_1_help()  // go, stop at the target station, doors
     {
-        Image hl = null;
-        while (!mission_failed && !missionProgress.mission_complete)
+        return mission_help(() =>
         {
             bool at_target = currentTarget >= 0 && targets[currentTarget].type == 0
                              && pathanalizer.check_train_is_near_right_station(targets[currentTarget].station, targets[currentTarget].path);
             bool stopped = train.speed < 0.01f && !train.doors_moving;
-            Image need = null;
-            if (at_target) need = train.speed > 0.01f ? stop_image_hl : (stopped && !train.doors_status ? opened_door_image_hl : null);
-            else if (stopped) need = train.doors_status ? opened_door_image_hl : go_image_hl;
+            if (at_target) return train.speed > 0.01f ? stop_image_hl : (stopped && !train.doors_status ? opened_door_image_hl : null);
+            if (stopped) return train.doors_status ? opened_door_image_hl : go_image_hl;
+            return null;
+        });
+    }
+
+    private IEnumerator mission_2_help()  // connect at the target wagons, uncouple them at the target station
+    {
+        return mission_help(() =>
+        {
+            if (currentTarget < 0 || targets[currentTarget].wagons_tc == null || train.speed > 0.01f) return null;
+            if (System.Array.IndexOf(targets[currentTarget].wagons_tc, train.freetrainMirror.touch) >= 0) return connect_image_hl;
+            if (check_all_target_wagons_are_connected(-1) && pathanalizer.check_train_is_near_right_station(targets[currentTarget].station, targets[currentTarget].path))
+                return targets[currentTarget].type == 1 ? disconnect_image_hl : null;
+            return null;
+        });
+    }
+
+    private IEnumerator mission_help(Func<Image> next_control)
+    {
+        Image hl = null;
+        while (!mission_failed && !missionProgress.mission_complete)
+        {
+            Image need = next_control();
             if (need != hl)
             {
                 if (hl != null) hl.color = new Color(hl_color.r, hl_color.g, hl_color.b, 0f);

@@ -186,7 +186,7 @@ public partial class controls : MonoBehaviour, IDataPersistence
         GameObject.Find("Image_REVERSE").GetComponent<Button>().onClick.AddListener(() => train.reverse());
         GameObject.Find("Image_OPEN_DOOR").GetComponent<Button>().onClick.AddListener(door_action);
         GameObject.Find("Image_CONNECT").GetComponent<Button>().onClick.AddListener(connect_action);
-        GameObject.Find("Image_DISCONNECT").GetComponent<Button>().onClick.AddListener(() => train.disconnect());
+        GameObject.Find("Image_DISCONNECT").GetComponent<Button>().onClick.AddListener(disconnect_action);
         GameObject.Find("Image_SWITCH").GetComponent<Button>().onClick.AddListener(switch_action);
         GameObject.Find("Image_HORN").GetComponent<Button>().onClick.AddListener(horn_action);
         GameObject.Find("Image_CAMERA_v2").GetComponent<Button>().onClick.AddListener(switchcamera);
