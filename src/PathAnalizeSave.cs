@@ -712,10 +712,16 @@ public class PathAnalizeSave : MonoBehaviour
             }
         }
     }
+    // the hand-made track of a level: Track/<level>/ when the level has its own folder, else Track/ (level_1)
+    private string track_folder()
+    {
+        string folder = Path.GetFileName(Level_name) + "/";
+        return Directory.Exists(Application.dataPath + "/../Track/" + folder) ? folder : "";
+    }
     private void readFile()
     {
 
-        StreamReader stream = new StreamReader(Application.dataPath + "/../Track/path.txt");
+        StreamReader stream = new StreamReader(Application.dataPath + "/../Track/" + track_folder() + "path.txt");
         string line = stream.ReadLine();
         points = new Vector3[int.Parse(line)];
         prev_point = new int[int.Parse(line)];
@@ -1089,7 +1095,7 @@ public class PathAnalizeSave : MonoBehaviour
     }
     public void StationProcessing()
     {
-        StreamReader stream = new StreamReader(Application.dataPath + "/../Track/stations.txt");
+        StreamReader stream = new StreamReader(Application.dataPath + "/../Track/" + track_folder() + "stations.txt");
         string line = stream.ReadLine();
         int[][] stations = new int[60][];
         int[] station_length = new int[60];

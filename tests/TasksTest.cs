@@ -251,4 +251,46 @@ public class TasksTest : GameTest
 		Assert.True(Find("FreeTrain_cargo_1/wagon_2").GetComponent<TrainCollisionMain>().broken_wheels);
 		Assert.Empty(Engine.errors);
 	}
+
+	// at pace until done, then uncouple while moving and stop
+	static void PushAndUncouple(System.Func<bool> done)
+	{
+		for (int i = 0; i < 60 * 300 && !done(); i++)
+		{
+			if (T.speed < 10f && T.engine_force_mult == 0f) Click("Image_GO");
+			else if (T.speed >= 10f && T.engine_force_mult > 0f) Click("Image_STOP");
+			else Engine.Frames(1);
+		}
+		Click("Image_DISCONNECT");
+		Click("Image_STOP");
+		Engine.Frames(60 * 20);
+	}
+
+	[Fact]
+	public void Job20_SortingTaskSendsTheCutsOverTheHumpToThePathsOfTheirTypes()
+	{
+		Load("main_menu");
+		Click("Button_Missions");
+		Click("Button_Skip_test");  // the Northern Yard opens with mission 1
+		Click("Button_Back");
+		Click("Button_FreePlay");
+		Click("Button_Next_FreePlay");
+		while (Find("Button_Next_Task").activeInHierarchy) Click("Button_Next_Task");
+		Click("Button_Start_FreePlay");
+		for (int i = 0; i < 600 && !(C && C.keyboard_input_enabled); i++) Engine.Frames(1);
+		Engine.Frames(5);
+		Assert.StartsWith("freeplay_2_task_sorting_2_", C.Full_level_name);
+		Assert.True(C.level_with_sorting_hill && braker.BR != null);
+		Crawl(() => T.freetrainMirror.touch != null);
+		Click("Image_CONNECT");
+		Assert.Equal(10, C.targets[C.currentTarget].type);  // train formed: now sort it
+		PushAndUncouple(() => T.cur >= 23 && T.speed >= 9f);
+		Assert.False(C.missionProgress.mission_complete);
+		PushAndUncouple(() => T.cur >= 23 && T.speed >= 9f);
+		FreeTrain[] cuts = { Find("FreeTrain_yard/wagon_1").GetComponent<TrainCollisionMain>().ftcur, Find("FreeTrain_yard/wagon_3").GetComponent<TrainCollisionMain>().ftcur };
+		Assert.Equal((2, 1, 2, 2), (cuts[0].station_number_cur, cuts[0].station_path_number_cur, cuts[1].station_number_cur, cuts[1].station_path_number_cur));
+		Assert.True(C.missionProgress.mission_complete);
+		Assert.Equal(LocalDictionary.dictionary["mission_complete"] + "\n00700", C.dialog_text.text);
+		Assert.Empty(Engine.errors);
+	}
 }

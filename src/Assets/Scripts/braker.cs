@@ -2,7 +2,8 @@ using UnityEngine;
 
 // A retarder of the sorting hill. The first one (BR) holds the hill read from terrain/<level>_brakers
 // (written by PathAnalizeSave.BrakersProcessing) and sets the switch behind each retarder for the wagons
-// rolling down, so that each cut reaches the sorting path of its wagon type (sortType 0) or destination (1).
+// rolling down, so that each cut reaches the sorting path of its wagon type (sortType 0) or destination (1),
+// where the retarders stop it.
 // File: count of retarders; "point:switch:order:state for path 1:...:state for path n" (state 2: path not behind it);
 // wagon type of each sorting path "t1:...:tn"; "station:path 1:...:path n"; destination of each path "d1:...:dn".
 public class braker : MonoBehaviour
@@ -13,6 +14,7 @@ public class braker : MonoBehaviour
     public int[] station_paths = new int[0];
     public int[] path_types = new int[0];
     public int[] path_destinations = new int[0];
+    public float retarding = 2f;    // how fast the retarders of the sorting paths slow a rolling cut
 
     int[] brake_point = new int[0];
     int[] brake_switch = new int[0];
@@ -112,6 +114,8 @@ public class braker : MonoBehaviour
         {
             FreeTrain ft = freetrains[j];
             if (ft == null || !ft.enabled || ft == main || ft.speed < 0.01f) continue;
+            if (ft.station_number_cur == station && pa.check_train_point_is_on_station(ft.points_passed[ft.sec_point], station, ft.station_path_number_cur))  // wholly on the path
+                ft.calc_speed = Mathf.Max(0f, ft.calc_speed - retarding * Time.deltaTime);
             for (int i = 0; i < brake_point.Length; i++)
             {
                 if (ft.cur != brake_point[i] || last_routed_train[i] == ft.train_id) continue;

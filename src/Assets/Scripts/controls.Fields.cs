@@ -316,10 +316,17 @@ public partial class controls
 
     private void disconnect_action()
     {
-        bool broken = train.contains_broken_wheels_wagon;
+        bool broken = train.contains_broken_wheels_wagon, sorting = level_with_sorting_hill && currentTarget >= 0 && targets[currentTarget].type == 10;
+        int first = train.GetFirstMainTrainWagon();
+        if (sorting && first > 0)  // over the hump the leading cut of one wagon type rolls off, the braker sends it to the path of its type
+        {
+            int d = 0;
+            while (d + 1 < first && train.wagon_tc[d + 1].type == train.wagon_tc[0].type) d++;
+            train.disconnect_index = d;
+        }
         if (!train.disconnect()) return;
         if (broken) StartStopShowSpeedLimit();
-        if (level_with_sorting_hill && currentTarget >= 0 && targets[currentTarget].type == 10) Start_Check_Not_Fully_Complete_Sorting_Targets();  // a cut uncoupled on the hump
+        if (sorting) Start_Check_Not_Fully_Complete_Sorting_Targets();
     }
 
     void set_connect_lamps()
