@@ -266,19 +266,43 @@ public class TasksTest : GameTest
 		Engine.Frames(60 * 20);
 	}
 
-	[Fact]
-	public void Job20_SortingTaskSendsTheCutsOverTheHumpToThePathsOfTheirTypes()
+	// the Northern Yard opens with mission 1
+	void StartYard(int task)
 	{
 		Load("main_menu");
 		Click("Button_Missions");
-		Click("Button_Skip_test");  // the Northern Yard opens with mission 1
+		Click("Button_Skip_test");
 		Click("Button_Back");
 		Click("Button_FreePlay");
 		Click("Button_Next_FreePlay");
-		while (Find("Button_Next_Task").activeInHierarchy) Click("Button_Next_Task");
+		while (Find("Button_Prev_Task").activeInHierarchy) Click("Button_Prev_Task");
+		for (int i = 0; i < task; i++) Click("Button_Next_Task");
 		Click("Button_Start_FreePlay");
 		for (int i = 0; i < 600 && !(C && C.keyboard_input_enabled); i++) Engine.Frames(1);
 		Engine.Frames(5);
+	}
+
+	[Fact]
+	public void Job19_FreeHuntOnTheYardGeneratesASortingTask()
+	{
+		StartYard(2);
+		Assert.True(C.free_hunt_mode);
+		Click("Image_MESSAGES");
+		Click("Panel_Messages/Button_New_Task");
+		Assert.Equal("Sorting task", Get<Text>("Text_btn3_v2").text);
+		Click("Button_3_v2");
+		Engine.Frames(60 * 3);
+		Assert.Equal(1, C.currentTarget);
+		Assert.Equal((2, 10), (C.targets[1].type, C.targets[2].type));
+		Assert.Equal("FreeTrain_mixed", C.targets[1].gameobject.name);  // the yard train has too few type changes to need it
+		Assert.Contains(LocalDictionary.dictionary["task_is_generated"], Messages.MES.messages.Select(m => m.text));
+		Assert.Empty(Engine.errors);
+	}
+
+	[Fact]
+	public void Job20_SortingTaskSendsTheCutsOverTheHumpToThePathsOfTheirTypes()
+	{
+		StartYard(1);
 		Assert.StartsWith("freeplay_2_task_sorting_2_", C.Full_level_name);
 		Assert.True(C.level_with_sorting_hill && braker.BR != null);
 		Crawl(() => T.freetrainMirror.touch != null);
