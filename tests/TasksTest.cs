@@ -12,7 +12,7 @@ public class TasksTest : GameTest
 	void Start(bool mission, string taskButton = "Button_Prev_Task", System.Action menu = null)
 	{
 		Load("main_menu");
-		if (mission) { Click("Button_Missions"); Click("Panel_Mission_Menu/Button_Start"); }
+		if (mission) { Click("Button_Missions"); menu?.Invoke(); Click("Panel_Mission_Menu/Button_Start"); }
 		else
 		{
 			Click("Button_FreePlay");
@@ -261,6 +261,121 @@ public class TasksTest : GameTest
 		Drive(1);
 		Doors(6);
 		Assert.Equal(500, PlayerPrefs.GetInt("Available_Points"));
+		Assert.Empty(Engine.errors);
+	}
+
+	// mission 2: the free train with a broken-wheel wagon is taken to station 2, then the train is prepared there
+	void StartMission2()
+	{
+		Start(true, menu: () => Click("Button_Skip_test"));
+		Assert.Equal("mission_2", C.Full_level_name);
+		Click("Image_SWITCH");  // onto the siding of the free train
+		Crawl(() => T.freetrainMirror.touch != null);
+		Click("Image_CONNECT");
+		Engine.Frames(120);
+		Assert.True(T.contains_broken_wheels_wagon);
+		Assert.True(Find("Image_SPEED_LIMIT").activeInHierarchy);
+		Assert.Equal("70", Get<Text>("Text_SPEED_LIMIT_TEXT").text);
+	}
+
+	[Fact]
+	public void Job20_Mission2PreparesTheTrainAtTheStation()
+	{
+		StartMission2();
+		Drive(2, 40f);
+		Click("Image_DISCONNECT");
+		Engine.Frames(60 * 4);
+		Assert.Equal(2, C.currentTarget);  // wagons left (type 1), train stopped at the station (type 5): now prepare the train
+		Assert.True(C.minimap_enabled);  // the wagons shown on the map
+		Assert.True(C.minimapFreetrainDisplayTarget[0].activeSelf);
+		Click("Image_MAP");  // closed: the game runs on
+		Assert.False(Find("Image_SPEED_LIMIT").activeInHierarchy);
+		Crawl(() => T.freetrainMirror.touch != null);
+		Click("Image_CONNECT");
+		Click("Image_REVERSE");
+		Crawl(() => PathAnalizer.PA.check_wagons_of_maintrain_is_on_station(2));
+		Engine.Frames(60 * 3);
+		Assert.True(C.missionProgress.mission_complete);
+		Assert.Equal(2, PlayerPrefs.GetInt("MissionComplete"));
+		Assert.Empty(Engine.errors);
+	}
+
+	[Fact]
+	public void Job21_BrokenWheelsBreakDownAboveTheirLimitAndStayAfterRestart()
+	{
+		StartMission2();
+		Click("Image_GO");  // full speed: above the limit of the broken wheels
+		for (int i = 0; i < 90 && !C.mission_failed; i++) Engine.Frames(60);
+		Assert.True(C.mission_failed);
+		Assert.True(T.train_collided || T.engine_force_cur == 0f);
+		Click("Button_2");  // restart
+		Assert.True(Find("FreeTrain_cargo_1/wagon_2").GetComponent<TrainCollisionMain>().broken_wheels);
+		Assert.Empty(Engine.errors);
+	}
+
+	// at pace until done, then uncouple while moving and stop
+	static void PushAndUncouple(System.Func<bool> done)
+	{
+		for (int i = 0; i < 60 * 300 && !done(); i++)
+		{
+			if (T.speed < 10f && T.engine_force_mult == 0f) Click("Image_GO");
+			else if (T.speed >= 10f && T.engine_force_mult > 0f) Click("Image_STOP");
+			else Engine.Frames(1);
+		}
+		Click("Image_DISCONNECT");
+		Click("Image_STOP");
+		Engine.Frames(60 * 20);
+	}
+
+	// the Northern Yard opens with mission 1
+	void StartYard(int task)
+	{
+		Load("main_menu");
+		Click("Button_Missions");
+		Click("Button_Skip_test");
+		Click("Button_Back");
+		Click("Button_FreePlay");
+		Click("Button_Next_FreePlay");
+		while (Find("Button_Prev_Task").activeInHierarchy) Click("Button_Prev_Task");
+		for (int i = 0; i < task; i++) Click("Button_Next_Task");
+		Click("Button_Start_FreePlay");
+		for (int i = 0; i < 600 && !(C && C.keyboard_input_enabled); i++) Engine.Frames(1);
+		Engine.Frames(5);
+	}
+
+	[Fact]
+	public void Job19_FreeHuntOnTheYardGeneratesASortingTask()
+	{
+		StartYard(2);
+		Assert.True(C.free_hunt_mode);
+		Click("Image_MESSAGES");
+		Click("Panel_Messages/Button_New_Task");
+		Assert.Equal("Sorting task", Get<Text>("Text_btn3_v2").text);
+		Click("Button_3_v2");
+		Engine.Frames(60 * 3);
+		Assert.Equal(1, C.currentTarget);
+		Assert.Equal((2, 10), (C.targets[1].type, C.targets[2].type));
+		Assert.Equal("FreeTrain_mixed", C.targets[1].gameobject.name);  // the yard train has too few type changes to need it
+		Assert.Contains(LocalDictionary.dictionary["task_is_generated"], Messages.MES.messages.Select(m => m.text));
+		Assert.Empty(Engine.errors);
+	}
+
+	[Fact]
+	public void Job20_SortingTaskSendsTheCutsOverTheHumpToThePathsOfTheirTypes()
+	{
+		StartYard(1);
+		Assert.StartsWith("freeplay_2_task_sorting_2_", C.Full_level_name);
+		Assert.True(C.level_with_sorting_hill && braker.BR != null);
+		Crawl(() => T.freetrainMirror.touch != null);
+		Click("Image_CONNECT");
+		Assert.Equal(10, C.targets[C.currentTarget].type);  // train formed: now sort it
+		PushAndUncouple(() => T.cur >= 23 && T.speed >= 9f);
+		Assert.False(C.missionProgress.mission_complete);
+		PushAndUncouple(() => T.cur >= 23 && T.speed >= 9f);
+		FreeTrain[] cuts = { Find("FreeTrain_yard/wagon_1").GetComponent<TrainCollisionMain>().ftcur, Find("FreeTrain_yard/wagon_3").GetComponent<TrainCollisionMain>().ftcur };
+		Assert.Equal((2, 1, 2, 2), (cuts[0].station_number_cur, cuts[0].station_path_number_cur, cuts[1].station_number_cur, cuts[1].station_path_number_cur));
+		Assert.True(C.missionProgress.mission_complete);
+		Assert.Equal(LocalDictionary.dictionary["mission_complete"] + "\n00700", C.dialog_text.text);
 		Assert.Empty(Engine.errors);
 	}
 }
