@@ -116,7 +116,7 @@ static class Host
 			{
 				case Text t: parts.Add("text \"" + t.text + "\" colour " + ColorUtility.ToHtmlStringRGBA(t.color)); break;
 				case TMPro.TMP_Text t: parts.Add("text \"" + t.text + "\""); break;
-				case Image i: parts.Add("sprite " + (i.sprite ? i.sprite.name : "none") + " colour " + ColorUtility.ToHtmlStringRGBA(i.color)); break;
+				case Image i: parts.Add("sprite " + (i.sprite ? i.sprite.name : "none") + " colour " + ColorUtility.ToHtmlStringRGBA(i.color) + (i.enabled ? "" : " not drawn")); break;
 				case Slider s: parts.Add("value " + s.value + (s.interactable ? "" : " not interactable")); break;
 				case Toggle t: parts.Add("on " + t.isOn + (t.interactable ? "" : " not interactable")); break;
 				case InputField f: parts.Add("input \"" + f.text + "\""); break;
