@@ -1,5 +1,5 @@
 // The host: stands where Unity's player would. Loads a scene, runs frames and passes typed input to the game.
-// Commands (one a line): click <object>, key <KeyCode>, set <object> <value>, frames <n>, show <object>, prefs,
+// Commands (one a line): click <object>, key <KeyCode>, tap <object>, set <object> <value>, frames <n>, show <object>, prefs,
 // call <object> <Component> <method> [args] (or <field> <value>: an inspector edit), trigger <object> <other>, quit.
 // Option --editor: the scene runs as in Unity's editor (Application.isPlaying false); -screen-width <n> -screen-height <n>: the screen size.
 using System;
