@@ -123,6 +123,7 @@ static class Host
 				case Dropdown d: parts.Add("value " + d.value); break;
 				case Button b: parts.Add(b.interactable ? "interactable" : "not interactable"); break;
 				case CanvasScaler s: parts.Add("match " + s.matchWidthOrHeight); break;
+				case Renderer r when r.sharedMaterial: parts.Add("material " + r.sharedMaterial.name + " opacity " + r.sharedMaterial.GetFloat("_Opacity") + " emission " + ColorUtility.ToHtmlStringRGBA(r.sharedMaterial.GetColor("_Emission"))); break;
 			}
 		return string.Join(", ", parts);
 	}

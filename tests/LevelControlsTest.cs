@@ -57,6 +57,11 @@ public class LevelControlsTest : GameTest
 		int inc = T.increment;
 		Click("Image_REVERSE");
 		Assert.True(T.reversed && T.increment == -inc);
+		Click("Image_RESTART");  // after the couplings the switch in the train's own block still turns
+		Engine.Frames(30);
+		Click("Image_SWITCH");
+		Crawl(() => T.cur == 138 || T.cur == 8);
+		Assert.Equal(138, T.cur);
 		Assert.Empty(Engine.errors);
 	}
 

@@ -216,6 +216,7 @@ public class TasksTest : GameTest
 		Assert.Equal("60", Get<Text>("Text_SPEED_LIMIT_TEXT").text);
 		Engine.Frames(60 * 30);
 		Assert.Contains(LocalDictionary.dictionary["message_speeding"], Messages.MES.messages.Select(m => m.text));
+		Assert.True(int.Parse(Get<Text>("Text_SPEED").text) > 60);  // the speedometer reads in the sign's units
 		Assert.True(C.score_add < 0);
 		Assert.Empty(Engine.errors);
 	}
@@ -229,7 +230,7 @@ public class TasksTest : GameTest
 		Engine.Frames(60 * 60);
 		Assert.NotEqual(day, C.timeOfDay);
 		Assert.NotEqual(intensity, sun.intensity);
-		Assert.InRange(Mathf.Abs(Resources.Load<Material>("material/objects_tex_per_object").GetColor("_Emission").r - C.TimeOfDayLightnessMultiplier), 0f, 0.06f);
+		Assert.InRange(Mathf.Abs(Get<Renderer>("house_1").sharedMaterial.GetColor("_Emission").r - C.TimeOfDayLightnessMultiplier), 0f, 0.06f);
 		Assert.True(C.sediment);  // rain, with lightning and thunder
 		System.Func<bool> thunder = () => C.audiomanager.GetComponentsInChildren<AudioSource>(true).Any(s => s.clip != null && s.clip.name.StartsWith("thunder"));
 		for (int i = 0; i < 600 && !thunder(); i++) Engine.Frames(60);

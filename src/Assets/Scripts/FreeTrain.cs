@@ -312,7 +312,7 @@ public class FreeTrain : MonoBehaviour, IDataPersistence
     void mark_blocks()
     {
         unmark_blocks();
-        mark_id = train_id;
+        mark_id = mt != null && mt.enabled ? mt.train_id : train_id;  // the driven train asks with its MainTrain's id
         for (int k = sec_point; Real_wagon_count > 0; k = (k + 1) % N)
         {
             mark_block(points_passed[k]);
@@ -325,7 +325,7 @@ public class FreeTrain : MonoBehaviour, IDataPersistence
     {
         int b = p < 0 ? -1 : PathAnalizer.PA.points_block[p];
         if (b < 0 || PathAnalizer.PA.blocks[b] != -1) return;
-        PathAnalizer.PA.blocks[b] = train_id;
+        PathAnalizer.PA.blocks[b] = mark_id;
         marked.Add(b);
     }
 

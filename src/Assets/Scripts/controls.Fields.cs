@@ -266,7 +266,7 @@ public partial class controls
         timer += Time.deltaTime;
         timerDouble += Time.deltaTime;
         txt_time.text = ((int)timer / 60).ToString("00") + ":" + ((int)timer % 60).ToString("00");
-        txt_speed.text = Mathf.RoundToInt(train.speed).ToString();
+        txt_speed.text = Mathf.RoundToInt(train.speed * 1.8f).ToString();  // in the units of the limit signs
         txt_score.text = (Mathf.RoundToInt(score) + score_add).ToString("00000");
         if (connect_status_color.a != (train.connect_status ? 1f : 0f)) set_connect_lamps();  // also after a restart or a change of the main train
         if (door_anim < 0f && door_status_color.a != (train.doors_status ? 1f : 0f)) set_door_lamp();
