@@ -301,4 +301,41 @@ public class LevelControlsTest : GameTest
 		Assert.False(Find("Button_Add_Wagon").activeInHierarchy || Find("Button_Remove_Wagon").activeInHierarchy);
 		Assert.Empty(Engine.errors);
 	}
+
+	[Fact]
+	public void AnAddedTrainTappedOnTheMinimapIsRemovedOrDriven()
+	{
+		LoadLevel(true);
+		DriveIntoTheCargoStation();
+		MainTrain cargo = T;
+		Click("Image_ADD_TRAIN");
+		for (int i = 0; i < 4; i++) Click("Button_Next_Train");  // the wagon set, by rewarded ad
+		Click("Button_Add_Train");
+		Click("Button_1");
+		Engine.Frames(2);
+		GameObject set = Find("FreeTrain_cargo_wagons_custom_000");
+		int wagon = set.GetComponentInChildren<TrainCollisionMain>().wagon_id;
+		Click("Image_MAP");
+		Engine.Tap(Find("FreeTrain_cargo_wagons_custom_000/wagon_1"));
+		Engine.Frames(1);
+		Assert.False(Find("Button_Minimap_2").activeInHierarchy);  // no locomotive
+		Assert.Equal(LocalDictionary.dictionary["remove_train"], Get<Text>("Button_Minimap_3/Text").text);
+		Click("Button_Minimap_3");
+		Assert.False(set || C.wagon_tc_dictionary.ContainsKey(wagon) || C.addedTrainsDictionary.Count > 0);
+		Click("Image_ADD_TRAIN");  // room again ahead: the shunter
+		Click("Button_Prev_Train");
+		Click("Button_Add_Train");
+		Click("Button_1");
+		Engine.Frames(2);
+		Click("Image_MAP");
+		Engine.Tap(Find("train_shunter_1_custom_000/wagon_1"));
+		Engine.Frames(1);
+		Assert.Equal(LocalDictionary.dictionary["drive_train"], Get<Text>("Button_Minimap_2/Text").text);
+		Click("Button_Minimap_2");
+		Assert.Equal("train_shunter_1_custom_000", T.name);
+		Click("Image_GO");
+		Engine.Frames(120);
+		Assert.True(T.speed > 1f && cargo.speed == 0f);
+		Assert.Empty(Engine.errors);
+	}
 }

@@ -273,22 +273,30 @@ public partial class controls
         if (minimap_enabled) minimap_tap();
     }
 
-    /** minimap: a tap (not a drag) on a wagon of a delivery or sorting task other than the current one offers that task on Button_Minimap **/
+    /** minimap: a tap (not a drag) on a wagon of a delivery or sorting task other than the current one offers that task on Button_Minimap;
+        on a wagon of an added train standing as itself (not driven) it chooses that train: Button_Minimap_3 removes it, Button_Minimap_2 (a locomotive) drives it **/
     private void minimap_tap()
     {
         if (Input.GetMouseButtonDown(0)) touch_pos = Input.mousePosition;
         if (!Input.GetMouseButtonUp(0) || Vector3.Distance(touch_pos, Input.mousePosition) > 10f) return;
         int found = -1;
+        FreeTrain added = null;
         RaycastHit hit;
         if (Physics.Raycast(Minimapcamera.ScreenPointToRay(Input.mousePosition), out hit, Minimapcamera.farClipPlane, ~(int)mask) && hit.collider.CompareTag("wagon"))
         {
             clicked_wagon = hit.collider.GetComponent<TrainCollisionMain>();
+            if (clicked_wagon.ftcur == clicked_wagon.ft && clicked_wagon.mtcur == null && addedTrainsDictionary.ContainsValue(clicked_wagon.ft)) added = clicked_wagon.ft;
             for (int i = 0; i < targets.Length && found < 0; i++)
             {
                 if ((targets[i].type == 1 || targets[i].type == 10) && i != currentTarget && targets[i].completeTime < 0f
                     && targets[i].wagons_tc != null && Array.IndexOf(targets[i].wagons_tc, clicked_wagon) >= 0) found = i;
             }
         }
+        freetrain_temp = added;
+        minimap_button_btn_3.gameObject.SetActive(added != null);
+        minimap_button_btn_2.gameObject.SetActive(added != null && added.GetComponent<MainTrain>() != null);
+        minimap_button_text_2.text = LocalDictionary.dictionary["drive_train"];
+        minimap_button_text_3.text = LocalDictionary.dictionary["remove_train"];
         minimap_button.SetActive(found >= 0);
         if (found < 0) return;
         save_target = found;
