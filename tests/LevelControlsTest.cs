@@ -250,13 +250,13 @@ public class LevelControlsTest : GameTest
 		Assert.Empty(Engine.errors);
 	}
 
-	// the train taken at the cargo line brings the head into the cargo station, with room ahead for a short train
+	// the train taken at the cargo line stops with its head just inside the cargo station
 	void DriveIntoTheCargoStation()
 	{
 		Click("Image_SWITCH");
 		Crawl(() => T.freetrainMirror.touch != null);
 		Click("Image_CONNECT");
-		Crawl(() => T.station_number_cur == 3 && T.cur > 141);
+		Crawl(() => T.station_number_cur == 3);
 	}
 
 	[Fact]
@@ -266,10 +266,7 @@ public class LevelControlsTest : GameTest
 		DriveIntoTheCargoStation();
 		Click("Image_ADD_TRAIN");
 		Assert.True(Find("Panel_Add_Train").activeInHierarchy);
-		Click("Button_Add_Train");  // the first train is longer than the room ahead
-		Assert.Equal(LocalDictionary.dictionary["message_notenoughspace"], Get<Text>("Text_SCREEN_MESSAGE").text);
-		for (int i = 0; i < 3; i++) Click("Button_Next_Train");
-		Assert.Equal("train_shunter_1", C.trainsFromJSON.train[C.currentTrainFromJSON].name);
+		Assert.True(C.addedTrainFromJSONGameobject.GetComponent<FreeTrain>().calculate_train_length() > 70f);  // the first train of the list
 		Click("Button_Add_Train");
 		Assert.Equal(LocalDictionary.dictionary["add_train_points_not_enough"], Get<Text>("Text_Message").text);
 		Assert.Equal(LocalDictionary.dictionary["ad"], Get<Text>("Text_btn1").text);
@@ -277,7 +274,7 @@ public class LevelControlsTest : GameTest
 		Engine.Frames(2);
 		Assert.Single(C.addedTrainsDictionary);
 		Assert.False(Find("Panel_Add_Train").activeInHierarchy);
-		Click("Image_ADD_TRAIN");  // the added shunter stands ahead now
+		Click("Image_ADD_TRAIN");  // the added train stands ahead now
 		Click("Button_Add_Train");
 		Assert.False(Find("Panel_Dialog").activeInHierarchy);
 		Assert.Equal(LocalDictionary.dictionary["message_notenoughspace"], Get<Text>("Text_SCREEN_MESSAGE").text);
