@@ -61,7 +61,11 @@ static class Host
 					if (!button.interactable) return w[1] + " is not interactable";
 					button.onClick.Invoke();
 				}
-				else if (b.GetComponent<Toggle>() is Toggle toggle) toggle.isOn = !toggle.isOn;
+				else if (b.GetComponent<Toggle>() is Toggle toggle)
+				{
+					if (!toggle.IsInteractable()) return w[1] + " is not interactable";
+					toggle.isOn = !toggle.isOn;
+				}
 				else return w[1] + " has no button";
 				Engine.Frames(1);
 				return "clicked " + w[1];

@@ -37,6 +37,7 @@ public class DummyTrainGenerator : MonoBehaviour
 
     void Awake()
     {
+        if (!Application.isPlaying) return;  // in the editor the trains are placed by the generate flag
         quantity = 0;
         for (int i = 0; i < quantitys.Length; i++)
         {

@@ -94,6 +94,7 @@ public class DummyTrainGenerator_v2 : MonoBehaviour
     void Awake()
     {
         pathanalizer = GameObject.Find("path").GetComponent<PathAnalizer>();
+        if (!Application.isPlaying) return;  // in the editor the trains are placed by the generate flag
 
         quantity = 0;
         for (int i = 0; i < trains.Length; i++)
@@ -178,7 +179,8 @@ public class DummyTrainGenerator_v2 : MonoBehaviour
                 int a = (int)(Random.Range(0, (quantity - 1)));
                 if (needElectrify)
                 {
-                    while (classes[a] != -1 || pathanalizer.electricity[a * step] < 0.5f)
+                    int counter = 0;
+                    while (classes[a] != -1 || (pathanalizer.electricity[bornRange ? get_point_from_born_range(a * step) : a * step] < 0.5f && ++counter <= quantity))
                     {
                         a += 1;
                         if (a > (quantity - 1)) { a = 0; }
@@ -199,7 +201,7 @@ public class DummyTrainGenerator_v2 : MonoBehaviour
                         continue;
                     }
 
-                    while (classes[a] != -1 || pathanalizer.electricity[a * step] > 0.5f)
+                    while (classes[a] != -1 || pathanalizer.electricity[bornRange ? get_point_from_born_range(a * step) : a * step] > 0.5f)
                     {
                         counter++;
                         if(counter > quantity) { jumpOut = true; break; }
@@ -255,6 +257,7 @@ public class DummyTrainGenerator_v2 : MonoBehaviour
         else { doodleServicesByRandom = points_to_born_service_trains.Length == 0; }
 
         int[] blocksUsed = new int[quantity * 2];
+        System.Array.Fill(blocksUsed, -1);  // a skipped slot holds no block
 
         Vector3 trainPosition = new Vector3(0f, 100000f, 0f);
 

@@ -39,7 +39,7 @@ public class ElectricShockGenerator : MonoBehaviour
         step = switch_point_number.Length / (quantity + 1);
         for (int i = 0; i < quantity; i++)
         {
-            rnd_step = Random.Range(0, 10);
+            rnd_step = Random.Range(0, Mathf.Min(10, switch_point_number.Length - i * step));
             ElectricShocks[i] = Instantiate(obj, new Vector3(0f, 0f, 0f), Quaternion.identity);
             ElectricShocks[i].transform.position = points[switch_point_number[i * step + rnd_step]];
             if(Advertisment.AD != null && Advertisment.AD.Is_Chinese) 
@@ -64,7 +64,7 @@ public class ElectricShockGenerator : MonoBehaviour
 
         for (int i = 0; i < quantity; i++)
         {
-            rnd_step = Random.Range(0, 30);
+            rnd_step = Random.Range(0, Mathf.Min(30, switch_point_number.Length - i * step));
             ElectricShocks[i].transform.position = points[switch_point_number[i * step + rnd_step]];
             if (Advertisment.AD != null && Advertisment.AD.Is_Chinese)
             {

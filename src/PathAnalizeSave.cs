@@ -326,7 +326,7 @@ public class PathAnalizeSave : MonoBehaviour
                 int cur = next_point[i];
                 for (int j = 0; j < 10; j++)
                 {
-                    cur = next_point[cur];
+                    cur = cur < 0 ? cur : next_point[cur];
                     if (cur < 0)
                     { break; }
                     if (station_border[cur] != 0)
@@ -383,7 +383,7 @@ public class PathAnalizeSave : MonoBehaviour
                 {
                     paths_in_block.Add(path[block_points[i]]);
                 }
-                if ((block[next_point[block_points[i]]] == -1) || (block[prev_point[block_points[i]]] == -1))
+                if ((next_point[block_points[i]] >= 0 && block[next_point[block_points[i]]] == -1) || (prev_point[block_points[i]] >= 0 && block[prev_point[block_points[i]]] == -1))
                 {
                     path_didnt_found_next[path[block_points[i]]]++;
                 }
@@ -945,6 +945,7 @@ public class PathAnalizeSave : MonoBehaviour
         }
         second_line = line;
         third_line = stream.ReadLine();
+        stream.Close();
 
         int[] distance_from_end = new int[brakes.Count];
         int might_distance = 0;
@@ -1034,7 +1035,7 @@ public class PathAnalizeSave : MonoBehaviour
                         }
                         for (int j = 0; j < 100; j++)
                         {
-                            if (cur == brakes[i])
+                            if (cur == brakes[i] && last_switch != -1)  // with no switch between them the strong brake's path is not set from here
                             {
                                 brake_switch[i] = is_switch[last_switch];
                                 found = true;

@@ -361,7 +361,7 @@ namespace UnityEngine
 		static string Root => Path.Combine(Engine.DataPath, "Resources");
 		internal static string FindFile(string path)
 		{
-			path = path.Replace('\\', '/').TrimEnd('/');
+			path = path.TrimEnd('/');  // Unity's paths take '/' only
 			string dir = Path.Combine(Root, Path.GetDirectoryName(path) ?? "");
 			if (!Directory.Exists(dir)) return null;
 			string name = Path.GetFileName(path);
@@ -401,7 +401,7 @@ namespace UnityEngine
 		public static T Load<T>(string path) where T : Object => Load(path, typeof(T)) as T;
 		public static T[] LoadAll<T>(string path) where T : Object
 		{
-			string dir = Path.Combine(Root, path.Replace('\\', '/').TrimEnd('/'));
+			string dir = Path.Combine(Root, path.TrimEnd('/'));
 			if (!Directory.Exists(dir)) return new T[0];
 			return Directory.GetFiles(dir, "*", SearchOption.AllDirectories).OrderBy(f => f).Select(f => LoadFile(f, typeof(T)) as T).Where(o => o != null).ToArray();
 		}

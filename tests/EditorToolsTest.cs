@@ -14,6 +14,7 @@ public class EditorToolsTest : GameTest
 		Directory.CreateDirectory(dir);
 		Application.isPlaying = false;
 		controls.CTRL = null; // as in a new host process: no level has played before the editor opens it
+		PlayerPrefs.SetInt("Mission_Difficulty", 2); // the hard difficulty saved, at which a level makes all its AI trains
 		Load(scene);
 	}
 
@@ -28,8 +29,14 @@ public class EditorToolsTest : GameTest
 
 	static float[] Markers(string generator) => Find(generator).transform.Cast<Transform>().Select(t => t.position.x).ToArray();
 
-	// the one error opening a level in the editor gives is ObjectsGenerator's Awake reading controls.CTRL, which only play sets
-	static void AssertNoToolErrors() => Assert.All(Engine.errors, e => Assert.StartsWith("ObjectsGenerator.Awake:", e));
+	// opening a level in the editor makes no train and stops no time in the edited scene, and gives no error
+	static void AssertNoToolErrors()
+	{
+		Assert.Empty(Resources.FindObjectsOfTypeAll<DummyTrain>());
+		Assert.Null(Engine.Find("train"));
+		Assert.Equal(1f, Time.timeScale);
+		Assert.Empty(Engine.errors);
+	}
 
 	[Fact]
 	public void Job29_MakeAllInTheLevelWritesItsFilesFromTheHandMadeTrack()

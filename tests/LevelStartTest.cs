@@ -54,6 +54,7 @@ public class LevelStartTest : GameTest
 	[Fact]
 	public void Job11_LevelLoadsItsObjectsThenFarTilesGoOffAndNearOnesOnAsTheTrainMoves()
 	{
+		PlayerPrefs.SetInt("ShadowQuality", 2);  // as the menu's first start saves it
 		Load("freeplay_1");
 		Assert.Equal(0f, Time.timeScale);
 		Assert.True(Find("Panel_Progress").activeSelf);
@@ -62,6 +63,9 @@ public class LevelStartTest : GameTest
 		Assert.Equal(1f, Get<Slider>("Slider_Progress").value, 3);
 		Assert.Equal(16, Find("objects").transform.childCount);
 		Assert.Equal("terrain", Find("objects/0x0/terrain0x0").tag);
+		MaterialPropertyBlock shadows = new MaterialPropertyBlock();
+		Find("objects/0x0/terrain0x0").GetComponent<Renderer>().GetPropertyBlock(shadows);
+		Assert.Equal("0x0_1x0_2x0", shadows.GetTexture("_ShadowTex").name);  // the tiles' shadow map
 		Assert.Equal(-2f, Find("objects/1x0/water_!1x0:").transform.position.y);
 		Assert.NotNull(Find("objects/0x0/tree_1"));
 		Assert.Equal(72, Find("objects/5x0/semaphore_lights").GetComponentInChildren<semaphore>(true).point);

@@ -208,12 +208,15 @@ public class TasksTest : GameTest
 		Start(false, "Button_Prev_Task", fines);
 		Drive(2, 30f);  // under the limit through the station
 		Assert.Equal(0, C.score_add);
-		Start(false, "Button_Prev_Task", fines);
+		Start(false, "Button_Prev_Task", () => { Click("Button_Next_Task"); fines(); });  // the cargo task's faster train, through the station at full power
 		Click("Image_GO");
 		while (T.speed_limit_in_block_cur == -1) Engine.Frames(1);
 		Engine.Frames(60);
 		Assert.True(Find("Image_SPEED_LIMIT").activeInHierarchy);
 		Assert.Equal("60", Get<Text>("Text_SPEED_LIMIT_TEXT").text);
+		for (int i = 0; i < 60 * 30 && T.speed_limit_in_block_cur != 50; i++) Engine.Frames(1);
+		Engine.Frames(1);
+		Assert.Equal("90", Get<Text>("Text_SPEED_LIMIT_TEXT").text);  // past the station: the options' approach limit
 		Engine.Frames(60 * 30);
 		Assert.Contains(LocalDictionary.dictionary["message_speeding"], Messages.MES.messages.Select(m => m.text));
 		Assert.True(int.Parse(Get<Text>("Text_SPEED").text) > 60);  // the speedometer reads in the sign's units

@@ -439,7 +439,7 @@ public partial class PathAnalizer : MonoBehaviour
                     if (speed_limit != -1)
                     {
                         speed_limit_in_block_init[p][0] = speed_limit;
-                        SetSpeedLimitsNextSemaphores(p, speed_limit, 2, p, 500);
+                        SetSpeedLimitsNextSemaphores(p, speed == 3 ? pre_cargo_speed_limit : pre_passenger_speed_limit, 2, p, 500);
                     }
                 }
                 if (long_init)

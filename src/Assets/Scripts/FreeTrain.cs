@@ -490,7 +490,7 @@ public class FreeTrain : MonoBehaviour, IDataPersistence
         set_wagons(list, list.Length);
         if (mt == null || !mt.enabled) enabled = list.Length > 0;  // as a free train whose wagons were taken
         place(d.start_cur, d.start_increment);
-        advance(d.advance);
+        advance(d.advance - Vector3.Distance(PathAnalizer.PA.points[d.start_cur], pos));  // less what place pushed it forward by to stand wholly on the track
         setpos();
         update_station();
         for (int i = 0; i < list.Length; i++)

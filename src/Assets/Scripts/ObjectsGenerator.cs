@@ -33,7 +33,7 @@ public class ObjectsGenerator : MonoBehaviour
     AudioListener audiolistener;
     private void OnDestroy()
     {
-        if (OG != null)
+        if (OG == this)
         {
             OG = null;
         }
@@ -46,7 +46,7 @@ public class ObjectsGenerator : MonoBehaviour
         
 
         string filepath = Path.Combine(Application.streamingAssetsPath, flename);
-        StreamReader reader = new StreamReader(filepath);
+        using StreamReader reader = new StreamReader(filepath);
        string stroka = reader.ReadLine();
         int obj_count = int.Parse(stroka);
         int count = 0;
@@ -180,7 +180,7 @@ public class ObjectsGenerator : MonoBehaviour
 
         string filepath = Path.Combine(Application.streamingAssetsPath, flename);
 
-        StreamReader reader = new StreamReader( filepath );
+        using StreamReader reader = new StreamReader( filepath );
 
         string stroka = reader.ReadLine();
         string[] obj_data = new string[2];
@@ -742,7 +742,7 @@ public class ObjectsGenerator : MonoBehaviour
                 }
 
               count++;
-            slider.value = 0.68f + count / (float)((ymax - ymin) * (xmax - xmin)) * 0.12f;
+            slider.value = 0.68f + count / (float)((ymax - ymin + 1) * (xmax - xmin + 1)) * 0.12f;
             
             if (y % 20 == 0) yield return null;
             }
@@ -923,7 +923,7 @@ public class ObjectsGenerator : MonoBehaviour
             o.name = name;
             o.transform.localScale = scalevect;
 
-            if (name == "semaphore_lights")
+            if (name.Contains("semaphore_lights"))
             {
                 semaphore script = o.GetComponentInChildren<semaphore>();
                 script.block = int.Parse(data[13]);
@@ -948,12 +948,12 @@ public class ObjectsGenerator : MonoBehaviour
     {
         if (OG != null)
             GameObject.Destroy(OG);
-        else
-            OG = this;
+        OG = this;
 
         Debug.unityLogger.logEnabled = false;
         Application.targetFrameRate = (int)Screen.currentResolution.refreshRateRatio.value;
         mainparent = GameObject.Find("objects");
+        if (!Application.isPlaying) return;  // in the editor the objects are placed by the generate flag
 
         panel = GameObject.Find("Panel_Progress");
         slider = GameObject.Find("Slider_Progress").GetComponent<Slider>();

@@ -472,7 +472,7 @@ public partial class controls : MonoBehaviour, IDataPersistence
                 
                 int random_raster, random_point, point_number;
                 
-                random_raster = Random.Range(0, pathanalizer.stations.Length - 1);
+                random_raster = Random.Range(0, pathanalizer.stations.Length);
                 random_point = Random.Range(0, (pathanalizer.stations[random_raster].Length/2) - 1);
                 
                 if (random_point % 2 == 1) random_point--;
@@ -627,17 +627,12 @@ public partial class controls : MonoBehaviour, IDataPersistence
             bool freetrain_not_selected = true;
             while (freetrain_not_selected)
             {
-                selected_train_number = Random.Range(0, trains.Length - 1);
+                selected_train_number = Random.Range(0, trains.Length);
                 
                 if (trains[selected_train_number].name.Contains("FreeTrain"))
                 {
                     freetrain_temp = trains[selected_train_number].GetComponent<FreeTrain>();
-                    if (!freetrain_temp.isActiveAndEnabled)
-                    {
-                        yield return null;
-                        continue;
-                    }
-                    if (calculate_num_of_type_changes() > porog)
+                    if (freetrain_temp.isActiveAndEnabled && calculate_num_of_type_changes() > porog)
                     {
                         freetrain_not_selected = false;
                         break;
@@ -650,6 +645,7 @@ public partial class controls : MonoBehaviour, IDataPersistence
                     if (count > 100)
                     {
                         ScreenMessages.SM.AddScreenMessage(LocalDictionary.dictionary["task_is_not_generated"], 1, 5, true);
+                        freetrain_temp = null;
                         generate_random_sorting_task_running = false;
                         yield break;
                     }

@@ -22,6 +22,7 @@ public class FreePlay_Menu : MonoBehaviour {
     private Text level_description;
     private Image level_image;
     private Image train_image;
+    private Sprite train_sprite;
 
     public Color difficulty_on_color = new Color(1, 0.93333334f, 0.18039216f);    
     public Color difficulty_off_color = new Color(121f / 255, 113f / 255, 22f / 255);
@@ -497,7 +498,8 @@ public class FreePlay_Menu : MonoBehaviour {
         RenderTexture.active = oldRT;
 
         train_image.color = white;
-        train_image.sprite = Sprite.Create(image, new Rect(0, 0, image.width, image.height), new Vector2(0.5f, 0.5f));
+        if (train_sprite != null) { Destroy(train_sprite.texture); Destroy(train_sprite); }
+        train_image.sprite = train_sprite = Sprite.Create(image, new Rect(0, 0, image.width, image.height), new Vector2(0.5f, 0.5f));
     }
 
     private void set_train_model()

@@ -13,10 +13,7 @@ public partial class controls : MonoBehaviour, IDataPersistence
         {
             Destroy(controls.CTRL);
         }
-        else
-        {
-            controls.CTRL = this;
-        }
+        controls.CTRL = this;
         this.Max_wagon_count = DataSettings.DS.Max_wagon_count;
         this.mainTrainsInCurrentTrain = new MainTrain[this.Max_wagon_count];
         this.keyboard_input_enabled = false;

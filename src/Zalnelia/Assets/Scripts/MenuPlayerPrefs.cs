@@ -343,7 +343,7 @@ public class MenuPlayerPrefs : MonoBehaviour
 			GameObject.Find("Canvas").transform.Find("Panel_Menu").transform.Find("Text_version").GetComponent<Text>().text = "v" + GameObject.Find("Canvas").GetComponent<MenuPlayerPrefs>().version_value.ToString("0.000") + GameObject.Find("Canvas").GetComponent<MenuPlayerPrefs>().version_string_value;
 			if (Advertisment.AD.Is_Pro)
 			{
-				GameObject.Find("Text_version").GetComponent<Text>().text += "_Pro";
+				GameObject.Find("Canvas").transform.Find("Panel_Menu").transform.Find("Text_version").GetComponent<Text>().text += "_Pro";
 			}
 		}
 	}

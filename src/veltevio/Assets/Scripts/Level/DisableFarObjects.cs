@@ -68,7 +68,7 @@ public class DisableFarObjects : MonoBehaviour {
 		cc = GameObject.Find ("Main Camera").GetComponent<CameraControl> ();
 		if (PlayerPrefs.GetInt ("ShadowQuality") != 0) {
 			propBlock = new MaterialPropertyBlock ();
-			Texture[] textures = Resources.LoadAll<Texture> ("terrain\\" + Level_name + "\\RGBshadows\\");
+			Texture[] textures = Resources.LoadAll<Texture> ("terrain/" + Level_name + "/RGBshadows/");
 			Material new_mat_R = new Material (terrain [0].GetComponent<Renderer> ().material);
 			Material new_mat_G = new Material (terrain [0].GetComponent<Renderer> ().material);
 			Material new_mat_B = new Material (terrain [0].GetComponent<Renderer> ().material);
