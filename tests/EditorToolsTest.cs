@@ -39,7 +39,7 @@ public class EditorToolsTest : GameTest
 	}
 
 	[Fact]
-	public void Job29_MakeAllInTheLevelWritesItsFilesFromTheHandMadeTrack()
+	public void MakeAllInTheLevelWritesItsFilesFromTheHandMadeTrack()
 	{
 		OpenInEditor("freeplay_1");
 		string terrain = Path.Combine(Application.dataPath, "Resources", "terrain");
@@ -52,7 +52,7 @@ public class EditorToolsTest : GameTest
 	}
 
 	[Fact]
-	public void Job30_GenerateFlagsPlaceTheLevelsObjectsAndMarkersAndDeleteFlagsRemoveThem()
+	public void GenerateFlagsPlaceTheLevelsObjectsAndMarkersAndDeleteFlagsRemoveThem()
 	{
 		OpenInEditor("freeplay_1");
 		Call("objects", "ObjectsGenerator", "generate_objects_in_editor", true);
@@ -69,7 +69,7 @@ public class EditorToolsTest : GameTest
 	}
 
 	[Fact]
-	public void Job30_SecondGeneratorPlacesTheSameMarkersInTheMissionEachTime()
+	public void SecondGeneratorPlacesTheSameMarkersInTheMissionEachTime()
 	{
 		OpenInEditor("mission_1");
 		for (int i = 0; i < 2; i++)

@@ -31,7 +31,7 @@ public class LevelControlsTest : GameTest
 	}
 
 	[Fact]
-	public void Job15_DrivesOverTheTurnedSwitchAndTakesTheFreeTrain()
+	public void DrivesOverTheTurnedSwitchAndTakesTheFreeTrain()
 	{
 		LoadLevel();
 		FreeTrain free = Find("FreeTrain_cargo_1").GetComponent<FreeTrain>();
@@ -66,7 +66,7 @@ public class LevelControlsTest : GameTest
 	}
 
 	[Fact]
-	public void Job14_CamerasSwitchAndTheSlidersMoveTheView()
+	public void CamerasSwitchAndTheSlidersMoveTheView()
 	{
 		LoadLevel();
 		Camera cam = Get<Camera>("Main Camera");
@@ -88,7 +88,7 @@ public class LevelControlsTest : GameTest
 	}
 
 	[Fact]
-	public void Job16_TrainPanelLightsSignalAndPause()
+	public void TrainPanelLightsSignalAndPause()
 	{
 		LoadLevel();
 		Click("Image_SETTINGS");
@@ -113,7 +113,7 @@ public class LevelControlsTest : GameTest
 	}
 
 	[Fact]
-	public void Job17_MinimapFollowsTheTrainAndMessagesOpen()
+	public void MinimapFollowsTheTrainAndMessagesOpen()
 	{
 		LoadLevel();
 		Click("Image_MAP");
@@ -139,7 +139,7 @@ public class LevelControlsTest : GameTest
 	}
 
 	[Fact]
-	public void Job27_ACrashPutsRepairSignsOnTheWagonsAndAMessageThatShowsTheTrain()
+	public void ACrashPutsRepairSignsOnTheWagonsAndAMessageThatShowsTheTrain()
 	{
 		LoadLevel();
 		Click("Image_SWITCH");  // onto the cargo line, into FreeTrain_cargo_1 at speed
@@ -158,7 +158,7 @@ public class LevelControlsTest : GameTest
 	}
 
 	[Fact]
-	public void Job17_HornSendsBackTheAITrainStandingAhead()
+	public void HornSendsBackTheAITrainStandingAhead()
 	{
 		LoadLevel(true);  // hard, as the menu starts: the AI trains run
 		FreeTrain ai = Find("dummy_passenger_1(Clone)_1").GetComponent<FreeTrain>();
@@ -174,7 +174,7 @@ public class LevelControlsTest : GameTest
 	}
 
 	[Fact]
-	public void Job17_ATappedWagonOnTheMinimapMakesItsTaskCurrent()
+	public void ATappedWagonOnTheMinimapMakesItsTaskCurrent()
 	{
 		LoadLevel(true);  // the cargo task: couple FreeTrain_cargo_1, then bring its wagons to the cargo station
 		Assert.Equal(0, C.currentTarget);
@@ -189,7 +189,7 @@ public class LevelControlsTest : GameTest
 	}
 
 	[Fact]
-	public void Job24_QuickRestartPutsTheTrainBack()
+	public void QuickRestartPutsTheTrainBack()
 	{
 		LoadLevel();
 		int start = T.cur;
@@ -265,7 +265,7 @@ public class LevelControlsTest : GameTest
 	}
 
 	[Fact]
-	public void Job18_AddsATrainAtTheCargoStationByRewardedAd()
+	public void AddsATrainAtTheCargoStationByRewardedAd()
 	{
 		LoadLevel(true);
 		DriveIntoTheCargoStation();
@@ -287,7 +287,7 @@ public class LevelControlsTest : GameTest
 	}
 
 	[Fact]
-	public void Job18_WagonsAddedAndRemovedInThePanel()
+	public void WagonsAddedAndRemovedInThePanel()
 	{
 		LoadLevel(true);
 		DriveIntoTheCargoStation();

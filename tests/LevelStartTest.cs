@@ -52,7 +52,7 @@ public class LevelStartTest : GameTest
 	}
 
 	[Fact]
-	public void Job11_LevelLoadsItsObjectsThenFarTilesGoOffAndNearOnesOnAsTheTrainMoves()
+	public void LevelLoadsItsObjectsThenFarTilesGoOffAndNearOnesOnAsTheTrainMoves()
 	{
 		PlayerPrefs.SetInt("ShadowQuality", 2);  // as the menu's first start saves it
 		Load("freeplay_1");
@@ -83,7 +83,7 @@ public class LevelStartTest : GameTest
 	}
 
 	[Fact]
-	public void Job12_AwakeReadsTheFreeHuntTaskFileSeasonTimeOfDayAndDifficulty()
+	public void AwakeReadsTheFreeHuntTaskFileSeasonTimeOfDayAndDifficulty()
 	{
 		StartFreePlay("Button_Next_Task", "Button_Season_Winter", "Button_TimeOfDay_Night", "Button_Hard");
 		Assert.True(C.freeplay && C.free_hunt_mode);
@@ -115,7 +115,7 @@ public class LevelStartTest : GameTest
 	}
 
 	[Fact]
-	public void Job13_StationLimitsTheSwitchRestartAndTheTrainOnTheStationOnlyWithAllWagonsIn()
+	public void StationLimitsTheSwitchRestartAndTheTrainOnTheStationOnlyWithAllWagonsIn()
 	{
 		PlayerPrefs.SetInt("Passenger_Station_Speed", 1);
 		PlayerPrefs.SetInt("Cargo_Station_Speed", 2);
@@ -148,7 +148,7 @@ public class LevelStartTest : GameTest
 	static DummyTrain[] Ai() => UnityEngine.Object.FindObjectsOfType<DummyTrain>().OrderBy(t => t.train_id).ToArray();
 
 	[Fact]
-	public void Job25_AiTrainsAlongTheLineFromTheFirstGeneratorInFreePlayAndTheSecondInTheMission()
+	public void AiTrainsAlongTheLineFromTheFirstGeneratorInFreePlayAndTheSecondInTheMission()
 	{
 		LoadLevel("freeplay_1", difficulty: 2);  // hard: every train is made
 		DummyTrain[] ai = Ai();
@@ -166,7 +166,7 @@ public class LevelStartTest : GameTest
 	}
 
 	[Fact]
-	public void Job26_ShockZonesOnElectrifiedSwitchesChangeColourAndShockOnlyAPantograph()
+	public void ShockZonesOnElectrifiedSwitchesChangeColourAndShockOnlyAPantograph()
 	{
 		LoadLevel("freeplay_1");
 		GameObject zone = Find("electric_shock(Clone)0");
@@ -209,7 +209,7 @@ public class LevelStartTest : GameTest
 	}
 
 	[Fact]
-	public void Job27_FpsLabelMinimapMarkerSoundDisconnectIndicatorAndFocusImage()
+	public void FpsLabelMinimapMarkerSoundDisconnectIndicatorAndFocusImage()
 	{
 		StartFreePlay("Button_Prev_Task");
 		Click("Image_GO");

@@ -4,7 +4,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-/// Free hunt played, saved from the level and loaded from the menu (job 28).
+/// Free hunt played, saved from the level and loaded from the menu.
 public class SaveLoadTest : GameTest
 {
 	static controls C => controls.CTRL;

@@ -42,7 +42,7 @@ public class TasksTest : GameTest
 	static void Doors(int seconds) { Click("Image_OPEN_DOOR"); Engine.Frames(60 * seconds); }
 
 	[Fact]
-	public void Job19_FreeHuntGeneratesPassengerAndCargoTasks()
+	public void FreeHuntGeneratesPassengerAndCargoTasks()
 	{
 		Start(false, "Button_Next_Task");
 		Assert.True(C.free_hunt_mode);
@@ -66,7 +66,7 @@ public class TasksTest : GameTest
 	}
 
 	[Fact]
-	public void Job20_PassengerTaskCompletesWithDoorsOpenAtTheTargetStation()
+	public void PassengerTaskCompletesWithDoorsOpenAtTheTargetStation()
 	{
 		Start(false);
 		Assert.Equal(1, C.targets[0].station);
@@ -97,7 +97,7 @@ public class TasksTest : GameTest
 	}
 
 	[Fact]
-	public void Job20_CargoTaskFormsTheTrainAndLeavesItsWagonsAtTheStation()
+	public void CargoTaskFormsTheTrainAndLeavesItsWagonsAtTheStation()
 	{
 		Start(false, "Button_Prev_Task", () => Click("Button_Next_Task"));
 		Assert.Equal(2, C.targets[0].type);
@@ -115,7 +115,7 @@ public class TasksTest : GameTest
 	}
 
 	[Fact]
-	public void Job20_DoorsOpenedTwiceAtTheStationLoadOnce()
+	public void DoorsOpenedTwiceAtTheStationLoadOnce()
 	{
 		Start(true);
 		Click("Image_GO");
@@ -133,7 +133,7 @@ public class TasksTest : GameTest
 	}
 
 	[Fact]
-	public void Job19_FreeHuntPaysForAStopAtAPassengerStation()
+	public void FreeHuntPaysForAStopAtAPassengerStation()
 	{
 		Start(false, "Button_Next_Task");
 		Drive(1);
@@ -144,7 +144,7 @@ public class TasksTest : GameTest
 	}
 
 	[Fact]
-	public void Job25_AITrainTakesNoStationPathHeldByTheMainTrain()
+	public void AITrainTakesNoStationPathHeldByTheMainTrain()
 	{
 		Start(false);
 		Drive(1);
@@ -159,7 +159,7 @@ public class TasksTest : GameTest
 	}
 
 	[Fact]
-	public void Job20_MissionCompletesOnTimeAndFailsWhenLate()
+	public void MissionCompletesOnTimeAndFailsWhenLate()
 	{
 		Start(true);
 		Assert.True(Get<Image>("Image_GO_HL").color.a > 0f);  // the help shows what to press
@@ -183,7 +183,7 @@ public class TasksTest : GameTest
 	}
 
 	[Fact]
-	public void Job20_MissionFailsWhenLeavingBeforeDepartureTime()
+	public void MissionFailsWhenLeavingBeforeDepartureTime()
 	{
 		Start(true);
 		Drive(1);
@@ -196,7 +196,7 @@ public class TasksTest : GameTest
 	}
 
 	[Fact]
-	public void Job21_SpeedLimitSignAndFineOnlyAboveTheLimit()
+	public void SpeedLimitSignAndFineOnlyAboveTheLimit()
 	{
 		System.Action fines = () =>
 		{
@@ -225,7 +225,7 @@ public class TasksTest : GameTest
 	}
 
 	[Fact]
-	public void Job22_TimeOfDayAdvancesAndWeatherChangesLight()
+	public void TimeOfDayAdvancesAndWeatherChangesLight()
 	{
 		Start(false, "Button_Prev_Task", () => { Click("Button_TimeOfDay_Random"); Click("Button_Weather"); });
 		Light sun = Get<Light>("Directional Light");
@@ -242,7 +242,7 @@ public class TasksTest : GameTest
 	}
 
 	[Fact]
-	public void Job23_LeavingFromThePauseSavesTheBestScoreAndPoints()
+	public void LeavingFromThePauseSavesTheBestScoreAndPoints()
 	{
 		Start(false);
 		Drive(1);
@@ -258,7 +258,7 @@ public class TasksTest : GameTest
 	}
 
 	[Fact]
-	public void Job23_PointsOfATaskAreSaved()
+	public void PointsOfATaskAreSaved()
 	{
 		Start(false);
 		Engine.Frames(60 * 60);  // a task done in the first minute gives no points yet
@@ -283,7 +283,7 @@ public class TasksTest : GameTest
 	}
 
 	[Fact]
-	public void Job20_Mission2PreparesTheTrainAtTheStation()
+	public void Mission2PreparesTheTrainAtTheStation()
 	{
 		StartMission2();
 		Drive(2, 40f);
@@ -305,7 +305,7 @@ public class TasksTest : GameTest
 	}
 
 	[Fact]
-	public void Job21_BrokenWheelsBreakDownAboveTheirLimitAndStayAfterRestart()
+	public void BrokenWheelsBreakDownAboveTheirLimitAndStayAfterRestart()
 	{
 		StartMission2();
 		Click("Image_GO");  // full speed: above the limit of the broken wheels
@@ -348,7 +348,7 @@ public class TasksTest : GameTest
 	}
 
 	[Fact]
-	public void Job19_FreeHuntOnTheYardGeneratesASortingTask()
+	public void FreeHuntOnTheYardGeneratesASortingTask()
 	{
 		StartYard(2);
 		Assert.True(C.free_hunt_mode);
@@ -365,7 +365,7 @@ public class TasksTest : GameTest
 	}
 
 	[Fact]
-	public void Job20_SortingTaskSendsTheCutsOverTheHumpToThePathsOfTheirTypes()
+	public void SortingTaskSendsTheCutsOverTheHumpToThePathsOfTheirTypes()
 	{
 		StartYard(1);
 		Assert.StartsWith("freeplay_2_task_sorting_2_", C.Full_level_name);
