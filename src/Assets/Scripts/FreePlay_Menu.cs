@@ -464,10 +464,10 @@ public class FreePlay_Menu : MonoBehaviour {
             {
                 color_buttons[i].gameObject.SetActive(true);
 
-                int num;
-                num = trains.train[train].color_order[i]-1;
+                int color_index;
+                color_index = trains.train[train].color_order[i]-1;
 
-                ColorUtility.TryParseHtmlString("#" + trains.train[train].color[num], out train_color_button_temp);
+                ColorUtility.TryParseHtmlString("#" + trains.train[train].color[color_index], out train_color_button_temp);
                 color_buttons[i].GetComponent<Image>().color = train_color_button_temp;
             }
             else
@@ -1131,18 +1131,18 @@ public class FreePlay_Menu : MonoBehaviour {
 
     public int GetMaxWagonCountSetting()
     {
-        int num = 60;
-        int value = GameObject.Find("Canvas").GetComponent<MenuPlayerPrefs>().wagon_limit_value;
+        int wagon_count = 60;
+        int wagon_limit = GameObject.Find("Canvas").GetComponent<MenuPlayerPrefs>().wagon_limit_value;
 
-        switch (value)
+        switch (wagon_limit)
         {
-            case 0: num = 60; break;
-            case 1: num = 100; break;
-            case 2: num = 140; break;
-            default: num = 60; break;
+            case 0: wagon_count = 60; break;
+            case 1: wagon_count = 100; break;
+            case 2: wagon_count = 140; break;
+            default: wagon_count = 60; break;
         }
 
-        return num;
+        return wagon_count;
     }
 
     public void set_options()

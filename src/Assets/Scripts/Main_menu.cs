@@ -592,7 +592,7 @@ public class Main_menu : MonoBehaviour
     private void Button_Age_Substact()
     {     
         string age;
-        age = age = GameObject.Find("InputField_Age").GetComponent<InputField>().text;
+        age = GameObject.Find("InputField_Age").GetComponent<InputField>().text;
         if (age == "")
         {
             age = "100";
@@ -608,7 +608,7 @@ public class Main_menu : MonoBehaviour
     private void Button_Age_Add()
     {      
         string age;
-        age = age = GameObject.Find("InputField_Age").GetComponent<InputField>().text;
+        age = GameObject.Find("InputField_Age").GetComponent<InputField>().text;
         if (age == "")
         {
             age = "0";
@@ -624,7 +624,7 @@ public class Main_menu : MonoBehaviour
     private void Button_Age_Ok()
     {
         string age;
-        age = age = GameObject.Find("InputField_Age").GetComponent<InputField>().text;
+        age = GameObject.Find("InputField_Age").GetComponent<InputField>().text;
         if (age == "")
         {
             return;
@@ -661,7 +661,7 @@ public class Main_menu : MonoBehaviour
     private void Button_Yes_GDPR()
     {
         string age;
-        age = age = GameObject.Find("Image_DIALOG_GDPR").transform.Find("Panel_Age").transform.Find("InputField_Age").GetComponent<InputField>().text;
+        age = GameObject.Find("Image_DIALOG_GDPR").transform.Find("Panel_Age").transform.Find("InputField_Age").GetComponent<InputField>().text;
         int ag = int.Parse(age);
         Advertisment.AD.SaveRegionPrefs(ag, false);
 
@@ -676,7 +676,7 @@ public class Main_menu : MonoBehaviour
     private void Button_No_GDPR()
     {
         string age;
-        age = age = GameObject.Find("Image_DIALOG_GDPR").transform.Find("Panel_Age").transform.Find("InputField_Age").GetComponent<InputField>().text;
+        age = GameObject.Find("Image_DIALOG_GDPR").transform.Find("Panel_Age").transform.Find("InputField_Age").GetComponent<InputField>().text;
         int ag = int.Parse(age);
         Advertisment.AD.SaveRegionPrefs(ag, true);
 
