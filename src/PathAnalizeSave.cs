@@ -242,13 +242,13 @@ public class PathAnalizeSave : MonoBehaviour
             {
                 int dir = switch_dir[is_switch[i]];
                 int cur = i;
-                int q = direction[i];
+                int direction_at_switch = direction[i];
                 get_next_point_on_switch(cur, dir, out cur, out dir);
                 while (true)
                 {
                     if (direction[cur] != 0)
                     {
-                        if (direction[cur] == q)
+                        if (direction[cur] == direction_at_switch)
                         {
                             switch_in_same_direction[is_switch[i]] = true;
                         }
@@ -367,17 +367,17 @@ public class PathAnalizeSave : MonoBehaviour
 
         for (int b = 0; b < max_block + 1; b++)
         {
-            int num = 0;
+            int block_point_count = 0;
             for (int i = 0; i < points.Length; i++)
             {
                 if (block[i] == b)
                 {
-                    block_points[num] = i;
-                    num++;
+                    block_points[block_point_count] = i;
+                    block_point_count++;
                 }
             }
             List<int> paths_in_block = new List<int>();
-            for (int i = 0; i < num; i++)
+            for (int i = 0; i < block_point_count; i++)
             {
                 if (paths_in_block.Contains(path[block_points[i]]) == false)
                 {
@@ -406,7 +406,7 @@ public class PathAnalizeSave : MonoBehaviour
             }
             int switch_num = 0;
             List<int> switch_paths = new List<int>();
-            for (int i = 0; i < num; i++)
+            for (int i = 0; i < block_point_count; i++)
             {
                 if ((is_switch[block_points[i]] > -1) && (switch_switcheable[is_switch[block_points[i]]] == true))
                 {
@@ -419,7 +419,7 @@ public class PathAnalizeSave : MonoBehaviour
             }
             block_switches[b] = new int[switch_num];
             switch_num = 0;
-            for (int i = 0; i < num; i++)
+            for (int i = 0; i < block_point_count; i++)
             {
                 if ((is_switch[block_points[i]] > -1) && (switch_switcheable[is_switch[block_points[i]]] == true))
                 {
@@ -537,7 +537,7 @@ public class PathAnalizeSave : MonoBehaviour
                 cur = i;
                 switches_count = 0;
                 num = 0;
-                int c2, c3;
+                int block_point, block_point_increment;
                 do
                 {
                     get_next_point(cur, increment, out cur, out increment);
@@ -551,8 +551,8 @@ public class PathAnalizeSave : MonoBehaviour
                     {
                         semaphore_next[semaphore[i]][point_count] = cur;
                         semaphore_increment_change_next[semaphore[i]][point_count] = (increment == 1) ? false : true;
-                        get_next_point(cur, increment, out c2, out c3);
-                        semaphore_next_block_point[semaphore[i]][point_count] = c2;
+                        get_next_point(cur, increment, out block_point, out block_point_increment);
+                        semaphore_next_block_point[semaphore[i]][point_count] = block_point;
                         get_next_point_on_switch(switch_last_find, increment, out cur, out increment);
                         switch_last_find = -1;
                         point_count++;
@@ -561,8 +561,8 @@ public class PathAnalizeSave : MonoBehaviour
                     {
                         semaphore_next[semaphore[i]][point_count] = cur;
                         semaphore_increment_change_next[semaphore[i]][point_count] = (increment == 1) ? false : true;
-                        get_next_point(cur, increment, out c2, out c3);
-                        semaphore_next_block_point[semaphore[i]][point_count] = c2;
+                        get_next_point(cur, increment, out block_point, out block_point_increment);
+                        semaphore_next_block_point[semaphore[i]][point_count] = block_point;
                         break;
                     }
                     num++;
@@ -623,8 +623,8 @@ public class PathAnalizeSave : MonoBehaviour
                     {
                         semaphore_prev[semaphore[i]][point_count] = cur;
                         semaphore_increment_change_prev[semaphore[i]][point_count] = (increment == -1) ? false : true;
-                        get_next_point(cur, increment, out c2, out c3);
-                        semaphore_prev_block_point[semaphore[i]][point_count] = c2;
+                        get_next_point(cur, increment, out block_point, out block_point_increment);
+                        semaphore_prev_block_point[semaphore[i]][point_count] = block_point;
                         get_next_point_on_switch(switch_last_find, increment, out cur, out increment);
                         switch_last_find = -1;
                         point_count++;
@@ -633,8 +633,8 @@ public class PathAnalizeSave : MonoBehaviour
                     {
                         semaphore_prev[semaphore[i]][point_count] = cur;
                         semaphore_increment_change_prev[semaphore[i]][point_count] = (increment == -1) ? false : true;
-                        get_next_point(cur, increment, out c2, out c3);
-                        semaphore_prev_block_point[semaphore[i]][point_count] = c2;
+                        get_next_point(cur, increment, out block_point, out block_point_increment);
+                        semaphore_prev_block_point[semaphore[i]][point_count] = block_point;
                         break;
                     }
                     num++;
@@ -744,18 +744,18 @@ public class PathAnalizeSave : MonoBehaviour
         line = stream.ReadLine(); char[] spliter = new char[] { ':' };
         while (line != null)
         {
-            string[] lines = line.Split(spliter);
-            points[i].Set(-float.Parse(lines[1], CultureInfo.InvariantCulture), float.Parse(lines[2], CultureInfo.InvariantCulture), float.Parse(lines[3], CultureInfo.InvariantCulture));
-            path[i] = int.Parse(lines[4]);
-            block[i] = int.Parse(lines[5]);
-            direction[i] = int.Parse(lines[6]);
-            no_electricity[i] = int.Parse(lines[7]);
-            special_point[i] = int.Parse(lines[8]);
-            station_border[i] = int.Parse(lines[9]);
-            station_type[i] = int.Parse(lines[10]);
-            station_side[i] = int.Parse(lines[11]);
-            station_number[i] = int.Parse(lines[12]);
-            station_path_number[i] = int.Parse(lines[13]);
+            string[] fields = line.Split(spliter);
+            points[i].Set(-float.Parse(fields[1], CultureInfo.InvariantCulture), float.Parse(fields[2], CultureInfo.InvariantCulture), float.Parse(fields[3], CultureInfo.InvariantCulture));
+            path[i] = int.Parse(fields[4]);
+            block[i] = int.Parse(fields[5]);
+            direction[i] = int.Parse(fields[6]);
+            no_electricity[i] = int.Parse(fields[7]);
+            special_point[i] = int.Parse(fields[8]);
+            station_border[i] = int.Parse(fields[9]);
+            station_type[i] = int.Parse(fields[10]);
+            station_side[i] = int.Parse(fields[11]);
+            station_number[i] = int.Parse(fields[12]);
+            station_path_number[i] = int.Parse(fields[13]);
             if (block[i] > max_block)
             {
                 max_block = block[i];
@@ -764,10 +764,10 @@ public class PathAnalizeSave : MonoBehaviour
             {
                 max_path = path[i];
             }
-            prev_point[i] = int.Parse(lines[14]);
-            if (lines.Length > 15)
+            prev_point[i] = int.Parse(fields[14]);
+            if (fields.Length > 15)
             {
-                next_point[i] = int.Parse(lines[15]);
+                next_point[i] = int.Parse(fields[15]);
             }
             else
             {
@@ -935,12 +935,12 @@ public class PathAnalizeSave : MonoBehaviour
         List<int> brakes = new List<int>();
         while (line != null)
         {
-            int num;
-            if (!(int.TryParse(line, out num)))
+            int brake_point;
+            if (!(int.TryParse(line, out brake_point)))
             {
                 break;
             }
-            brakes.Add(num);
+            brakes.Add(brake_point);
             line = stream.ReadLine();
         }
         second_line = line;
@@ -954,9 +954,9 @@ public class PathAnalizeSave : MonoBehaviour
             distance_from_end[i] = 0;
             int cur = brakes[i];
             int increment = 1;
-            int c_c, i_i;
-            get_next_point(cur, increment, out c_c, out i_i);
-            if (points[cur].y < points[c_c].y)
+            int next, next_increment;
+            get_next_point(cur, increment, out next, out next_increment);
+            if (points[cur].y < points[next].y)
             {
                 increment = -increment;
             }
@@ -995,9 +995,9 @@ public class PathAnalizeSave : MonoBehaviour
             {
                 int cur = brakes[i];
                 int increment = 1;
-                int c_c, i_i;
-                get_next_point(cur, increment, out c_c, out i_i);
-                if (points[cur].y < points[c_c].y)
+                int next, next_increment;
+                get_next_point(cur, increment, out next, out next_increment);
+                if (points[cur].y < points[next].y)
                 {
                     increment = -increment;
                 }
@@ -1027,9 +1027,9 @@ public class PathAnalizeSave : MonoBehaviour
                         int cur = brakes[k];
                         int increment = -1;
                         bool found = false;
-                        int c_c, i_i;
-                        get_next_point(cur, increment, out c_c, out i_i);
-                        if (points[cur].y > points[c_c].y)
+                        int next, next_increment;
+                        get_next_point(cur, increment, out next, out next_increment);
+                        if (points[cur].y > points[next].y)
                         {
                             increment = -increment;
                         }
@@ -1107,24 +1107,24 @@ public class PathAnalizeSave : MonoBehaviour
         char[] spliter = new char[] { ':' };
         while (line != null)
         {
-            string[] lines = line.Split(spliter);
-            if (last_name != lines[0])
+            string[] fields = line.Split(spliter);
+            if (last_name != fields[0])
             {
                 station_count++;
                 stations[station_count - 1] = new int[50];
             }
-            index = (int.Parse(lines[1]) - 1) * 2;
+            index = (int.Parse(fields[1]) - 1) * 2;
             if (last_index == index)
             {
                 index++;
             }
-            if (int.Parse(lines[1]) * 2 > station_length[station_count - 1])
+            if (int.Parse(fields[1]) * 2 > station_length[station_count - 1])
             {
-                station_length[station_count - 1] = int.Parse(lines[1]) * 2;
+                station_length[station_count - 1] = int.Parse(fields[1]) * 2;
             }
             last_index = index;
-            stations[station_count - 1][index] = int.Parse(lines[2]);
-            last_name = lines[0];
+            stations[station_count - 1][index] = int.Parse(fields[2]);
+            last_name = fields[0];
             line = stream.ReadLine();
         }
         stream.Close();
