@@ -120,11 +120,11 @@ public class ObjectsGenerator : MonoBehaviour
 
 
            
-            string ymparent = Mathf.Floor(position.x / unit).ToString() + "x" + Mathf.Floor(position.z / unit).ToString();
-            GameObject parentymget = mainparent.transform.Find(ymparent).gameObject;
+            string tile_name = Mathf.Floor(position.x / unit).ToString() + "x" + Mathf.Floor(position.z / unit).ToString();
+            GameObject tile = mainparent.transform.Find(tile_name).gameObject;
 
             
-            o = Instantiate(Resources.Load(name), position, q, parentymget.transform) as GameObject;
+            o = Instantiate(Resources.Load(name), position, q, tile.transform) as GameObject;
             o.name = name;
             o.transform.localScale = scalevect;
 
@@ -138,7 +138,7 @@ public class ObjectsGenerator : MonoBehaviour
                 script.path_object = path_object;
             }
 
-            o.transform.SetParent(parentymget.transform);
+            o.transform.SetParent(tile.transform);
 
             stroka = reader.ReadLine();
 
@@ -205,7 +205,7 @@ public class ObjectsGenerator : MonoBehaviour
        
         GameObject parenttile; 
         Transform ps;
-        string ymparent; string name;
+        string tile_name; string name;
         Renderer rend;
         Texture tex;
         treesmat = Resources.Load("material/trees" + Material_sufix, typeof(Material)) as Material;
@@ -253,16 +253,16 @@ public class ObjectsGenerator : MonoBehaviour
                             float.Parse(data[11], CultureInfo.InvariantCulture),
                             float.Parse(data[12], CultureInfo.InvariantCulture));
              q = Quaternion.LookRotation(forward, up);
-            ymparent = Mathf.Floor(position.x / unit).ToString() + "x" + Mathf.Floor(position.z / unit).ToString();
+            tile_name = Mathf.Floor(position.x / unit).ToString() + "x" + Mathf.Floor(position.z / unit).ToString();
 
-            ps = mainparent.transform.Find(ymparent);
+            ps = mainparent.transform.Find(tile_name);
             if (ps)
             {
                 parenttile = ps.gameObject;
             }
             else
             {
-                parenttile = new GameObject(ymparent);
+                parenttile = new GameObject(tile_name);
                 parenttile.transform.SetParent(mainparent.transform);
             }
             dirrectshadows = true;
@@ -448,9 +448,9 @@ public class ObjectsGenerator : MonoBehaviour
         mat = Resources.Load("material/MobileTerrain" + Material_sufix_simple, typeof(Material)) as Material;
         mat_trans = Resources.Load("material/MobileTerrainTransparent" + Material_sufix_simple, typeof(Material)) as Material;
 
-        Material dat = Resources.Load("material/MobileTerrainNoZWrite" + Material_sufix_simple, typeof(Material)) as Material;
+        Material mat_no_zwrite = Resources.Load("material/MobileTerrainNoZWrite" + Material_sufix_simple, typeof(Material)) as Material;
 
-        Material[] mats = new Material[3] { mat, mat_trans, dat };
+        Material[] mats = new Material[3] { mat, mat_trans, mat_no_zwrite };
 
         controls.CTRL.cameracontrol.transparentMaterial[0] = mats[1];
         controls.CTRL.cameracontrol.transparentMaterialSet = 1;
@@ -566,17 +566,17 @@ public class ObjectsGenerator : MonoBehaviour
             mat_trans.SetTexture("_MainTexA", mat.GetTexture("_MainTexA"));
             mat_trans.SetTextureScale("_MainTexA", mat.GetTextureScale("_MainTexA"));
 
-            dat.SetTexture("_MainTex", mat.GetTexture("_MainTex"));
-            dat.SetTextureScale("_MainTex", mat.GetTextureScale("_MainTex"));
+            mat_no_zwrite.SetTexture("_MainTex", mat.GetTexture("_MainTex"));
+            mat_no_zwrite.SetTextureScale("_MainTex", mat.GetTextureScale("_MainTex"));
 
-            dat.SetTexture("_MainTexG", mat.GetTexture("_MainTexG"));
-            dat.SetTextureScale("_MainTexG", mat.GetTextureScale("_MainTexG"));
+            mat_no_zwrite.SetTexture("_MainTexG", mat.GetTexture("_MainTexG"));
+            mat_no_zwrite.SetTextureScale("_MainTexG", mat.GetTextureScale("_MainTexG"));
 
-            dat.SetTexture("_MainTexB", mat.GetTexture("_MainTexB"));
-            dat.SetTextureScale("_MainTexB", mat.GetTextureScale("_MainTexB"));
+            mat_no_zwrite.SetTexture("_MainTexB", mat.GetTexture("_MainTexB"));
+            mat_no_zwrite.SetTextureScale("_MainTexB", mat.GetTextureScale("_MainTexB"));
 
-            dat.SetTexture("_MainTexA", mat.GetTexture("_MainTexA"));
-            dat.SetTextureScale("_MainTexA", mat.GetTextureScale("_MainTexA"));
+            mat_no_zwrite.SetTexture("_MainTexA", mat.GetTexture("_MainTexA"));
+            mat_no_zwrite.SetTextureScale("_MainTexA", mat.GetTextureScale("_MainTexA"));
 
 
 
@@ -623,8 +623,8 @@ public class ObjectsGenerator : MonoBehaviour
             mat_trans.SetTexture("_MainTex", mat.GetTexture("_MainTex"));
             mat_trans.SetTextureScale("_MainTex", mat.GetTextureScale("_MainTex"));
 
-            dat.SetTexture("_MainTex", mat.GetTexture("_MainTex"));
-            dat.SetTextureScale("_MainTex", mat.GetTextureScale("_MainTex"));
+            mat_no_zwrite.SetTexture("_MainTex", mat.GetTexture("_MainTex"));
+            mat_no_zwrite.SetTextureScale("_MainTex", mat.GetTextureScale("_MainTex"));
         }
         int xmin; int xmax; int ymin; int ymax;
          stroka = Resources.Load<TextAsset>("terrain/" + Level_name + "_terrain").text;
@@ -779,7 +779,7 @@ public class ObjectsGenerator : MonoBehaviour
         GameObject o = null;
         Transform ps;
         float unit = mainparent.GetComponent<DisableFarObjects>().unit;
-        string ymparent;
+        string tile_name;
         string name;
         Vector3 position = Vector3.zero;
         Vector3 forward = Vector3.zero;
@@ -788,7 +788,7 @@ public class ObjectsGenerator : MonoBehaviour
         Quaternion q = Quaternion.identity;
 
         string[] obj_data = new string[2];
-        GameObject ymget;
+        GameObject parenttile;
         bool delete;
 
         while (stroka != null)
@@ -818,17 +818,17 @@ public class ObjectsGenerator : MonoBehaviour
                             float.Parse(data[11], CultureInfo.InvariantCulture),
                             float.Parse(data[12], CultureInfo.InvariantCulture));
             q = Quaternion.LookRotation(forward, up);
-            ymparent = Mathf.Floor(position.x / unit).ToString() + "x" + Mathf.Floor(position.z / unit).ToString();
+            tile_name = Mathf.Floor(position.x / unit).ToString() + "x" + Mathf.Floor(position.z / unit).ToString();
 
-            ps = mainparent.transform.Find(ymparent);
+            ps = mainparent.transform.Find(tile_name);
             if (ps)
             {
-                ymget = ps.gameObject;
+                parenttile = ps.gameObject;
             }
             else
             {
-                ymget = new GameObject(ymparent);
-                ymget.transform.SetParent(mainparent.transform);
+                parenttile = new GameObject(tile_name);
+                parenttile.transform.SetParent(mainparent.transform);
             }
 
             if (name.Contains("tree!"))
@@ -856,7 +856,7 @@ public class ObjectsGenerator : MonoBehaviour
 
             if (!delete)
             {
-                o = Instantiate(Resources.Load(name), position, q, ymget.transform) as GameObject;
+                o = Instantiate(Resources.Load(name), position, q, parenttile.transform) as GameObject;
                 o.name = name;
                 o.transform.localScale = scalevect;
             }
@@ -913,12 +913,12 @@ public class ObjectsGenerator : MonoBehaviour
                             float.Parse(data[12], CultureInfo.InvariantCulture));
              q = Quaternion.LookRotation(forward, up);
 
-            ymparent = Mathf.Floor(position.x / unit).ToString() + "x" + Mathf.Floor(position.z / unit).ToString();
-            GameObject parentymget = mainparent.transform.Find(ymparent).gameObject;
+            tile_name = Mathf.Floor(position.x / unit).ToString() + "x" + Mathf.Floor(position.z / unit).ToString();
+            GameObject tile = mainparent.transform.Find(tile_name).gameObject;
 
 
 
-            o = Instantiate(Resources.Load(name), position, q, parentymget.transform) as GameObject;
+            o = Instantiate(Resources.Load(name), position, q, tile.transform) as GameObject;
             
             o.name = name;
             o.transform.localScale = scalevect;
@@ -933,7 +933,7 @@ public class ObjectsGenerator : MonoBehaviour
                 script.path_object = path_object;
             }
 
-            o.transform.SetParent(parentymget.transform);
+            o.transform.SetParent(tile.transform);
 
             stroka = reader.ReadLine();
         }
@@ -969,14 +969,14 @@ public class ObjectsGenerator : MonoBehaviour
         
 
 
-        GameObject gg;
+        GameObject train_object;
 
-        gg = Instantiate(Resources.Load(Main_train_name)) as GameObject;
-        gg.name = "train";
-        maintrain = gg.GetComponent<MainTrain>();
+        train_object = Instantiate(Resources.Load(Main_train_name)) as GameObject;
+        train_object.name = "train";
+        maintrain = train_object.GetComponent<MainTrain>();
         maintrain.texture_version = Main_train_color_version;
         maintrain.base_train = true;
-        gg.GetComponent<FreeTrain>().base_train = true;
+        train_object.GetComponent<FreeTrain>().base_train = true;
 
         maintrain.start_cur = Main_train_start_point;
         maintrain.start_points = Main_train_start_points;
