@@ -83,10 +83,10 @@ public class DisableFarObjects : MonoBehaviour {
 			Material[] new_material_arr_G = new Material[3];
 			Material[] new_material_arr_B = new Material[3];
 			for (int j = 0; j < textures.Length; j++) {
-				string[] arr = textures [j].name.Split ('_');
-				for (int j2 = 0; j2 < arr.Length; j2++) {
+				string[] tile_names = textures [j].name.Split ('_');
+				for (int j2 = 0; j2 < tile_names.Length; j2++) {
 					for (int j3 = 0; j3 < terrain.Length; j3++) {
-						if (terrain [j3].name == "terrain" + arr [j2]) {
+						if (terrain [j3].name == "terrain" + tile_names [j2]) {
 							renderer = terrain [j3].GetComponent<Renderer> ();
 							if (renderer.materials.Length == 1) {
 								if (j2 == 0) {

@@ -16,7 +16,7 @@ public partial class PathAnalizer : MonoBehaviour
         float start = ctrl.targets[target_number].start, end = ctrl.targets[target_number].end;
         if (station == -1 || path == -1)
             return false;
-        int p1, p2, i;
+        int p1, p2, wagon_index;
         float len = 0, dist;
         Vector3 v1, v2, ends1, ends2, v_dir;
         for (int i1 = 0; i1 < ctrl.targets[target_number].wagons_tc.Length; i1++)
@@ -34,10 +34,10 @@ public partial class PathAnalizer : MonoBehaviour
                 p2 = j;
             }
             len = Vector3.Magnitude(points[p2] - points[p1]);
-            i = ctrl.targets[target_number].wagons_tc[i1].index;
-            v_dir = (ctrl.targets[target_number].wagons_tc[i1].mtcur.wagon_dir[i]).normalized;
-            v1 = ctrl.targets[target_number].wagons_tc[i1].mtcur.wagon_pos[i] + v_dir * ctrl.targets[target_number].wagons_tc[i1].first_axis;
-            v2 = ctrl.targets[target_number].wagons_tc[i1].mtcur.wagon_pos_2[i] - v_dir * ctrl.targets[target_number].wagons_tc[i1].third_axis;
+            wagon_index = ctrl.targets[target_number].wagons_tc[i1].index;
+            v_dir = (ctrl.targets[target_number].wagons_tc[i1].mtcur.wagon_dir[wagon_index]).normalized;
+            v1 = ctrl.targets[target_number].wagons_tc[i1].mtcur.wagon_pos[wagon_index] + v_dir * ctrl.targets[target_number].wagons_tc[i1].first_axis;
+            v2 = ctrl.targets[target_number].wagons_tc[i1].mtcur.wagon_pos_2[wagon_index] - v_dir * ctrl.targets[target_number].wagons_tc[i1].third_axis;
             v_dir = (points[p2] - points[p1]).normalized;
             ends1 = points[p1] + v_dir * len * start * 0.01f;
             ends2 = points[p2] - v_dir * len * (100 - end) * 0.01f;
@@ -75,7 +75,7 @@ public partial class PathAnalizer : MonoBehaviour
         {
             path = ctrl.targets[target_number].path;
         }
-        int p1, p2,i;
+        int p1, p2,wagon_index;
         float len = 0, dist;
         Vector3 v1, v2, ends1, ends2, v_dir;
         if (station == -1 || path == -1)
@@ -103,10 +103,10 @@ public partial class PathAnalizer : MonoBehaviour
                 p2 = j;
             }
             len = Vector3.Magnitude(points[p2] - points[p1]);
-            i = ctrl.targets[target_number].wagons_tc[i1].index;            
-            v_dir = ctrl.targets[target_number].wagons_tc[i1].ftcur.wagon_dir[i].normalized;
-            v1 = ctrl.targets[target_number].wagons_tc[i1].ftcur.wagon_pos[i] + v_dir * ctrl.targets[target_number].wagons_tc[i1].first_axis;
-            v2 = ctrl.targets[target_number].wagons_tc[i1].ftcur.wagon_pos_2[i] - v_dir * ctrl.targets[target_number].wagons_tc[i1].third_axis;            
+            wagon_index = ctrl.targets[target_number].wagons_tc[i1].index;            
+            v_dir = ctrl.targets[target_number].wagons_tc[i1].ftcur.wagon_dir[wagon_index].normalized;
+            v1 = ctrl.targets[target_number].wagons_tc[i1].ftcur.wagon_pos[wagon_index] + v_dir * ctrl.targets[target_number].wagons_tc[i1].first_axis;
+            v2 = ctrl.targets[target_number].wagons_tc[i1].ftcur.wagon_pos_2[wagon_index] - v_dir * ctrl.targets[target_number].wagons_tc[i1].third_axis;            
             v_dir = (points[p2] - points[p1]).normalized;
             ends1 = points[p1] + v_dir * len * start * 0.01f;
             ends2 = points[p2] - v_dir * len * (100 - end) * 0.01f;
@@ -426,7 +426,7 @@ public partial class PathAnalizer : MonoBehaviour
 
     public System.Collections.IEnumerator SetSpeedLimits(int passenger_speed_limit, int cargo_speed_limit, int pre_passenger_speed_limit, int pre_cargo_speed_limit, bool long_init)
     {
-        int p, speed;        
+        int p, type;        
         for (int i = 0; i < this.stations.Length; i++)
         {
             for (int j = 0; j < this.stations[i].Length; j++)
@@ -434,12 +434,12 @@ public partial class PathAnalizer : MonoBehaviour
                 p = stations[i][j];
                 if (Mathf.Abs(station_border[p]) == 1)
                 {
-                    speed = station_type[p][0];
-                    int speed_limit = speed == 3 ? cargo_speed_limit : passenger_speed_limit;
+                    type = station_type[p][0];
+                    int speed_limit = type == 3 ? cargo_speed_limit : passenger_speed_limit;
                     if (speed_limit != -1)
                     {
                         speed_limit_in_block_init[p][0] = speed_limit;
-                        SetSpeedLimitsNextSemaphores(p, speed == 3 ? pre_cargo_speed_limit : pre_passenger_speed_limit, 2, p, 500);
+                        SetSpeedLimitsNextSemaphores(p, type == 3 ? pre_cargo_speed_limit : pre_passenger_speed_limit, 2, p, 500);
                     }
                 }
                 if (long_init)
