@@ -522,10 +522,10 @@ public partial class PathAnalizer
             }
             else if (type == 11 && Snowdrifts.SD != null)
             {
-                int num = Snowdrifts.SD.GetFirstSnowdriftNotClear(-1, -1);
-                if (num != -1)
+                int snowdrift = Snowdrifts.SD.GetFirstSnowdriftNotClear(-1, -1);
+                if (snowdrift != -1)
                 {
-                    target_pos_for_signal_arrow = Snowdrifts.SD.GetSnowdriftPosition(num);
+                    target_pos_for_signal_arrow = Snowdrifts.SD.GetSnowdriftPosition(snowdrift);
                     target_objects_opacity = opacity;
                 }
             }
@@ -575,9 +575,9 @@ public partial class PathAnalizer
         target_pos_for_signal_arrow = pos;
     }
 
-    public void show_route_on_map(bool flag)
+    public void show_route_on_map(bool show)
     {
-        if (!flag)
+        if (!show)
         {
             path_route_complex_helper.gameObject.SetActive(false);
             return;
