@@ -106,8 +106,7 @@ public partial class controls : MonoBehaviour, IDataPersistence
         for (int i = 1; i < this.minimapFreetrainDisplayTarget.Length; i++)
         {
             this.minimapFreetrainDisplayTarget[i] = UnityEngine.Object.Instantiate<GameObject>(this.minimapFreetrainDisplayTarget[0].gameObject);
-            UnityEngine.Object obj = this.minimapFreetrainDisplayTarget[i].gameObject;
-            obj.name = obj.name + "_" + i.ToString();
+            this.minimapFreetrainDisplayTarget[i].name += "_" + i.ToString();
             this.minimapFreetrainDisplayTarget[i].gameObject.SetActive(false);
             this.minimapFreetrainDisplayTarget[i].transform.GetChild(0).GetComponent<TMPro.TMP_Text>().text = (i + 1).ToString();
             this.minimapFreetrainDisplayTarget[i].transform.SetParent(this.minimapFreetrainDisplayTarget[0].transform.parent);
@@ -173,8 +172,8 @@ public partial class controls : MonoBehaviour, IDataPersistence
         for (int i = 0; i < 10; i++)
         {
             this.colorAddTrainButtons[i] = this.addTrainPanel.transform.Find("Button_Color_" + (i + 1)).GetComponent<Button>();
-            int param = i;
-            this.colorAddTrainButtons[i].onClick.AddListener(() => Set_Train_Color(param));
+            int colorNum = i;
+            this.colorAddTrainButtons[i].onClick.AddListener(() => Set_Train_Color(colorNum));
             this.colorAddTrainButtonsStartPos[i] = this.colorAddTrainButtons[i].transform.position;
         }
         this.colorSelectOfTrainToAdd = this.addTrainPanel.transform.Find("Image_Button_Color_Select").gameObject;
@@ -368,7 +367,7 @@ public partial class controls : MonoBehaviour, IDataPersistence
         string[] lines = this.targets_text.Split('\n');
         string[] array;
         int[] startPoints;
-        string[] array2;
+        string[] optionParts;
 
         if (startFromLine == 1)
         {
@@ -394,16 +393,16 @@ public partial class controls : MonoBehaviour, IDataPersistence
             this.season = GameObject.Find("Freeplay_link").GetComponent<Freeplay_link>().season;
             switch (this.season)
             {
-                case 0:
+                case (int)Season.Summer:
                     this.objgen.Material_sufix = "_summer";
                     break;
-                case 1:
+                case (int)Season.Autumn:
                     this.objgen.Material_sufix = "_autumn";
                     break;
-                case 2:
+                case (int)Season.Winter:
                     this.objgen.Material_sufix = "_winter";
                     break;
-                case 3:
+                case (int)Season.Spring:
                     this.objgen.Material_sufix = "_spring";
                     break;
             }
@@ -460,42 +459,42 @@ public partial class controls : MonoBehaviour, IDataPersistence
                 {
                     index = 6;
                 }
-                array2 = array[index].Split('|');
+                optionParts = array[index].Split('|');
                 if (array[index].Contains("time"))
                 {
-                    _staticpropagationtime = float.Parse(array2[1], CultureInfo.InvariantCulture);
+                    _staticpropagationtime = float.Parse(optionParts[1], CultureInfo.InvariantCulture);
                     if (!this.freeplay && this.difficulty != 2)
                     {
-                        float tmptime = 40f;
+                        float timePerTarget = 40f;
                         if (this.difficulty == 1)
                         {
-                            tmptime = 20f;
+                            timePerTarget = 20f;
                         }
-                        _staticpropagationtime = _staticpropagationtime + ((float)i * tmptime);
+                        _staticpropagationtime = _staticpropagationtime + ((float)i * timePerTarget);
                     }
-                    _randompropagationtime = _staticpropagationtime - float.Parse(array2[2], CultureInfo.InvariantCulture);
-                    _differencepropagationtime = float.Parse(array2[3], CultureInfo.InvariantCulture);
+                    _randompropagationtime = _staticpropagationtime - float.Parse(optionParts[2], CultureInfo.InvariantCulture);
+                    _differencepropagationtime = float.Parse(optionParts[3], CultureInfo.InvariantCulture);
                 }
                 else if (array[index].Contains("sort"))
                 {
                     nextTargetIsSortTarget = true;
-                    sortDecouplingSeq = new int[array2.Length - 1];
-                    for (int j = 1; j < array2.Length; j++)
+                    sortDecouplingSeq = new int[optionParts.Length - 1];
+                    for (int j = 1; j < optionParts.Length; j++)
                     {
-                        sortDecouplingSeq[j-1] = int.Parse(array2[j]);
+                        sortDecouplingSeq[j-1] = int.Parse(optionParts[j]);
                     }
                 }
             }
-            int num = int.Parse(array[0]);
+            int targetType = int.Parse(array[0]);
             bool pd_mode = false;
-            if (num == 101)
+            if (targetType == 101)
             {
-                num = 1;
+                targetType = 1;
                 pd_mode = true;
             }
             if (nextTargetIsSortTarget)
             {
-                this.targets[i - startFromLine] = new Targets(num,
+                this.targets[i - startFromLine] = new Targets(targetType,
                                                               int.Parse(array[1]),
                                                               int.Parse(array[2]),
                                                               _starttime,
@@ -511,7 +510,7 @@ public partial class controls : MonoBehaviour, IDataPersistence
             }
             else
             {
-                this.targets[i - startFromLine] = new Targets(num, 
+                this.targets[i - startFromLine] = new Targets(targetType, 
                                                               int.Parse(array[1]),
                                                               int.Parse(array[2]),
                                                               _starttime,
@@ -571,10 +570,10 @@ public partial class controls : MonoBehaviour, IDataPersistence
             }
             else
             {
-                GameObject gameObject = (UnityEngine.Object.Instantiate(Resources.Load("DepthCamera") as GameObject));
-                gameObject.transform.parent = this.maincamera.transform;
-                gameObject.transform.localPosition = Vector3.zero;
-                gameObject.transform.localRotation = Quaternion.identity;
+                GameObject depthCamera = (UnityEngine.Object.Instantiate(Resources.Load("DepthCamera") as GameObject));
+                depthCamera.transform.parent = this.maincamera.transform;
+                depthCamera.transform.localPosition = Vector3.zero;
+                depthCamera.transform.localRotation = Quaternion.identity;
                 for (int i = 0; i < this.MaterialChangedByTimeofDay.Length; i++)
                 {
                     if (this.MaterialChangedByTimeofDay[i].usesDepth)
@@ -584,35 +583,35 @@ public partial class controls : MonoBehaviour, IDataPersistence
                 }
             }
             float moveLightToHorizonLevelValue = 0.30f; // move lights to horizon height for proper illumination
-            Color new_color_1;
-            Color new_color_2;
-            ColorUtility.TryParseHtmlString("#FFECC9", out new_color_1);
-            ColorUtility.TryParseHtmlString("#CFD9E7", out new_color_2);
+            Color lightColor;
+            Color fogColor;
+            ColorUtility.TryParseHtmlString("#FFECC9", out lightColor);
+            ColorUtility.TryParseHtmlString("#CFD9E7", out fogColor);
             this.timeOfDaySettingsArray[0] = new TimeOfDaySettings(2.1f, 
-                                                                   new_color_1,
+                                                                   lightColor,
                                                                    new Color(0.9019608f, 0.94509804f, 1), 
-                                                                   new_color_2,
+                                                                   fogColor,
                                                                    0.25f);
-            ColorUtility.TryParseHtmlString("#FF6500", out new_color_1);
-            ColorUtility.TryParseHtmlString("#3F4348", out new_color_2);
+            ColorUtility.TryParseHtmlString("#FF6500", out lightColor);
+            ColorUtility.TryParseHtmlString("#3F4348", out fogColor);
             timeOfDaySettingsArray[1] = new TimeOfDaySettings(3.51f - moveLightToHorizonLevelValue,
-                                                              new_color_1, 
+                                                              lightColor, 
                                                               new Color(0.53333336f, 0.69411767f, 0.90588236f),
-                                                              new_color_2, 
+                                                              fogColor, 
                                                               0.6f);
-            ColorUtility.TryParseHtmlString("#088BB4", out new_color_1);
-            ColorUtility.TryParseHtmlString("#272727", out new_color_2);
+            ColorUtility.TryParseHtmlString("#088BB4", out lightColor);
+            ColorUtility.TryParseHtmlString("#272727", out fogColor);
             timeOfDaySettingsArray[2] = new TimeOfDaySettings(1.4f - moveLightToHorizonLevelValue,
-                                                              new_color_1,
+                                                              lightColor,
                                                               new Color(0, 0.5647059f, 0.93333334f),
-                                                              new_color_2,
+                                                              fogColor,
                                                               1f);
-            ColorUtility.TryParseHtmlString("#EE9218", out new_color_1);
-            ColorUtility.TryParseHtmlString("#3F4348", out new_color_2);
+            ColorUtility.TryParseHtmlString("#EE9218", out lightColor);
+            ColorUtility.TryParseHtmlString("#3F4348", out fogColor);
             timeOfDaySettingsArray[3] = new TimeOfDaySettings(3.07f - moveLightToHorizonLevelValue,
-                                                              new_color_1,
+                                                              lightColor,
                                                               new Color(0.75686276f, 0.8156863f, 0.8980392f),
-                                                              new_color_2,
+                                                              fogColor,
                                                               0.6f);
             this._Opacity = Shader.PropertyToID("_Opacity");
             this._Emission = Shader.PropertyToID("_Emission");

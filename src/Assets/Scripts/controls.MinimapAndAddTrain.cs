@@ -366,9 +366,9 @@ public partial class controls : MonoBehaviour, IDataPersistence
             if (i < trainsFromJSON.train[currentTrainFromJSON].color.Length)
             {
                 colorAddTrainButtons[i].gameObject.SetActive(true);
-                int num = trainsFromJSON.train[currentTrainFromJSON].color_order[i] - 1;
+                int colorIndex = trainsFromJSON.train[currentTrainFromJSON].color_order[i] - 1;
                 Color color;
-                ColorUtility.TryParseHtmlString("#" + trainsFromJSON.train[currentTrainFromJSON].color[num], out color);
+                ColorUtility.TryParseHtmlString("#" + trainsFromJSON.train[currentTrainFromJSON].color[colorIndex], out color);
                 colorAddTrainButtons[i].GetComponent<Image>().color = color;
                 if (trainsFromJSON.train[currentTrainFromJSON].color.Length < 6)
                 {
@@ -442,13 +442,13 @@ public partial class controls : MonoBehaviour, IDataPersistence
             addedTrainFromJSONGameobject = (UnityEngine.Object.Instantiate(Resources.Load(trainsFromJSON.train[currentTrainFromJSON].name)) as GameObject);
         }
         freetrain_temp = addedTrainFromJSONGameobject.GetComponent<FreeTrain>();
-        int num = pathanalizer.find_far_station_point();
-        freetrain_temp.start_cur = num;
+        int startPoint = pathanalizer.find_far_station_point();
+        freetrain_temp.start_cur = startPoint;
         freetrain_temp.start_increment = 1;
         freetrain_temp.train_id = -1;
         if (addedTrainFromJSONGameobject.GetComponent<MainTrain>())
         {
-            addedTrainFromJSONGameobject.GetComponent<MainTrain>().start_cur = num;
+            addedTrainFromJSONGameobject.GetComponent<MainTrain>().start_cur = startPoint;
             addedTrainFromJSONGameobject.GetComponent<MainTrain>().start_increment = 1;
         }
         freetrain_temp.texture_version = trainsFromJSON.train[currentTrainFromJSON].color_order[currentTrainColorFromJSON];
@@ -612,12 +612,12 @@ public partial class controls : MonoBehaviour, IDataPersistence
                     }
                     if (targets[currentTarget].type == 11)
                     {
-                        int num = Snowdrifts.SD.GetFirstSnowdriftNotClear(-1, -1);
-                        if (num != -1)
+                        int firstSnowdriftNotClear = Snowdrifts.SD.GetFirstSnowdriftNotClear(-1, -1);
+                        if (firstSnowdriftNotClear != -1)
                         {
                             Snowdrifts.SD.SetDriftsToSelected(-1, -1);
-                            camMinimap.minimap_set_camera_to_pos(Snowdrifts.SD.GetSnowdriftPosition(num));
-                            pathanalizer.target_pos_for_signal_arrow = Snowdrifts.SD.GetSnowdriftPosition(num);
+                            camMinimap.minimap_set_camera_to_pos(Snowdrifts.SD.GetSnowdriftPosition(firstSnowdriftNotClear));
+                            pathanalizer.target_pos_for_signal_arrow = Snowdrifts.SD.GetSnowdriftPosition(firstSnowdriftNotClear);
                             minimapTarget.SetActive(true);
                         }
                     }
@@ -647,12 +647,12 @@ public partial class controls : MonoBehaviour, IDataPersistence
         {
             camMinimap.minimap_reset_pos();
         }
-        bool flag = false;
+        bool showRoute = false;
         if (free_hunt_mode && currentTarget > 0 && currentTarget < freehunt_target_slots_last_index && ((targets[1].type == 2 && targets[2].type == 2) || (targets[2].type == 1 && targets[3].type == 1)))
         {
-            flag = true;
+            showRoute = true;
         }
-        pathanalizer.show_route_on_map(flag);
+        pathanalizer.show_route_on_map(showRoute);
     }
 
     private void switch_icons()
@@ -688,12 +688,12 @@ public partial class controls : MonoBehaviour, IDataPersistence
                 ShowRepairSignsOnMap(true);
                 if (Snowdrifts.SD != null)
                 {
-                    bool flag = true;
+                    bool showSnowdriftIcon = true;
                     if (currentTarget >= 0 && targets[currentTarget].type == 11)
                     {
-                        flag = false;
+                        showSnowdriftIcon = false;
                     }
-                    if (flag)
+                    if (showSnowdriftIcon)
                     {
                         int firstSnowdriftNotClear = Snowdrifts.SD.GetFirstSnowdriftNotClear(-1, -1);
                         if (firstSnowdriftNotClear != -1)
@@ -801,8 +801,8 @@ public partial class controls : MonoBehaviour, IDataPersistence
     private float CheckPathFreeDistanceByRay(float height)
     {
         float result = 1000f;
-        Vector3 vector = new Vector3(0f, height, 0f);
-        ray = new Ray(this.train.wagon_pos[0] + vector, this.train.wagon_pos[0] - this.train.wagon_pos_2[0]);
+        Vector3 heightOffset = new Vector3(0f, height, 0f);
+        ray = new Ray(this.train.wagon_pos[0] + heightOffset, this.train.wagon_pos[0] - this.train.wagon_pos_2[0]);
         if (Physics.Raycast(ray, out this.horn_hit, result, ~(int)mask))
         {
             result = Vector3.Distance(this.horn_hit.point, this.train.wagon_pos[0]) - this.train.first_axis_distance[0];

@@ -85,10 +85,10 @@ public partial class controls : MonoBehaviour,IDataPersistence{
 
         if (addedTrainsDictionary != null)
         {
-            foreach(FreeTrain wagon in addedTrainsDictionary.Values)
+            foreach(FreeTrain addedTrain in addedTrainsDictionary.Values)
             {
-                wagon.RemoveWagonsFromDictionary(ref wagon_tc_dictionary);
-                Destroy(wagon.gameObject);
+                addedTrain.RemoveWagonsFromDictionary(ref wagon_tc_dictionary);
+                Destroy(addedTrain.gameObject);
             }
             addedTrainsDictionary = new Dictionary<string, FreeTrain>();
         }
