@@ -195,13 +195,13 @@ public partial class controls : MonoBehaviour,IDataPersistence
                     yield return delay_5sec;
                     if (train.speed > _speed_limit && train.contains_broken_wheels_wagon)
                     {
-                        int i = train.GetBrokenWheelsWagon();
-                        if (train == train.wagon_tc[i].mt_this_train)
+                        int broken_wagon = train.GetBrokenWheelsWagon();
+                        if (train == train.wagon_tc[broken_wagon].mt_this_train)
                         {
                             if (UnityEngine.Random.value > 0.2f) train.BrakedownTrain();
-                            else train.wagon_tc[i].ForceCollide();
+                            else train.wagon_tc[broken_wagon].ForceCollide();
                         }
-                        else train.wagon_tc[i].ForceCollide();
+                        else train.wagon_tc[broken_wagon].ForceCollide();
                         yield return null;
                         if(!freeplay) mission_fail_window();
                         checkSpeedPereodicaly_running = false;

@@ -83,7 +83,7 @@ public partial class controls : MonoBehaviour, IDataPersistence
         for (int i = 0; i < targets[currentTarget].wagons_tc_full.Length; i++)
         {
             if (targets[currentTarget].wagons_tc_full[i].collision_type ==
-                (byte) pathanalizer.collision_type.wagon)
+                pathanalizer.collision_type.wagon)
             {
                 byte destination_num = targets[currentTarget].wagons_tc_full[i].userType;
 
