@@ -21,7 +21,7 @@ public partial class controls : MonoBehaviour, IDataPersistence
             yield break;
         }
 
-        if (targets[currentTarget].type != (byte)10)
+        if (targets[currentTarget].type != 10)
         {
             yield break;
         }
@@ -89,7 +89,7 @@ public partial class controls : MonoBehaviour, IDataPersistence
 
                 int sortType = controls.sortType;
 
-                if (targets[currentTarget + 1].type == (byte) 10)
+                if (targets[currentTarget + 1].type == 10)
                 {
                     if (targets[currentTarget + 1].extIntArray != null)
                     {
@@ -123,7 +123,7 @@ public partial class controls : MonoBehaviour, IDataPersistence
         int dandling_target = -1;
         if (currentTarget >= 0)
         {
-            if (targets[currentTarget].type != (byte)1)
+            if (targets[currentTarget].type != 1)
             {
                 return dandling_target;
             }
@@ -193,7 +193,7 @@ public partial class controls : MonoBehaviour, IDataPersistence
         check_target_pereodicaly_running = false;
         currentTarget = targets.Length - 3;
         targets[currentTarget].station = objNum;
-        targets[currentTarget].type = (byte)12;
+        targets[currentTarget].type = 12;
         pathanalizer.displaytarget_by_num_queue(targets[currentTarget].type, currentTarget);
         signal_arrow_on_screen.Set_Train_to_Display(null);
         TrackDamage.TD.SetAsTarget(objNum, 0);
@@ -216,7 +216,7 @@ public partial class controls : MonoBehaviour, IDataPersistence
         check_target_pereodicaly_running = false;
         currentTarget = targets.Length - 3;
         targets[currentTarget].station = objNum;
-        targets[currentTarget].type = (byte)14;
+        targets[currentTarget].type = 14;
         pathanalizer.displaytarget_by_num_queue(targets[currentTarget].type, currentTarget);
         signal_arrow_on_screen.Set_Train_to_Display(null);
         minimap(false, false);
@@ -315,7 +315,7 @@ public partial class controls : MonoBehaviour, IDataPersistence
             {
                 if (currentTarget == 1 || currentTarget == 2)
                 {
-                    if (targets[currentTarget].type == (byte) 0)
+                    if (targets[currentTarget].type == 0)
                     {
                         free_hunt_is_active = false;
                     }
@@ -329,7 +329,7 @@ public partial class controls : MonoBehaviour, IDataPersistence
             }
         }
 
-        if (targets[currentTarget].type != (byte) 0)
+        if (targets[currentTarget].type != 0)
         {
             yield break;
         }
@@ -436,21 +436,21 @@ public partial class controls : MonoBehaviour, IDataPersistence
             if (currentTarget < targets.Length - 1)
             {
                 currentTarget++;
-                if (targets[currentTarget].type == (byte) 0)
+                if (targets[currentTarget].type == 0)
                 {
                     lastActivePassenderTarget = currentTarget;
                 }
 
-                if (targets[currentTarget].type == (byte) 6)
+                if (targets[currentTarget].type == 6)
                 {
                     set_target_to_freetrain();
-                    pathanalizer.displaytarget_by_num_queue((byte) 2, currentTarget);
+                    pathanalizer.displaytarget_by_num_queue(2, currentTarget);
                     StartCoroutine(Check_Target_Pereodicaly_Train_Switch());
 
                     if (targets[currentTarget].station == 1)
                     {
                         cameracontrol.wagon_to_show = targets[currentTarget].wagons_tc[0].transform;
-                        cameracontrol.set_camera_point((byte) 4);
+                        cameracontrol.set_camera_point(4);
                     }
                 }
                 else
