@@ -79,7 +79,7 @@ public class CameraControl : MonoBehaviour, IDataPersistence
     private bool collided;
 
     private BoxCollider collider;
-    private Vector3 up = new Vector3(0f, -1f, 0f);
+    private Vector3 down = new Vector3(0f, -1f, 0f);
     private Vector3 train_velocity_koef = Vector3.zero;
     public Vector3 camera_2_toPos_save;
     public Vector3 camera_2_lookPos_save;
@@ -274,7 +274,7 @@ public class CameraControl : MonoBehaviour, IDataPersistence
             cam_velocity = toPos - transform.position;
 
             transform.rotation = Quaternion.Slerp(transform.rotation,
-                Quaternion.LookRotation(up, get_transform_right()),
+                Quaternion.LookRotation(down, get_transform_right()),
                 smooth_quat_koef);
             curpos = get_position();
         }
@@ -290,7 +290,7 @@ public class CameraControl : MonoBehaviour, IDataPersistence
             transform.position = Vector3.SmoothDamp(transform.position, toPos, ref velocity, smoothtime_collided * 0.5f);
 
             transform.rotation = Quaternion.Slerp(transform.rotation,
-                Quaternion.LookRotation(up, transform_save[camerapointcur].right),
+                Quaternion.LookRotation(down, transform_save[camerapointcur].right),
                 smooth_quat_koef);
 
             curpos = get_position_collided();
@@ -610,7 +610,7 @@ public class CameraControl : MonoBehaviour, IDataPersistence
         transform_save[1] = goForTransformSave[1].transform;
         transform_save[2] = goForTransformSave[2].transform;
 
-        Rigidbody rigidbody = gameObject.AddComponent<Rigidbody>() as Rigidbody;
+        Rigidbody rigidbody = gameObject.AddComponent<Rigidbody>();
         rigidbody.useGravity = false;
         rigidbody.isKinematic = true;
         collider = gameObject.AddComponent<BoxCollider>();
@@ -695,7 +695,7 @@ public class CameraControl : MonoBehaviour, IDataPersistence
         }
         else
         {
-            alpha = angle_value * 0.017453292f;
+            alpha = angle_value * Mathf.Deg2Rad;
             height = height_value;
             zoom = zoom_value;
             defPos.y = height;
