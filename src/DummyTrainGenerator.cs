@@ -45,7 +45,7 @@ public class DummyTrainGenerator : MonoBehaviour
         }
         Random.seed = seed;
 
-        step = (int)(points_in_main_line / quantity);
+        step = points_in_main_line / quantity;
 
         int[] classes = new int[quantity];
         for (int i = 0; i < quantity; i++)
@@ -56,14 +56,14 @@ public class DummyTrainGenerator : MonoBehaviour
         {
             for (int k = 0; k < quantitys[i]; k++)
             {
-                int a = (int)(Random.Range(0, (quantity - 1)));
-                if (classes[a] == -1)
+                int slot = Random.Range(0, (quantity - 1));
+                if (classes[slot] == -1)
                 {
-                    classes[a] = i;
+                    classes[slot] = i;
                 }
                 else
                 {
-                    int jump = a;
+                    int jump = slot;
                     while (classes[jump] != -1)
                     {
                         jump += 1; if(jump > (quantity - 1)) { jump = 0; }
@@ -157,14 +157,14 @@ public class DummyTrainGenerator : MonoBehaviour
         }
         Random.seed = seed;
 
-        step = (int)(points_in_main_line / quantity);
+        step = points_in_main_line / quantity;
 
         for (int i = 0; i < quantity; i++)
         {
-            GameObject sphere = GameObject.CreatePrimitive(PrimitiveType.Cube);
-            sphere.transform.SetParent(transform);
-            sphere.transform.position = GameObject.Find("path").GetComponent<PathAnalizer>().points[i * step];
-            sphere.transform.localScale = new Vector3(5, 5, 5);
+            GameObject cube = GameObject.CreatePrimitive(PrimitiveType.Cube);
+            cube.transform.SetParent(transform);
+            cube.transform.position = GameObject.Find("path").GetComponent<PathAnalizer>().points[i * step];
+            cube.transform.localScale = new Vector3(5, 5, 5);
         }
     }
 

@@ -66,14 +66,14 @@ public class DummyTrainGenerator_v2 : MonoBehaviour
         return ret;
     }
 
-    int get_point_from_born_range(int num)
+    int get_point_from_born_range(int offset)
     {
         int ret = 0;
         for (int i = 0; i < born_points_range.Length; i++)
         {
             int range = born_points_range[i].end - born_points_range[i].start;
-            if (num <= range) { ret = born_points_range[i].start + num; break; }
-            else { num -= range; }
+            if (offset <= range) { ret = born_points_range[i].start + offset; break; }
+            else { offset -= range; }
         }
         return ret;
     }
@@ -109,7 +109,7 @@ public class DummyTrainGenerator_v2 : MonoBehaviour
 
         while(reSpaceRequired)
         {
-            step = (int)(points_in_main_line / quantity);
+            step = points_in_main_line / quantity;
 
             quantity_of_electric_on_path = 0;
             quantity_of_not_electric_on_path = 0;
@@ -126,7 +126,7 @@ public class DummyTrainGenerator_v2 : MonoBehaviour
 
             if (quantity_of_electric_on_path < quantity_of_electric + quantity_of_not_electric * not_electric_on_electric_path)
             {
-                quantity += (int)(((float)(quantity_of_electric + quantity_of_not_electric * not_electric_on_electric_path) * quantity_mult - (float)quantity_of_electric_on_path)) + 1;
+                quantity += (int)(((quantity_of_electric + quantity_of_not_electric * not_electric_on_electric_path) * quantity_mult - (float)quantity_of_electric_on_path)) + 1;
                 reSpaceRequired = true;
             }
 
@@ -159,7 +159,7 @@ public class DummyTrainGenerator_v2 : MonoBehaviour
                 FullRange += (born_points_range[i].end - born_points_range[i].start);
             }
 
-            step = (int)(FullRange / quantity);
+            step = FullRange / quantity;
         }
 
 
@@ -176,49 +176,49 @@ public class DummyTrainGenerator_v2 : MonoBehaviour
             bool needElectrify = trains[i].obj.GetComponent<DummyTrain>().is_electric;
             for (int k = 0; k < trains[i].quantity; k++)
             {
-                int a = (int)(Random.Range(0, (quantity - 1)));
+                int slot = Random.Range(0, (quantity - 1));
                 if (needElectrify)
                 {
                     int counter = 0;
-                    while (classes[a] != -1 || (pathanalizer.electricity[bornRange ? get_point_from_born_range(a * step) : a * step] < 0.5f && ++counter <= quantity))
+                    while (classes[slot] != -1 || (pathanalizer.electricity[bornRange ? get_point_from_born_range(slot * step) : slot * step] < 0.5f && ++counter <= quantity))
                     {
-                        a += 1;
-                        if (a > (quantity - 1)) { a = 0; }
+                        slot += 1;
+                        if (slot > (quantity - 1)) { slot = 0; }
                     }
-                    classes[a] = i;
+                    classes[slot] = i;
                 }
                 else
                 {
                     int counter = 0;
                     if (jumpOut)
                     {
-                        while (classes[a] != -1)
+                        while (classes[slot] != -1)
                         {
-                            a += 1;
-                            if (a > (quantity - 1)) { a = 0; }
+                            slot += 1;
+                            if (slot > (quantity - 1)) { slot = 0; }
                         }
-                        classes[a] = i;
+                        classes[slot] = i;
                         continue;
                     }
 
-                    while (classes[a] != -1 || pathanalizer.electricity[bornRange ? get_point_from_born_range(a * step) : a * step] > 0.5f)
+                    while (classes[slot] != -1 || pathanalizer.electricity[bornRange ? get_point_from_born_range(slot * step) : slot * step] > 0.5f)
                     {
                         counter++;
                         if(counter > quantity) { jumpOut = true; break; }
-                        a += 1;
-                        if (a > (quantity - 1)) { a = 0; }
+                        slot += 1;
+                        if (slot > (quantity - 1)) { slot = 0; }
                     }
                     if (jumpOut)
                     {
-                        while (classes[a] != -1)
+                        while (classes[slot] != -1)
                         {
-                            a += 1;
-                            if (a > (quantity - 1)) { a = 0; }
+                            slot += 1;
+                            if (slot > (quantity - 1)) { slot = 0; }
                         }
-                        classes[a] = i;
+                        classes[slot] = i;
                         continue;
                     }
-                    classes[a] = i;
+                    classes[slot] = i;
                 }
             }
         }
@@ -251,10 +251,10 @@ public class DummyTrainGenerator_v2 : MonoBehaviour
         int idCount = 0;
         int trainType = -1;
 
-        bool doodleServicesByRandom = false;
+        bool bornServicesByRandom = false;
 
-        if (points_to_born_service_trains == null) { doodleServicesByRandom = true; }
-        else { doodleServicesByRandom = points_to_born_service_trains.Length == 0; }
+        if (points_to_born_service_trains == null) { bornServicesByRandom = true; }
+        else { bornServicesByRandom = points_to_born_service_trains.Length == 0; }
 
         int[] blocksUsed = new int[quantity * 2];
         System.Array.Fill(blocksUsed, -1);  // a skipped slot holds no block
@@ -272,7 +272,7 @@ public class DummyTrainGenerator_v2 : MonoBehaviour
                 {
                     bool createDefault = true;
 
-                    if (service_trains != null & doodleServicesByRandom && service_trains.Length > 0 && Random.Range(0f, 100f) < 20f)
+                    if (service_trains != null & bornServicesByRandom && service_trains.Length > 0 && Random.Range(0f, 100f) < 20f)
                     {
                         int rnd_service_train = Random.Range(0, service_trains.Length);
 
@@ -296,15 +296,15 @@ public class DummyTrainGenerator_v2 : MonoBehaviour
                     {
                         int preCurrentPoint = get_point_from_born_range(i * step);
 
-                        float distaceShrti_fix = Vector3.Distance(pathanalizer.points[preCurrentPoint], trainPosition);
+                        float distanceFromLastTrain = Vector3.Distance(pathanalizer.points[preCurrentPoint], trainPosition);
 
-                        while (check_block_occupation(ref blocksUsed, pathanalizer.points_block[preCurrentPoint], i * 2) || check_block_occupation(ref blocksUsed, pathanalizer.points_block[pathanalizer.get_next_block_point(preCurrentPoint, -1)], i * 2) || pathanalizer.points_block[preCurrentPoint] == -1 || distaceShrti_fix < 400f)
+                        while (check_block_occupation(ref blocksUsed, pathanalizer.points_block[preCurrentPoint], i * 2) || check_block_occupation(ref blocksUsed, pathanalizer.points_block[pathanalizer.get_next_block_point(preCurrentPoint, -1)], i * 2) || pathanalizer.points_block[preCurrentPoint] == -1 || distanceFromLastTrain < 400f)
                         {
                             int oldPoint = preCurrentPoint;
 
                             preCurrentPoint = pathanalizer.get_next_point(preCurrentPoint, 1);
 
-                            distaceShrti_fix += Vector3.Distance(pathanalizer.points[preCurrentPoint], pathanalizer.points[oldPoint]);
+                            distanceFromLastTrain += Vector3.Distance(pathanalizer.points[preCurrentPoint], pathanalizer.points[oldPoint]);
 
                         }
 
@@ -329,7 +329,7 @@ public class DummyTrainGenerator_v2 : MonoBehaviour
 
         int loopCount = 0;
 
-        if(!doodleServicesByRandom)
+        if(!bornServicesByRandom)
         {
             for (int k = 0; k < service_trains.Length; k++)
             {
@@ -391,7 +391,7 @@ public class DummyTrainGenerator_v2 : MonoBehaviour
 
         while (reSpaceRequired)
         {
-            step = (int)(points_in_main_line / quantity);
+            step = points_in_main_line / quantity;
 
             quantity_of_electric_on_path = 0;
             quantity_of_not_electric_on_path = 0;
@@ -408,7 +408,7 @@ public class DummyTrainGenerator_v2 : MonoBehaviour
 
             if (quantity_of_electric_on_path < quantity_of_electric + quantity_of_not_electric * not_electric_on_electric_path)
             {
-                quantity += (int)(((float)(quantity_of_electric + quantity_of_not_electric * not_electric_on_electric_path) * quantity_mult - (float)quantity_of_electric_on_path)) + 1;
+                quantity += (int)(((quantity_of_electric + quantity_of_not_electric * not_electric_on_electric_path) * quantity_mult - (float)quantity_of_electric_on_path)) + 1;
                 reSpaceRequired = true;
             }
 
@@ -421,14 +421,14 @@ public class DummyTrainGenerator_v2 : MonoBehaviour
         }
         Random.seed = seed;
 
-        step = (int)(points_in_main_line / quantity);
+        step = points_in_main_line / quantity;
 
         for (int i = 0; i < quantity; i++)
         {
-            GameObject sphere = GameObject.CreatePrimitive(PrimitiveType.Cube);
-            sphere.transform.SetParent(transform);
-            sphere.transform.position = GameObject.Find("path").GetComponent<PathAnalizer>().points[i * step];
-            sphere.transform.localScale = new Vector3(5, 5, 5);
+            GameObject cube = GameObject.CreatePrimitive(PrimitiveType.Cube);
+            cube.transform.SetParent(transform);
+            cube.transform.position = GameObject.Find("path").GetComponent<PathAnalizer>().points[i * step];
+            cube.transform.localScale = new Vector3(5, 5, 5);
         }
     }
 
