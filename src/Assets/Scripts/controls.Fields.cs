@@ -873,16 +873,16 @@ public partial class controls
                     generate_random_task_running = false;
                     yield break;
                 }
-                int random_raster = Random.Range(0, pathanalizer.stations.Length);
-                int random_path = Random.Range(0, pathanalizer.stations[random_raster].Length / 2);
-                int point_number = pathanalizer.stations[random_raster][random_path * 2];
+                int random_station = Random.Range(0, pathanalizer.stations.Length);
+                int random_path = Random.Range(0, pathanalizer.stations[random_station].Length / 2);
+                int point_number = pathanalizer.stations[random_station][random_path * 2];
                 bool used = false;
-                for (int k = 0; k < s; k++) used |= station[k] == random_raster + 1 && path[k] == random_path + 1;
+                for (int k = 0; k < s; k++) used |= station[k] == random_station + 1 && path[k] == random_path + 1;
                 if (!used && pathanalizer.station_type[point_number][0] == 3
                     && (!train.is_electric || pathanalizer.get_current_point_electricity(point_number) >= 0.5f)
-                    && pathanalizer.calculate_station_legth(random_raster, random_path) > group_length + 2)
+                    && pathanalizer.calculate_station_legth(random_station, random_path) > group_length + 2)
                 {
-                    station[s] = random_raster + 1;
+                    station[s] = random_station + 1;
                     path[s] = random_path + 1;
                 }
                 yield return null;

@@ -348,11 +348,11 @@ public partial class controls : MonoBehaviour, IDataPersistence
             }
         }
 
-        float Passenger_Load_Progress = 0;
+        float load_progress = 0;
         open_door_progress_color.a = 1;
         open_door_progress.enabled = true;
         open_door_progress.color = open_door_progress_color;
-        open_door_progress.fillAmount = Passenger_Load_Progress;
+        open_door_progress.fillAmount = load_progress;
         yield return null;
         int currentTargetSave = currentTarget;
 
@@ -379,7 +379,7 @@ public partial class controls : MonoBehaviour, IDataPersistence
         }
 
 
-        while (Passenger_Load_Progress < 1.0f)
+        while (load_progress < 1.0f)
         {
             if (train.freetrainMirror.train_id != train_id)
             {
@@ -388,13 +388,13 @@ public partial class controls : MonoBehaviour, IDataPersistence
 
             if (train.speed == 0.0f && train.doors_status == true)
             {
-                Passenger_Load_Progress += Time.deltaTime * 0.33f;
-                open_door_progress.fillAmount = Passenger_Load_Progress;
+                load_progress += Time.deltaTime * 0.33f;
+                open_door_progress.fillAmount = load_progress;
             }
             else
             {
-                Passenger_Load_Progress = 0;
-                open_door_progress.fillAmount = Passenger_Load_Progress;
+                load_progress = 0;
+                open_door_progress.fillAmount = load_progress;
                 if (pathanalizer.check_train_is_on_station(lengthExceeding) == false ||
                     pathanalizer.check_train_is_near_right_station(targets[currentTargetSave].station,
                         targets[currentTargetSave].path) == false)

@@ -470,14 +470,14 @@ public partial class controls : MonoBehaviour, IDataPersistence
                     yield break;
                 }
                 
-                int random_raster, random_point, point_number;
+                int random_station, random_point, point_number;
                 
-                random_raster = Random.Range(0, pathanalizer.stations.Length);
-                random_point = Random.Range(0, (pathanalizer.stations[random_raster].Length/2) - 1);
+                random_station = Random.Range(0, pathanalizer.stations.Length);
+                random_point = Random.Range(0, (pathanalizer.stations[random_station].Length/2) - 1);
                 
                 if (random_point % 2 == 1) random_point--;
                 
-                point_number = pathanalizer.stations[random_raster][random_point*2];
+                point_number = pathanalizer.stations[random_station][random_point*2];
                 
                 if (train.is_electric)
                 {
@@ -488,7 +488,7 @@ public partial class controls : MonoBehaviour, IDataPersistence
                     }
                 }
                 
-                if ( random_raster+1 == last_station || random_raster+1 == train.station_number_cur)
+                if ( random_station+1 == last_station || random_station+1 == train.station_number_cur)
                 {
                 	yield return null;
                     continue;
@@ -505,16 +505,16 @@ public partial class controls : MonoBehaviour, IDataPersistence
                             train_allowed_length -= Mathf.Max(train.lengthExceeding, (float)exeed_length_value_meters);
                         }
                         
-                        if (pathanalizer.calculate_station_legth(random_raster, random_point) > train_allowed_length + 2)
+                        if (pathanalizer.calculate_station_legth(random_station, random_point) > train_allowed_length + 2)
                         {
-                            targets[target_num] = new Targets(0, random_raster+1, -1, 0, 100, null, "none", -100, -100, -100, 0.0f);
+                            targets[target_num] = new Targets(0, random_station+1, -1, 0, 100, null, "none", -100, -100, -100, 0.0f);
                             
                             if (targets[target_num].wagons_tc != null)
                             {
                                 targets[target_num].wagons_tc = null;
                                 targets[target_num].wagons_tc_full = null;
                             }
-                            last_station = random_raster+1;
+                            last_station = random_station+1;
                             task_not_generated = false;
                             yield return null;
                         }
