@@ -8,7 +8,7 @@ using UnityEngine.SceneManagement;
 
 using Random = UnityEngine.Random;
 
-// Fields of controls that no piece declares, and the controls methods the pieces call but do not hold.
+// The fields of controls, and the methods that the other pieces share.
 public partial class controls
 {
     public static controls CTRL;
