@@ -32,9 +32,9 @@ public class AudioManager : MonoBehaviour
         positional_sources = new AudioSource[positional_sources_count];
         for (int i = 0; i < positional_sources.Length; i++)
         {
-            GameObject o = new GameObject("positional_sound_" + i);
-            o.transform.SetParent(transform);
-            positional_sources[i] = o.AddComponent<AudioSource>();
+            GameObject positional = new GameObject("positional_sound_" + i);
+            positional.transform.SetParent(transform);
+            positional_sources[i] = positional.AddComponent<AudioSource>();
             positional_sources[i].spatialBlend = 1f;
         }
     }

@@ -241,12 +241,12 @@ public class MainTrain : MonoBehaviour
     // the coupling next to the own wagons on the side of the taken ones
     void set_disconnect_index()
     {
-        int a = -1, b = 0;
+        int first_own = -1, last_own = 0;
         for (int i = 0; i < ft.Real_wagon_count; i++)
         {
-            if (ft.wagon_tc[i].ft == ft) { if (a < 0) a = i; b = i; }
+            if (ft.wagon_tc[i].ft == ft) { if (first_own < 0) first_own = i; last_own = i; }
         }
-        disconnect_index = a > 0 ? a - 1 : b;
+        disconnect_index = first_own > 0 ? first_own - 1 : last_own;
     }
 
     // the consist its FreeTrain got back from a save
