@@ -365,24 +365,24 @@ public partial class controls : MonoBehaviour, IDataPersistence
             this.targets_text = Resources.Load<TextAsset>("targets/" + SceneManager.GetActiveScene().name + "_targets").text;
         }
         string[] lines = this.targets_text.Split('\n');
-        string[] array;
+        string[] fields;
         int[] startPoints;
         string[] optionParts;
 
         if (startFromLine == 1)
         {
             this.targets = new Targets[lines.Length - 1];
-            array = lines[0].Split(':');
-            startPoints = new int[array.Length - 1];
+            fields = lines[0].Split(':');
+            startPoints = new int[fields.Length - 1];
             for (int j = 0; j < startPoints.Length; j++)
             {
-                startPoints[j] = int.Parse(array[j]);
+                startPoints[j] = int.Parse(fields[j]);
             }
             this.objgen.Main_train_name = GameObject.Find("Freeplay_link").GetComponent<Freeplay_link>().train;
             this.objgen.Main_train_color_version = GameObject.Find("Freeplay_link").GetComponent<Freeplay_link>().train_color_version;
-            this.objgen.Main_train_start_point = int.Parse(array[0]);
+            this.objgen.Main_train_start_point = int.Parse(fields[0]);
             this.objgen.Main_train_start_points = startPoints;
-            this.objgen.Main_train_start_increment = int.Parse(array[array.Length - 1]);
+            this.objgen.Main_train_start_increment = int.Parse(fields[fields.Length - 1]);
         }
         else
         {
@@ -445,22 +445,22 @@ public partial class controls : MonoBehaviour, IDataPersistence
             float _randompropagationtime = -100f;
             float _randompropagationtime_2 = -100f;
             float _differencepropagationtime = 0f;
-            array = lines[i].Split(':');
-            array[array.Length - 1] = array[array.Length - 1].Replace("\r", "");
-            if (array.Length >= 6)
+            fields = lines[i].Split(':');
+            fields[fields.Length - 1] = fields[fields.Length - 1].Replace("\r", "");
+            if (fields.Length >= 6)
             {
-                _starttime = float.Parse(array[4], CultureInfo.InvariantCulture);
-                _endtime = float.Parse(array[5], CultureInfo.InvariantCulture);
+                _starttime = float.Parse(fields[4], CultureInfo.InvariantCulture);
+                _endtime = float.Parse(fields[5], CultureInfo.InvariantCulture);
             }
-            if (array.Length == 5 || array.Length == 7)
+            if (fields.Length == 5 || fields.Length == 7)
             {
                 int index = 4;
-                if (array.Length == 7) 
+                if (fields.Length == 7) 
                 {
                     index = 6;
                 }
-                optionParts = array[index].Split('|');
-                if (array[index].Contains("time"))
+                optionParts = fields[index].Split('|');
+                if (fields[index].Contains("time"))
                 {
                     _staticpropagationtime = float.Parse(optionParts[1], CultureInfo.InvariantCulture);
                     if (!this.freeplay && this.difficulty != 2)
@@ -475,7 +475,7 @@ public partial class controls : MonoBehaviour, IDataPersistence
                     _randompropagationtime = _staticpropagationtime - float.Parse(optionParts[2], CultureInfo.InvariantCulture);
                     _differencepropagationtime = float.Parse(optionParts[3], CultureInfo.InvariantCulture);
                 }
-                else if (array[index].Contains("sort"))
+                else if (fields[index].Contains("sort"))
                 {
                     nextTargetIsSortTarget = true;
                     sortDecouplingSeq = new int[optionParts.Length - 1];
@@ -485,7 +485,7 @@ public partial class controls : MonoBehaviour, IDataPersistence
                     }
                 }
             }
-            int targetType = int.Parse(array[0]);
+            int targetType = int.Parse(fields[0]);
             bool pd_mode = false;
             if (targetType == 101)
             {
@@ -495,12 +495,12 @@ public partial class controls : MonoBehaviour, IDataPersistence
             if (nextTargetIsSortTarget)
             {
                 this.targets[i - startFromLine] = new Targets(targetType,
-                                                              int.Parse(array[1]),
-                                                              int.Parse(array[2]),
+                                                              int.Parse(fields[1]),
+                                                              int.Parse(fields[2]),
                                                               _starttime,
                                                               _endtime,
-                                                              GameObject.Find(array[3]),
-                                                              array[3],
+                                                              GameObject.Find(fields[3]),
+                                                              fields[3],
                                                               _randompropagationtime_2,
                                                               _staticpropagationtime,
                                                               _randompropagationtime,
@@ -511,12 +511,12 @@ public partial class controls : MonoBehaviour, IDataPersistence
             else
             {
                 this.targets[i - startFromLine] = new Targets(targetType, 
-                                                              int.Parse(array[1]),
-                                                              int.Parse(array[2]),
+                                                              int.Parse(fields[1]),
+                                                              int.Parse(fields[2]),
                                                               _starttime,
                                                               _endtime,
-                                                              GameObject.Find(array[3]),
-                                                              array[3],
+                                                              GameObject.Find(fields[3]),
+                                                              fields[3],
                                                               _randompropagationtime_2,
                                                               _staticpropagationtime,
                                                               _randompropagationtime,
